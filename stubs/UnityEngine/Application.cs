@@ -1,0 +1,103 @@
+// Stands in for UnityEngine.Application, RuntimePlatform, Debug, Screen, Resources and the Android
+// bridge (AndroidJavaObject/AndroidJavaClass), as a desktop player with no browser page and no Java VM.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+	public enum RuntimePlatform
+	{
+		OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
+		LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17,
+	}
+
+	public static class Application
+	{
+		static string dataPath;
+
+		public static bool isPlaying { get { return true; } }
+		public static string version { get { return "1.0"; } }
+		public static int targetFrameRate { get; set; } = -1;
+		public static RuntimePlatform platform
+		{
+			get { return OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer; }
+		}
+
+		// The folder named by GAME_DATA_PATH, else a folder under the user's home; read again on Engine.Reset.
+		public static string persistentDataPath
+		{
+			get
+			{
+				if (dataPath == null)
+				{
+					dataPath = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
+					if (string.IsNullOrEmpty(dataPath))
+						dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "derp-game");
+					Directory.CreateDirectory(dataPath);
+				}
+				return dataPath;
+			}
+		}
+		internal static void ResetPath() { dataPath = null; }
+
+		public static void Quit()
+		{
+			Engine.QuitRequested = true;
+			Engine.Broadcast("OnApplicationQuit");
+		}
+
+		// There is no web page hosting the player: the script is only logged.
+		public static void ExternalEval(string script) { Debug.Log("[ExternalEval] " + script.Trim()); }
+		public static void ExternalCall(string functionName, params object[] args) { Debug.Log("[ExternalCall] " + functionName + "(" + string.Join(", ", args) + ")"); }
+	}
+
+	public static class Debug
+	{
+		static void Write(string line)
+		{
+			Console.Out.WriteLine(line);
+			lock (Engine.Log) Engine.Log.Add(line);
+		}
+		public static void Log(object message) { Write(message?.ToString() ?? "Null"); }
+		public static void Log(object message, Object context) { Log(message); }
+		public static void LogWarning(object message) { Write("Warning: " + message); }
+		public static void LogWarning(object message, Object context) { LogWarning(message); }
+		public static void LogError(object message) { Write("Error: " + message); }
+		public static void LogError(object message, Object context) { LogError(message); }
+		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
+		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
+		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
+		public static void LogException(Exception exception) { Write("Exception: " + exception); }
+	}
+
+	public static class Screen
+	{
+		public static int width { get { return 1280; } }
+		public static int height { get { return 720; } }
+	}
+
+	public static class Resources
+	{
+		// No resources are bundled: an art asset comes back as a blank object named after its path.
+		public static T Load<T>(string path) where T : Object
+		{
+			if (typeof(Component).IsAssignableFrom(typeof(T)) || typeof(T).IsAbstract) return null;
+			T o = (T)Activator.CreateInstance(typeof(T), true);
+			o.name = path;
+			return o;
+		}
+	}
+
+	public class AndroidJavaObject : IDisposable
+	{
+		public AndroidJavaObject(string className, params object[] args) { throw new UnityException("No Java VM: " + className + " exists only on Android"); }
+		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { throw new UnityException("No Java VM"); }
+		public FieldType GetStatic<FieldType>(string fieldName) { throw new UnityException("No Java VM"); }
+		public void Dispose() { }
+	}
+
+	public class AndroidJavaClass : AndroidJavaObject
+	{
+		public AndroidJavaClass(string className) : base(className) { }
+	}
+}
