@@ -11,7 +11,7 @@ using System.Text;
 /// <summary>
 /// Utils.
 /// </summary>
-public class SBUtils : MonoBehaviour
+public static class SBUtils
 {
     public static GameState g;
     private static System.Text.StringBuilder sb = new System.Text.StringBuilder();
@@ -102,7 +102,7 @@ public class SBUtils : MonoBehaviour
         return Mathf.Pow(3, (int)s.SpeciesID - 1);
     }
 
-    public static string SpriteNameForResearchType(RESEARCH_REWARD_TYPE type)
+    public static string SpriteNameForResearchType(this RESEARCH_REWARD_TYPE type)
     {
         switch (type)
         {
@@ -540,7 +540,7 @@ public class SBUtils : MonoBehaviour
         return cost;
     }
 
-    public static string SpriteNameForDialogCharacter(DIALOG_CHARACTER character, bool fullSizeCharacter)
+    public static string SpriteNameForDialogCharacter(DIALOG_CHARACTER character, bool fullSizeCharacter = false)
     {
         switch (character)
         {
@@ -807,7 +807,7 @@ public class SBUtils : MonoBehaviour
         return string.Empty;
     }
 
-    public static string HotKeyString(string[] keys)
+    public static string HotKeyString(params string[] keys)
     {
         return string.Empty;
     }
@@ -977,7 +977,7 @@ public class SBUtils : MonoBehaviour
         return max;
     }
 
-    public static string FormatSecondsAsTimeString(float seconds)
+    public static string FormatSecondsAsTimeString(this float seconds)
     {
         // NaN is treated as unbounded so it shows as "Eons!" instead of a bogus time.
         if (float.IsNaN(seconds))
@@ -1141,7 +1141,7 @@ public class SBUtils : MonoBehaviour
         return string.Empty;
     }
 
-    public static string NameForWarfareCellType(WARFARE_CELL_TYPE cellType)
+    public static string NameForWarfareCellType(this WARFARE_CELL_TYPE cellType)
     {
         switch (cellType)
         {
@@ -1413,7 +1413,7 @@ public class SBUtils : MonoBehaviour
         b.UpdateColor(true);
     }
 
-    public static void SetAllButtonColors(UIButton b, Color defaultColor)
+    public static void SetAllButtonColors(this UIButton b, Color defaultColor)
     {
         // Only recolors when some state differs, to avoid a needless UpdateColor every call.
         if (b.disabledColor != defaultColor || b.pressed != defaultColor || b.hover != defaultColor || b.defaultColor != defaultColor)

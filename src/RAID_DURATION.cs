@@ -1,0 +1,5 @@
+public enum RAID_DURATION {
+	SHORT,
+	MEDIUM,
+	LONG,
+}

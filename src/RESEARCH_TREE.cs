@@ -1,0 +1,4 @@
+public enum RESEARCH_TREE {
+	ACTIVE,
+	IDLE,
+}

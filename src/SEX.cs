@@ -1,0 +1,5 @@
+public enum SEX {
+	NONE,
+	MALE,
+	FEMALE,
+}

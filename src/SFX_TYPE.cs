@@ -1,0 +1,8 @@
+public enum SFX_TYPE {
+	NONE,
+	SELECT,
+	ERROR,
+	MAGICAL,
+	SLURPY,
+	ACHIEVEMENT,
+}

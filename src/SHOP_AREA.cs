@@ -1,0 +1,8 @@
+public enum SHOP_AREA {
+	NONE,
+	GODS,
+	SLURPIES,
+	POTIONS,
+	ARTIFACTS,
+	SPECIAL_OFFERS,
+}

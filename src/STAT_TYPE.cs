@@ -1,0 +1,7 @@
+public enum STAT_TYPE {
+	NONE,
+	STRENGTH,
+	VITALITY,
+	INTELLIGENCE,
+	AGILITY,
+}

@@ -1,0 +1,4 @@
+public enum TRADE_MODE {
+	GENERAL_STORE,
+	BUILDING,
+}
