@@ -88,7 +88,7 @@ public class AreaButtonController : MonoBehaviour
 				SBUtils.SetDefaultButtonColors (ScreenSelectButton, Constants.GREEN_TINT.DarkenColor (0.4f));
 		}
 
-		public void SetStatusText (string text, bool pulse)
+		public void SetStatusText (string text, bool pulse = false)
 		{
 				// Turning the tween off leaves the label at whatever colour it last reached, so a
 				// non-pulsing status is reset to white.

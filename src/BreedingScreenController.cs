@@ -241,7 +241,7 @@ public class BreedingScreenController : ScreenController {
     public void AddLeaderToUI(Creature leader) {
         GameObject parent = leader.Sex == SEX.MALE ? MaleLeaderUIParent : FemaleLeaderUIParent;
         LeaderCreatureCardController leaderController = LeaderCreatureCardPrefab.GetPooledInstance<LeaderCreatureCardController>(parent.transform);
-        leaderController.InitWithCreature(leader, CREATURE_CARD_CONTEXT.BREEDING, new List<STAT_TYPE> { STAT_TYPE.STRENGTH, STAT_TYPE.AGILITY, STAT_TYPE.INTELLIGENCE, STAT_TYPE.VITALITY });
+        leaderController.InitWithCreature(leader, CREATURE_CARD_CONTEXT.BREEDING_SCREEN, new List<STAT_TYPE> { STAT_TYPE.STRENGTH, STAT_TYPE.AGILITY, STAT_TYPE.INTELLIGENCE, STAT_TYPE.VITALITY });
 
         if (leader.Sex == SEX.MALE) {
             KingCreatureCardController = leaderController;

@@ -134,7 +134,7 @@ public class CreatureActionButtonController : ActionButtonController {
 		base.ExecuteCallback();
 		// Pressing a disabled job button outside any tutorial sequence spawns the
 		// creature-replaced dialog; the base callback runs first regardless.
-		if (this.Actionable == ACTIONABLE.NO && (this.creatureActionItem.Role == CREATURE_ROLE.COOKIE_PRODUCTION || this.creatureActionItem.Role == CREATURE_ROLE.SOLDIER || this.creatureActionItem.Role == CREATURE_ROLE.RESEARCH) && Singleton<TutorialController>.Instance.CurrentDialogSequence == DIALOG_SEQUENCE.UNINITIALIZED) {
+		if (this.Actionable == ACTIONABLE.NO && (this.creatureActionItem.Role == CREATURE_ROLE.COOKIE_PRODUCTION || this.creatureActionItem.Role == CREATURE_ROLE.SOLDIER || this.creatureActionItem.Role == CREATURE_ROLE.RESEARCH) && Singleton<TutorialController>.Instance.CurrentDialogSequence == DIALOG_SEQUENCE.NONE) {
 			Singleton<TutorialController>.Instance.SpawnDialog(DIALOG_SEQUENCE.CREATURE_REPLACED);
 		}
 	}

@@ -175,7 +175,7 @@ public class CreatureCardController : PooledObject {
     public IEnumerator _AnimateFadeAway() {
         // Cards for creatures with no previous role or a leader role are moved to the global
         // overlay, so the fade is not clipped or rearranged by their grid.
-        if (Creature.PreviousRole == CREATURE_ROLE.NONE || Creature.PreviousRole == CREATURE_ROLE.LEADER) {
+        if (Creature.PreviousRole == CREATURE_ROLE.UNKNOWN || Creature.PreviousRole == CREATURE_ROLE.LEADER) {
             transform.parent = Singleton<GlobalUIController>.Instance.GlobalOverlayUI;
             NGUITools.MarkParentAsChanged(gameObject);
 
@@ -243,7 +243,7 @@ public class CreatureCardController : PooledObject {
         if (Creature.PreviousRole == CREATURE_ROLE.LEADER) {
             // Outside the altar screen, a former leader's card is returned at once, without the
             // energy label or the fade.
-            if(Singleton<GlobalUIController>.Instance.CurrentScreen != GAME_SCREEN.ALTAR) {
+            if(Singleton<GlobalUIController>.Instance.CurrentScreen != GAME_SCREEN.BREEDING_SCREEN) {
                 ReturnToPool();
                 return;
             }

@@ -8,4 +8,5 @@ public enum DRAFT_OPTION
 {
 	DINNER_BELL,
 	PREFER_REAPERS,
+	ANGEL_LAST,
 }

@@ -196,7 +196,7 @@ public class DataController : Singleton<DataController>
     }
 
     //Sync game data to playfab
-    public void CloudSyncGame(bool notifications, bool forceSave)
+    public void CloudSyncGame(bool notifications = false, bool forceSave = false)
     {
         // A forced save skips the evolve guard. Normal timed syncs are dropped while evolving.
         if (Singleton<PopulationController>.Instance.InEvolve && !forceSave)
@@ -414,7 +414,7 @@ public class DataController : Singleton<DataController>
         {
             foreach (ArtifactItem ai in CurrentGameState.ArtifactItems)
             {
-                if (ai.ArtifactState == ARTIFACT_STATE.LOCKED)
+                if (ai.ArtifactState == ARTIFACT_STATE.UNKNOWN)
                     ai.ArtifactState = ARTIFACT_STATE.UNLOCKED;
             }
         }

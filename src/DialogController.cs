@@ -139,7 +139,7 @@ public class DialogController : PooledObject {
 	{
 		CurrentDialogLine = GameDialog.DialogLines[page];
 		SetPosition();
-		if(CurrentDialogLine.AdvanceCondition != TUTORIAL_ADVANCE_CONDITION.NONE)
+		if(CurrentDialogLine.AdvanceCondition != DIALOG_ADVANCE_CONDITION.NONE)
 		{
 			WaitingOnConditionToBeMet = true;
 		}

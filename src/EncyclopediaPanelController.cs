@@ -170,7 +170,7 @@ public class EncyclopediaPanelController : CloseablePanel {
 			foreach (var rt in DataController.Instance.GameData.ResearchTrees) {
 				foreach (var tier in rt.ResearchTiers) {
 					foreach (var rd in tier.ResearchData) {
-						if (rd.ResearchTypeReward != BUFF_TYPE.NONE) {
+						if (rd.ResearchTypeReward != RESEARCH_REWARD_TYPE.POWER_UNLOCKED) {
 							AddItemToTable (rd.ResearchName, SBUtils.SpriteNameForResearchType(rd.ResearchTypeReward), rd.Description(false), ATLAS_TYPE.GUI1);
 						}
 					}
@@ -189,7 +189,7 @@ public class EncyclopediaPanelController : CloseablePanel {
 					foreach (var rd in tier.ResearchData) {
 						// This is the exact complement of the Research filter, so each research
 						// shows up in only one of the two sections.
-						if (rd.ResearchTypeReward == BUFF_TYPE.NONE) {
+						if (rd.ResearchTypeReward == RESEARCH_REWARD_TYPE.POWER_UNLOCKED) {
 							// Find returns null when no Power matches PowerGranted, and the next
 							// line then throws, so every research with a NONE reward needs a
 							// matching Power in GameData.Powers.

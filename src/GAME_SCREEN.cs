@@ -9,4 +9,5 @@ public enum GAME_SCREEN {
 	/// The explicit 99 keeps NONE fixed even if screens are added before it.
 	/// </summary>
 	NONE = 99,
+	TALENTTREE,
 }

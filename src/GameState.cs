@@ -712,7 +712,7 @@ public class GameState : ISerializable
     /// The balance is clamped at zero. Example: spending 10 with 4 held leaves 0, not -6. Only
     /// gains add to SLURPIES_EARNED.
     /// </summary>
-    public void UpdateSlurpies(double delta, bool uiUpdates, bool notifyPlayer)
+    public void UpdateSlurpies(double delta, bool uiUpdates = true, bool notifyPlayer = false)
     {
         DerpySlurps += delta;
         DerpySlurps = Math.Max(DerpySlurps, 0d);
@@ -739,7 +739,7 @@ public class GameState : ISerializable
     /// This is clamped at zero like slurpies. Every gain also asks for the first-candy dialog,
     /// whether or not the player is notified.
     /// </summary>
-    public void UpdateChronoCandy(int delta, bool uiUpdates, bool notifyPlayer)
+    public void UpdateChronoCandy(int delta, bool uiUpdates = true, bool notifyPlayer = false)
     {
         ChronoCandy += delta;
         ChronoCandy = Math.Max(ChronoCandy, 0);
@@ -872,7 +872,7 @@ public class GameState : ISerializable
     /// Energy is kept between 0 and EnergyLimit, while the floating label shows the requested
     /// delta. Example: +30 at 90 of 100 stores 100 but shows "+30".
     /// </summary>
-    public void UpdateEnergy(float delta, bool uiUpdates, bool showFloatingLabel)
+    public void UpdateEnergy(float delta, bool uiUpdates = true, bool showFloatingLabel = false)
     {        
         Energy += delta;
         Energy = Mathf.Clamp(Energy, 0f, EnergyLimit);
@@ -889,7 +889,7 @@ public class GameState : ISerializable
         }
     }
     
-    public void UpdateCookies(double delta, bool uiUpdates, bool updateBakeStats = false)
+    public void UpdateCookies(double delta, bool uiUpdates = true, bool updateBakeStats = false)
     {
         // The balance is clamped at zero before the NaN check. Math.Max passes NaN through, for
         // example from adding infinities of opposite sign, so NaN is replaced with

@@ -28,7 +28,7 @@ public class IAPController : Singleton<IAPController>, IStoreListener
 
 	public void OpenSlurpyShop()
 	{
-		if (Singleton<TutorialController>.Instance.CurrentDialogSequence != DIALOG_UI_TYPE.NONE) {
+		if (Singleton<TutorialController>.Instance.CurrentDialogSequence != DIALOG_SEQUENCE.NONE) {
 			Singleton<NotificationController>.Instance.SpawnTryAgainLaterNotification();
 			return;
 		}

@@ -78,7 +78,7 @@ public class LeaderCreatureCardController : CreatureCardController
     {
 
         // Need to treat the Leader in the Talent Tree as an exception
-        if (Creature.Role == CREATURE_ROLE.LEADER && Singleton<GlobalUIController>.Instance.CurrentScreen != Screens.TALENTTREE)
+        if (Creature.Role == CREATURE_ROLE.LEADER && Singleton<GlobalUIController>.Instance.CurrentScreen != GAME_SCREEN.TALENTTREE)
         {
             ReturnToPool();
         }
@@ -96,7 +96,7 @@ public class LeaderCreatureCardController : CreatureCardController
 
         // The custom tooltip is only written on the talent tree screen. Other screens keep
         // whatever tooltip the base class sets.
-        if (Singleton<GlobalUIController>.Instance.CurrentScreen == Screens.TALENTTREE)
+        if (Singleton<GlobalUIController>.Instance.CurrentScreen == GAME_SCREEN.TALENTTREE)
         {
             SetTooltipText();
         }

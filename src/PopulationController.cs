@@ -13,6 +13,7 @@ public class PopulationController : Singleton<PopulationController> {
 	public StandardCreatureCardController StandardCreatureCardPrefab;
 	public AnimateEvolveController AnimateEvolveControllerPrefab;
 	public List<StandardCreatureCardController> UnassignedCreatureCardControllers; 
+	public List<Creature> Creatures { get { return g.Creatures; } }
 	public UIProgressBar BreedingProgressBar;
 	public UILabel GlobalPopulationLabel;
 	public UILabel TimeToBreedLabel;
@@ -1098,7 +1099,7 @@ public class PopulationController : Singleton<PopulationController> {
 	#endregion
 
 	#region Destruction + confirm prompts
-	public void KillCreature(Creature c, bool grantEnergy) {
+	public void KillCreature(Creature c, bool grantEnergy = true) {
 		c.PreviousRole = c.Role;
 		// The role becomes SACRIFICED before CreatureDied so that listeners see the final role.
 		// Energy and the sacrifice stats change only when grantEnergy is true.

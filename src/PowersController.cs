@@ -49,7 +49,7 @@ public class PowersController : Singleton<PowersController>, IActionMenu {
     }
   }
 
-  public void ResetPowers(bool resetNonPlayerPowers)
+  public void ResetPowers(bool resetNonPlayerPowers = false)
   {
     //reset effects of powers when reloading
     for(int i = PowerTimerControllers.Count - 1; i >= 0; i--)

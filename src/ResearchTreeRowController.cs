@@ -41,7 +41,7 @@ public class ResearchTreeRowController : PooledObject
             ResearchableCellController rcc;
 
             // Power unlocks use hex cells and all other research uses square cells.
-            if (rd.ResearchTypeReward == RESEARCH_TYPE.UNLOCK_POWER)
+            if (rd.ResearchTypeReward == RESEARCH_REWARD_TYPE.POWER_UNLOCKED)
             {
                 rcc = HexResearchableCellControllerPrefab.GetPooledInstance<ResearchableCellController>(ResearchRowGrid.transform);
             }

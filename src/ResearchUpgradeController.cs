@@ -49,7 +49,7 @@ public class ResearchUpgradeController : MonoBehaviour
 
         this.ResearchInfoLabel.text = this.researchData.Description(true);
 
-        if (this.researchData.ResearchTypeReward == RESEARCH_TYPE.UNLOCK_POWER)
+        if (this.researchData.ResearchTypeReward == RESEARCH_REWARD_TYPE.POWER_UNLOCKED)
         {
             Power p = DataController.Instance.GameData.Powers.Find(i => i.PowerType == this.researchData.PowerGranted);
 
@@ -83,7 +83,7 @@ public class ResearchUpgradeController : MonoBehaviour
         {
             this.UpgradeButton.gameObject.SetActive(false);
         }
-        else if (this.researchData.ResearchTypeReward == RESEARCH_TYPE.UNLOCK_POWER
+        else if (this.researchData.ResearchTypeReward == RESEARCH_REWARD_TYPE.POWER_UNLOCKED
             && this.researchData.ResearchItem.CompletedCount > 0)
         {
             this.UpgradeButton.gameObject.SetActive(false);

@@ -81,7 +81,7 @@ public class ResearchableCellController : PooledObject
         }
 
         // Power cells show the power's name and icon, with no stack count or cost text.
-        if (researchData.ResearchTypeReward == RESEARCH_TYPE.UNLOCK_POWER)
+        if (researchData.ResearchTypeReward == RESEARCH_REWARD_TYPE.POWER_UNLOCKED)
         {
             Power p = Singleton<DataController>.Instance.GameData.Powers.Find(
                 i => i.PowerType == researchData.PowerGranted);

@@ -119,7 +119,7 @@ public abstract class ScreenController : MonoBehaviour, IActionMenu
 	{
 		// The population screen's reward triggers evolution, while every other screen earns a
 		// mutation point.
-		if(GameScreen == GAME_SCREEN.POPULATION) {
+		if(GameScreen == GAME_SCREEN.BREEDING_SCREEN) {
 			Singleton<PopulationController>.Instance.EvolutionRequirementMet();
 		}
 		else {

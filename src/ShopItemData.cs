@@ -65,7 +65,7 @@ public class ShopItem : PooledObject {
 				BubbleSprite.gameObject.SetActive(true);
 				gameObject.name = "1. " + data.ArtifactName;
 				break;
-			case ARTIFACT_STATE.LOCKED:
+			case ARTIFACT_STATE.UNKNOWN:
 				SBUtils.SetAllButtonColors(ItemSprite.GetComponent<UIButton>(), Color.black);
 				BubbleSprite.gameObject.SetActive(true);
 				gameObject.name = "3. " + data.ArtifactName;

@@ -468,7 +468,7 @@ public class ShopPanelController : CloseablePanel {
 					} else if (this.selectedArtifact.ArtifactType == ARTIFACT_TYPE.CUP_OF_GAINZ) {
 						WarfareScreenController.Instance.ResetCurrentMap();
 					}
-					Singleton<TutorialController>.Instance.SpawnDialog(DIALOG_SEQUENCE.ARTIFACT_ACTIVATED, null);
+					Singleton<TutorialController>.Instance.SpawnDialog(DIALOG_SEQUENCE.ARTIFACT_ACTIVATED);
 					WarfareScreenController.Instance.UpdateRaidsState();
 				}
 			}
@@ -480,7 +480,7 @@ public class ShopPanelController : CloseablePanel {
 				// ID leaves purchased false and charges nothing.
 				if (currentGameState.DerpySlurps >= itemToBePurchased.ItemCost) {
 					if (itemToBePurchased.IAPID == Constants.VITA_IAP) {
-						Singleton<TutorialController>.Instance.SpawnDialog(DIALOG_SEQUENCE.VITA_UNLOCKED, null);
+						Singleton<TutorialController>.Instance.SpawnDialog(DIALOG_SEQUENCE.VITA_UNLOCKED);
 						currentGameState.VitaUnlockLevel++;
 
 						if (currentGameState.UnlockedPowers.Contains(POWER_TYPE.ANGEL)) {
@@ -493,13 +493,13 @@ public class ShopPanelController : CloseablePanel {
 
 						purchased = true;
 					} else if (itemToBePurchased.IAPID == Constants.TUNDA_IAP) {
-						Singleton<TutorialController>.Instance.SpawnDialog(DIALOG_SEQUENCE.TUNDA_UNLOCKED, null);
+						Singleton<TutorialController>.Instance.SpawnDialog(DIALOG_SEQUENCE.TUNDA_UNLOCKED);
 						currentGameState.TundaUnlockLevel++;
 						purchased = true;
 
 						WarfareScreenController.Instance.UpdateGeneralAutoActionTime();
 					} else if (itemToBePurchased.IAPID == Constants.LOKO_IAP) {
-						Singleton<TutorialController>.Instance.SpawnDialog(DIALOG_SEQUENCE.LOKO_UNLOCKED, null);
+						Singleton<TutorialController>.Instance.SpawnDialog(DIALOG_SEQUENCE.LOKO_UNLOCKED);
 						currentGameState.LokoUnlockLevel++;
 
 						if (currentGameState.UnlockedPowers.Contains(POWER_TYPE.REAPER)) {
@@ -513,7 +513,7 @@ public class ShopPanelController : CloseablePanel {
 						currentGameState.FortuaUnlockLevel++;
 						purchased = true;
 
-						Singleton<TutorialController>.Instance.SpawnDialog(DIALOG_SEQUENCE.FORTUA_UNLOCKED, null);
+						Singleton<TutorialController>.Instance.SpawnDialog(DIALOG_SEQUENCE.FORTUA_UNLOCKED);
 					} else if (itemToBePurchased.IAPID == Constants.ENERGY_POTION_IAP) {
 						purchased = true;
 
@@ -620,7 +620,7 @@ public class ShopPanelController : CloseablePanel {
 	}
 
 	public void ArtifactsResetButtonPressed() {
-		Singleton<NotificationController>.Instance.SpawnPopup(new Popup("[FFE900]Deactivate?", "You can deactivate all of your Artifacts to regain [00FF00]" + SBUtils.ArtifactSlurpyResetRefund() + "[-] Slurpies (half of the activation cost).", ArtifactResetConfirmed, "OK", null, null));
+		Singleton<NotificationController>.Instance.SpawnPopup(new Popup("[FFE900]Deactivate?", "You can deactivate all of your Artifacts to regain [00FF00]" + SBUtils.ArtifactSlurpyResetRefund() + "[-] Slurpies (half of the activation cost).", ArtifactResetConfirmed, "OK"));
 	}
 
 	private void ArtifactResetConfirmed() {

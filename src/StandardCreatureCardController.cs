@@ -445,7 +445,7 @@ public class StandardCreatureCardController : CreatureCardController, IActionMen
             // A gap under 0.01 HP counts as full health and hides the bar; when the bar hides, the
             // info label only shows again if no auto-action timer uses its space.
             if (Creature.MaxHP - Creature.CurrentHP > 0.01f) {
-                HealthBar.value = Creature.CurrentHP / Creature.MaxHP;
+                HealthBar.value = (float)(Creature.CurrentHP / Creature.MaxHP);
                 HealthBar.gameObject.SetActive(true);
                 InfoLabel.gameObject.SetActive(false);
             }

@@ -16,7 +16,7 @@ public class StandardCreatureStatItemController : CreatureStatItemController {
 		statAlpha = 1f;
 		// Only non-normal creatures fade unused stats, to 0.4 alpha; normal creatures always show
 		// at full alpha.
-		if (c.Role != CREATURE_ROLE.NORMAL && !utilizedStat) {
+		if (c.Role != CREATURE_ROLE.UNASSIGNED && !utilizedStat) {
 			statAlpha = .4f;
 		}
 		DeltaLabel.alpha = StatIconSprite.alpha = CurrentStatLabel.alpha = statAlpha;

@@ -63,7 +63,7 @@ public class TutorialController : Singleton<TutorialController> {
 	void UpdateForSkipLevel () {
 		// If this is a debug build, and the skip tutorial level has been set to a valid value, apply it to the state
 		// NOTE that right now we can never come up with a valid state for anything past the production screen, spooks me out kinda
-		if (Singleton<DataController>.Instance.debugMode && Singleton<DataController>.Instance.debugSkipTutorialLevel != DEBUG_TUTORIAL_SKIP_LEVEL.NONE) {
+		if (Singleton<DataController>.Instance.debugMode && Singleton<DataController>.Instance.debugSkipTutorialLevel != TUTORIAL_SKIP_LEVEL.NO_SKIP) {
 			int skipLevel = (int)Singleton<DataController>.Instance.debugSkipTutorialLevel;
 			
 			// level 1 breeding
@@ -190,7 +190,7 @@ public class TutorialController : Singleton<TutorialController> {
 	/// <summary>
 	/// Marks each sequence as started and finished, adding each id at most once to either list.
 	/// </summary>
-	public void AddDialogSequencesAsComplete (DIALOG_SEQUENCE[] s) {
+	public void AddDialogSequencesAsComplete (params DIALOG_SEQUENCE[] s) {
 		foreach (DIALOG_SEQUENCE seq in s) {
 			if (!g.DialogsStarted.Contains((int)seq)) {
 				g.DialogsStarted.Add((int)seq);
@@ -435,7 +435,7 @@ public class TutorialController : Singleton<TutorialController> {
 		
 		// check if the gods dialog would set to no sprite
 		// this replicates the code within GlobaUIController.SetGodForScreen
-		if (line.Character == DIALOG_CHARACTER.NONE && Singleton<GlobalUIController>.Instance.CurrentScreen == GAME_SCREEN.BREEDING_SCREEN ||
+		if (line.Character == DIALOG_CHARACTER.VITA && Singleton<GlobalUIController>.Instance.CurrentScreen == GAME_SCREEN.BREEDING_SCREEN ||
 		   (line.Character == DIALOG_CHARACTER.FORTUA && Singleton<GlobalUIController>.Instance.CurrentScreen == GAME_SCREEN.PRODUCTION_SCREEN) || 
 		   (line.Character == DIALOG_CHARACTER.TUNDA && Singleton<GlobalUIController>.Instance.CurrentScreen == GAME_SCREEN.WARFARE_SCREEN) || 
 		   (line.Character == DIALOG_CHARACTER.LOKO && Singleton<GlobalUIController>.Instance.CurrentScreen == GAME_SCREEN.RESEARCH_SCREEN)) {

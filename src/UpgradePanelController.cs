@@ -194,7 +194,7 @@ public class UpgradePanelController : CloseablePanel
                        + " that can fight to [00FF00]" 
                        + ((int) g.SoldierPopulationLimit + numberOfUpgradesPossibleToBuy)
                        + "[-].";
-            case CREATURE_ROLE.IDLE:
+            case CREATURE_ROLE.UNASSIGNED:
                 return "Increase the maximum " + PopulationController.Instance.CurrentSpecies.SpeciesName +
                        " population size you can manage to [00FF00]" 
                        +  ((int) g.PopulationLimit + numberOfUpgradesPossibleToBuy)
@@ -267,7 +267,7 @@ public class UpgradePanelController : CloseablePanel
                 upgradeContext = "Soldiers";
                 g.SoldierUpgradesPurchasedWithSlurpies++;
                 break;
-            case CREATURE_ROLE.IDLE:
+            case CREATURE_ROLE.UNASSIGNED:
                 upgradeContext = "Population";
                 g.PopulationUpgradesPurchasedWithSlurpies++;
                 break;
