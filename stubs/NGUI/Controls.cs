@@ -26,6 +26,8 @@ public class UIButtonColor : UIWidgetContainer
 
 	public virtual bool isEnabled { get { return enabled; } set { enabled = value; } }
 
+	protected virtual void Awake() { Init(); }
+
 	protected void Init()
 	{
 		if (mInitDone) return;

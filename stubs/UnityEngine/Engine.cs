@@ -16,6 +16,9 @@ namespace UnityEngine
 		public static readonly List<Exception> Exceptions = new List<Exception>();
 		// "ClassName.FieldName" of reference fields that the scene leaves null (the scripts assign them).
 		public static readonly HashSet<string> KeepNull = new HashSet<string>();
+		// Called for each component loaded from a scene or prefab once its placeholders are filled, before it
+		// wakes: the host sets there what the scene or prefab would hold (its tweens' finished callbacks).
+		public static Action<Component> Loaded;
 		public static int PlaceholderDepth = 6;
 
 		internal class Invocation
@@ -430,6 +433,7 @@ namespace UnityEngine
 				else v = Placeholder(c.gameObject, f.Name, t, depth + 1);
 				if (v != null) f.SetValue(c, v);
 			}
+			if (Loaded != null) Loaded(c);
 		}
 
 		static object Placeholder(GameObject owner, string name, Type t, int depth)

@@ -73,7 +73,7 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>(bool includeInactive)
 		{
 			T[] all = GetComponentsInChildren<T>(includeInactive);
-			return all.Length > 0 ? all[0] : default(T);
+			return all.Length > 0 ? all[0] : GetComponent<T>();  // a placeholder adds a blank T
 		}
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
@@ -92,7 +92,7 @@ namespace UnityEngine
 		{
 			for (Transform t = _transform; !ReferenceEquals(t, null); t = t.parent)
 				foreach (Component c in t.gameObject.components) if (c is T found) return found;
-			return default(T);
+			return GetComponent<T>();  // a placeholder adds a blank T
 		}
 
 		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }

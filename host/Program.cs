@@ -1,0 +1,147 @@
+// The start: does the engine's part for the game's scripts and no more. It registers the splash
+// scene (0) and the main scene (1), hands the main scene its data, points the game's time request
+// at the time-server stand-in on this machine and runs the player loop at real time.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Newtonsoft.Json;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class GameHost
+{
+	public const string Version = "1.3.0";
+
+	// One GameObject each, as the game's main scene holds them. DataController comes first: every
+	// singleton's Awake subscribes to it.
+	public static readonly Type[] MainSceneControllers = {
+		typeof(DataController), typeof(GameController), typeof(GlobalUIController),
+		typeof(BreedingScreenController), typeof(ProductionScreenController),
+		typeof(ResearchScreenController), typeof(WarfareScreenController),
+		typeof(PopulationController), typeof(PowersController), typeof(PotionsMenuController),
+		typeof(TutorialController), typeof(NotificationController), typeof(AudioController),
+		typeof(AchievementsController), typeof(IAPController), typeof(PlayFabController),
+		typeof(AdController), typeof(GameMenuController)
+	};
+
+	// Reference fields that the scripts assign themselves at run time: the scene leaves them null.
+	static readonly string[] RunTimeFields = {
+		"BreedingScreenController.KingCreatureCardController", "BreedingScreenController.QueenCreatureCardController",
+		"TutorialController.DialogController", "CandyGameDerpController.CandyGamePanelController",
+		"WarfareScreenController.BattlePanelController", "WarfareScreenController.RaidPanelController",
+		"WarfareScreenController.CurrentWarfareCellController", "GlobalUIController.CurrentScreenController",
+		"GlobalUIController.CurrentNodeDetailsController", "GlobalUIController.CurrentHoveredCreatureCardController",
+		"GlobalUIController.CurrentMenuedCreatureCardController", "GlobalUIController.CurrentPressedCreatureCardController"
+	};
+
+	// What the prefabs hold beside their references: the tween whose end calls a handler of the
+	// script (script class, tween field, handler).
+	static readonly string[][] TweenCallbacks = {
+		new[] { "DialogController", "CharacterTweenAlpha", "CharacterTweenAlphaCompleted" },
+		new[] { "DialogController", "DialogBoxTweenAlpha", "DialogBoxTweenAlphaCompleted" },
+		new[] { "DialogController", "BlackoutTweenAlpha", "BlackoutTweenAlphaCompleted" },
+		new[] { "DialogController", "TypewriterEffect", "TypeWriterCompleted" },
+		new[] { "ActionMenuController", "ShadowTweenAlpha", "ShadowTweenAlphaFinished" },
+		new[] { "ArtifactSpawnController", "TweenAlpha", "TweenAlphaCompleted" },
+		new[] { "BlackoutPanelController", "TweenAlpha", "TweenAlphaCompleted" },
+		new[] { "BoxingGloveHitController", "TweenAlpha", "TweenAlphaCompleted" },
+		new[] { "CandySpawnController", "TweenAlpha", "TweenAlphaCompleted" },
+		new[] { "DailySpinSpawnController", "TweenAlpha", "TweenAlphaCompleted" },
+		new[] { "FloatingLabelController", "TweenAlpha", "TweenAlphaCompleted" },
+		new[] { "GiftSpawnController", "TweenAlpha", "TweenAlphaCompleted" },
+		new[] { "HammerHitController", "TweenAlpha", "TweenAlphaCompleted" },
+		new[] { "RaidCompleteController", "TweenAlpha", "TweenAlphaCompleted" },
+		new[] { "CandyGameDerpController", "TweenAlpha", "TweenAlphaComplete" },
+		new[] { "CandyGameDerpController", "TweenPosition", "TweenPositionComplete" },
+		new[] { "CandyGamePanelController", "CandyTweenPosition", "CandyTweenPositionComplete" },
+		new[] { "CasinoPanelController", "WheelTweenRotation", "OnWheelTweenRotationComplete" },
+		new[] { "ClickLabel", "LabelAlphaTween", "LabelAlphaTweenComplete" },
+		new[] { "CreatureCardController", "CellTweenAlpha", "CellTweenAlphaCompleted" }
+	};
+
+	static void WirePrefab(Component c)
+	{
+		for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+			foreach (string[] w in TweenCallbacks)
+				if (w[0] == t.Name)
+				{
+					object tween = t.GetField(w[1]).GetValue(c);
+					List<EventDelegate> onFinished = tween is UITweener ? ((UITweener)tween).onFinished : ((TypewriterEffect)tween).onFinished;
+					EventDelegate.Add(onFinished, new EventDelegate((MonoBehaviour)c, w[2]));
+				}
+	}
+
+	public static void RegisterScenes()
+	{
+		Engine.KeepNull.UnionWith(RunTimeFields);
+		Engine.Loaded = WirePrefab;
+		Engine.RegisterScene(0, () => Engine.CreateSceneObject("Splash", typeof(SplashController)));
+		Engine.RegisterScene(1, BuildMainScene);
+	}
+
+	static void BuildMainScene()
+	{
+		foreach (Type t in MainSceneControllers)
+			Engine.CreateSceneObject(t.Name, t);
+		DataController dc = UnityEngine.Object.FindObjectOfType<DataController>();
+		dc.GameData = LoadGameData();
+		dc.Version = Version;
+		// The screen tabs, one per GAME_SCREEN, in a grid, listed at the index of their screen's value.
+		GlobalUIController ui = UnityEngine.Object.FindObjectOfType<GlobalUIController>();
+		ui.IntroUIPrefab.AddComponent<IntroController>();  // the intro prefab's script
+		Transform tabs = Engine.CreateSceneObject("Screen tabs", typeof(UIGrid)).transform;
+		ui.AreaButtonControllers = new List<AreaButtonController>();
+		foreach (GAME_SCREEN screen in new[] { GAME_SCREEN.BREEDING_SCREEN, GAME_SCREEN.PRODUCTION_SCREEN, GAME_SCREEN.WARFARE_SCREEN, GAME_SCREEN.RESEARCH_SCREEN })
+		{
+			AreaButtonController tab = Engine.CreateSceneObject(screen + " tab", typeof(AreaButtonController)).GetComponent<AreaButtonController>();
+			tab.GameScreen = screen;
+			tab.transform.SetParent(tabs);
+			ui.AreaButtonControllers.Add(tab);
+		}
+	}
+
+	/// <summary>The game's data asset, src/GameData.json, read as the engine reads the asset.</summary>
+	public static GameData LoadGameData()
+	{
+		GameData data = ScriptableObject.CreateInstance<GameData>();
+		using (Stream s = typeof(GameData).Assembly.GetManifestResourceStream("GameData.json"))
+		using (StreamReader r = new StreamReader(s))
+			JsonConvert.PopulateObject(r.ReadToEnd(), data);
+		return data;
+	}
+
+	public static void Main(string[] args)
+	{
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", TimeServer.Start());
+		Engine.Reset();
+		RegisterScenes();
+		SceneManager.LoadScene(0);
+
+		bool inputClosed = false;
+		Thread input = new Thread(() => {
+			string line;
+			while ((line = Console.ReadLine()) != null)
+				Engine.PressKeys(line.Trim());
+			inputClosed = true;
+		});
+		input.IsBackground = true;
+		input.Start();
+
+		Stopwatch clock = Stopwatch.StartNew();
+		double last = 0;
+		while (!Engine.QuitRequested)
+		{
+			if (inputClosed)
+			{
+				Application.Quit();
+				break;
+			}
+			double now = clock.Elapsed.TotalSeconds;
+			Engine.Step((float)(now - last));
+			last = now;
+			Thread.Sleep(16);
+		}
+	}
+}
