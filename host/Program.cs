@@ -23,7 +23,7 @@ public static class GameHost
 		typeof(PopulationController), typeof(PowersController), typeof(PotionsMenuController),
 		typeof(TutorialController), typeof(NotificationController), typeof(AudioController),
 		typeof(AchievementsController), typeof(IAPController), typeof(PlayFabController),
-		typeof(AdController), typeof(GameMenuController)
+		typeof(AdController), typeof(GameMenuController), typeof(PrinerexUITooltip)
 	};
 
 	// Reference fields that the scripts assign themselves at run time: the scene leaves them null.
@@ -61,6 +61,16 @@ public static class GameHost
 		new[] { "CreatureCardController", "CellTweenAlpha", "CellTweenAlphaCompleted" }
 	};
 
+	// The prefabs' alpha tweens that fade out when played forward (script class, tween field).
+	static readonly string[][] FadeOutTweens = {
+		new[] { "FloatingLabelController", "TweenAlpha" },
+		new[] { "ClickLabel", "LabelAlphaTween" }
+	};
+
+	// What each screen's scene object holds, in GAME_SCREEN order: its screen and the role working there.
+	static readonly Type[] ScreenTypes = { typeof(BreedingScreenController), typeof(ProductionScreenController), typeof(WarfareScreenController), typeof(ResearchScreenController) };
+	static readonly CREATURE_ROLE[] ScreenRoles = { CREATURE_ROLE.LEADER, CREATURE_ROLE.COOKIE_PRODUCTION, CREATURE_ROLE.SOLDIER, CREATURE_ROLE.RESEARCH };
+
 	static void WirePrefab(Component c)
 	{
 		for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
@@ -71,6 +81,13 @@ public static class GameHost
 					List<EventDelegate> onFinished = tween is UITweener ? ((UITweener)tween).onFinished : ((TypewriterEffect)tween).onFinished;
 					EventDelegate.Add(onFinished, new EventDelegate((MonoBehaviour)c, w[2]));
 				}
+		foreach (string[] w in FadeOutTweens)
+			if (w[0] == c.GetType().Name)
+			{
+				TweenAlpha tween = (TweenAlpha)c.GetType().GetField(w[1]).GetValue(c);
+				tween.from = 1f;
+				tween.to = 0f;
+			}
 	}
 
 	public static void RegisterScenes()
@@ -91,6 +108,8 @@ public static class GameHost
 		// The screen tabs, one per GAME_SCREEN, in a grid, listed at the index of their screen's value.
 		GlobalUIController ui = UnityEngine.Object.FindObjectOfType<GlobalUIController>();
 		ui.IntroUIPrefab.AddComponent<IntroController>();  // the intro prefab's script
+		AudioController audio = UnityEngine.Object.FindObjectOfType<AudioController>(); audio.SpawnSounds = audio.SacrificeSounds = new[] { new AudioClip() };  // the scene's spawn and death sounds
+		Engine.CreateSceneObject("Drag and drop root", typeof(UIPanel), typeof(UIDragDropRoot));  // where a dragged card goes
 		Transform tabs = Engine.CreateSceneObject("Screen tabs", typeof(UIGrid)).transform;
 		ui.AreaButtonControllers = new List<AreaButtonController>();
 		foreach (GAME_SCREEN screen in new[] { GAME_SCREEN.BREEDING_SCREEN, GAME_SCREEN.PRODUCTION_SCREEN, GAME_SCREEN.WARFARE_SCREEN, GAME_SCREEN.RESEARCH_SCREEN })
@@ -99,6 +118,9 @@ public static class GameHost
 			tab.GameScreen = screen;
 			tab.transform.SetParent(tabs);
 			ui.AreaButtonControllers.Add(tab);
+			ScreenController sc = (ScreenController)UnityEngine.Object.FindObjectOfType(ScreenTypes[(int)screen]);
+			sc.GameScreen = screen;
+			sc.ScreenCreatureRole = ScreenRoles[(int)screen];
 		}
 	}
 

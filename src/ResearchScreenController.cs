@@ -401,14 +401,14 @@ public class ResearchScreenController : ScreenController {
 	}
 	private double ApplyResearchMultipliers (double input) {
 		// Every factor multiplies the rest, so any factor below 1 lowers the whole rate. With
-		// SYNERGY, 3 researchers add a factor of 2^3 = 8.
+		// SYNERGY, 3 researchers add a factor of 2^(3-1) = 4, as the label shows.
 		return input 
 			* g.UniversityMultiplier
 			* g.ResearchResearchMultiplier
 			* Singleton<PowersController>.Instance.SugarRushBenefitMultiplier
 			* Singleton<PowersController>.Instance.HotMinuteBenefitMultiplier
 			* Singleton<PopulationController>.Instance.MutationBenefits[MUTATION_TYPE.TALENTED]
-			* (g.UnlockedPowers.Contains(POWER_TYPE.SYNERGY) ? Mathf.Pow(2, Researchers.Count) : 1)
+			* (g.UnlockedPowers.Contains(POWER_TYPE.SYNERGY) ? Mathf.Pow(2, Researchers.Count - 1) : 1)
 			* ProductionScreenController.Instance.CookieUpgradeController.ResearchUpgradeController.Benefit
 			;
 	}
