@@ -490,7 +490,7 @@ namespace UnityEngine
 			root.name = src.name + "(Clone)";
 			foreach ((Component from, Component to) in pairs)
 			{
-				foreach (FieldInfo f in SerializedFields(from.GetType())) f.SetValue(to, Remap(f.GetValue(from), map));
+				foreach (FieldInfo f in SerializedFields(from.GetType())) f.SetValue(to, Remap(f.GetValue(from), map) ?? Blank(f.FieldType));
 				if (from is Behaviour b) ((Behaviour)to).enabled = b.enabled;
 			}
 			foreach ((Component from, Component to) in pairs) if (to.gameObject.placeholder) Fill(to, to.gameObject.depth);
@@ -525,6 +525,14 @@ namespace UnityEngine
 				d.activeSelfFlag = child.gameObject.activeSelfFlag;
 			}
 			return dst;
+		}
+
+		// A prefab's field of a plain [Serializable] script class is never null: the engine's serializer keeps
+		// an instance there (a card's Creature before the card is given its own).
+		static object Blank(Type t)
+		{
+			if (!t.IsClass || t.IsArray || !t.IsSerializable || t.Namespace != null || typeof(Object).IsAssignableFrom(t)) return null;
+			return t.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(t) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 		}
 
 		static object Remap(object v, Dictionary<object, object> map)
