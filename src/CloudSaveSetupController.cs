@@ -13,6 +13,7 @@ public class CloudSaveSetupController : CloseablePanel {
 		base.ResetState();
 		StatusLabel.gameObject.SetActive(false);
 		InputGrid.SetActive(true);
+		LinkButton.isEnabled = true;
 		EmailInput.value = string.Empty;
 		PasswordInput.value = string.Empty;
 		UsernameInput.value = string.Empty;

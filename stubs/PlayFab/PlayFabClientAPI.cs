@@ -14,6 +14,9 @@ namespace PlayFab
 		/// <summary>PlayFab id of the logged-in account, null before any login.</summary>
 		static string session;
 
+		/// <summary>Test hook: ends the session, as a new run of the game starts without one.</summary>
+		public static void EndSessionForTest() { session = null; }
+
 		class Failure : Exception
 		{
 			public PlayFabError Error;

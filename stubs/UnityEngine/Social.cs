@@ -1,5 +1,6 @@
 // Stands in for UnityEngine.Social and UnityEngine.SocialPlatforms (ILocalUser, IUserProfile): there is no
-// social platform here, so the local user is never authenticated and every report fails (on a later frame).
+// social platform here, so the local user is never authenticated (unless a test sets AccountForTest) and every
+// report fails (on a later frame).
 using System;
 using UnityEngine.SocialPlatforms;
 
@@ -24,11 +25,18 @@ namespace UnityEngine
 	{
 		class LocalUser : ILocalUser
 		{
-			public string id { get { return "0"; } }
+			public bool signedIn;
+			public string id { get { return AccountForTest ?? "0"; } }
 			public string userName { get { return ""; } }
-			public bool authenticated { get { return false; } }
-			public void Authenticate(Action<bool> callback) { Engine.Post(() => callback(false)); }
+			public bool authenticated { get { return signedIn; } }
+			// A sign-in is a round trip: it answers two frames later, after the scene's Start has run.
+			public void Authenticate(Action<bool> callback) { Engine.Post(() => Engine.Post(() => { signedIn = AccountForTest != null; callback(signedIn); })); }
 		}
+
+		/// <summary>Test hook: the platform account a sign-in finds (null, as on this machine: none).
+		/// Setting it signs the user out until the next Authenticate.</summary>
+		public static string AccountForTest { get { return account; } set { account = value; ((LocalUser)user).signedIn = false; } }
+		static string account;
 
 		static readonly ILocalUser user = new LocalUser();
 		public static ILocalUser localUser { get { return user; } }
