@@ -4,8 +4,7 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using System.Runtime.Serialization;
 
 /// <summary>
-/// Static artifact definition. ArtifactName is never written or read by the custom serialization,
-/// so after a round trip it is null.
+/// Static artifact definition.
 /// </summary>
 [Serializable]
 public class ArtifactData : ISerializable
@@ -20,6 +19,7 @@ public class ArtifactData : ISerializable
     private ArtifactData(SerializationInfo info, StreamingContext context)
     {
         ArtifactType = (ARTIFACT_TYPE)info.GetValue("ArtifactType", typeof(ARTIFACT_TYPE));
+        ArtifactName = (string) info.GetValue("ArtifactName", typeof(string));
         Description = (string) info.GetValue("Description", typeof(string));
     }
 
@@ -48,6 +48,7 @@ public class ArtifactData : ISerializable
     public void GetObjectData(SerializationInfo info, StreamingContext context) 
     {
         info.AddValue("ArtifactType", ArtifactType);
+        info.AddValue("ArtifactName", ArtifactName);
         info.AddValue("Description", Description);
     }
 }
