@@ -15,12 +15,13 @@ public static class GameHost
 	public const string Version = "1.3.0";
 
 	// One GameObject each, as the game's main scene holds them. DataController comes first: every
-	// singleton's Awake subscribes to it.
+	// singleton's Awake subscribes to it. PopulationController loads a save's leaders before the
+	// breeding screen makes their cards.
 	public static readonly Type[] MainSceneControllers = {
-		typeof(DataController), typeof(GameController), typeof(GlobalUIController),
+		typeof(DataController), typeof(GameController), typeof(GlobalUIController), typeof(PopulationController),
 		typeof(BreedingScreenController), typeof(ProductionScreenController),
 		typeof(ResearchScreenController), typeof(WarfareScreenController),
-		typeof(PopulationController), typeof(PowersController), typeof(PotionsMenuController),
+		typeof(PowersController), typeof(PotionsMenuController),
 		typeof(TutorialController), typeof(NotificationController), typeof(AudioController),
 		typeof(AchievementsController), typeof(IAPController), typeof(PlayFabController),
 		typeof(AdController), typeof(GameMenuController), typeof(PrinerexUITooltip)
@@ -45,6 +46,7 @@ public static class GameHost
 		new[] { "DialogController", "TypewriterEffect", "TypeWriterCompleted" },
 		new[] { "ActionMenuController", "ShadowTweenAlpha", "ShadowTweenAlphaFinished" },
 		new[] { "ArtifactSpawnController", "TweenAlpha", "TweenAlphaCompleted" },
+		new[] { "BattlePanelController", "TweenPanelAlpha", "PanelTweenCompleted" },
 		new[] { "BlackoutPanelController", "TweenAlpha", "TweenAlphaCompleted" },
 		new[] { "BoxingGloveHitController", "TweenAlpha", "TweenAlphaCompleted" },
 		new[] { "CandySpawnController", "TweenAlpha", "TweenAlphaCompleted" },
@@ -88,6 +90,14 @@ public static class GameHost
 				tween.from = 1f;
 				tween.to = 0f;
 			}
+		if (c is CandyGamePanelController)  // the candy game prefab's holes, where the derps pop up
+			for (int i = 0; i < 9; i++)
+			{
+				GameObject hole = new GameObject("Hole");
+				hole.transform.SetParent(c.transform, false);
+				((CandyGamePanelController)c).derpControllers.Add(hole.AddComponent<CandyGameDerpController>());
+				Engine.LoadFromScene(hole);
+			}
 	}
 
 	public static void RegisterScenes()
@@ -108,8 +118,12 @@ public static class GameHost
 		// The screen tabs, one per GAME_SCREEN, in a grid, listed at the index of their screen's value.
 		GlobalUIController ui = UnityEngine.Object.FindObjectOfType<GlobalUIController>();
 		ui.IntroUIPrefab.AddComponent<IntroController>();  // the intro prefab's script
-		AudioController audio = UnityEngine.Object.FindObjectOfType<AudioController>(); audio.SpawnSounds = audio.SacrificeSounds = new[] { new AudioClip() };  // the scene's spawn and death sounds
+		UnityEngine.Object.FindObjectOfType<NotificationController>().notificationPanelController.gameObject.SetActive(false);  // the toast bar, hidden until a toast
+		UnityEngine.Object.FindObjectOfType<IAPController>().BlackoutPanelController.gameObject.SetActive(false);  // the purchase blackout, hidden until a purchase
+		AudioController audio = UnityEngine.Object.FindObjectOfType<AudioController>(); audio.SpawnSounds = audio.SacrificeSounds = new[] { new AudioClip { name = "derp" } };  // the scene's spawn and death sounds
 		Engine.CreateSceneObject("Drag and drop root", typeof(UIPanel), typeof(UIDragDropRoot));  // where a dragged card goes
+		UICamera.currentCamera = Engine.CreateSceneObject("UI camera", typeof(Camera), typeof(UICamera)).GetComponent<Camera>();  // the camera that delivers the taps
+		CookieUpgradeController upgrades = UnityEngine.Object.FindObjectOfType<ProductionScreenController>().CookieUpgradeController; upgrades.WarfareUpgradeController.upgradeType = COOKIE_UPGRADE_TYPE.WARFARE; upgrades.ResearchUpgradeController.upgradeType = COOKIE_UPGRADE_TYPE.RESEARCH;  // the screen each cookie upgrade boosts
 		Transform tabs = Engine.CreateSceneObject("Screen tabs", typeof(UIGrid)).transform;
 		ui.AreaButtonControllers = new List<AreaButtonController>();
 		foreach (GAME_SCREEN screen in new[] { GAME_SCREEN.BREEDING_SCREEN, GAME_SCREEN.PRODUCTION_SCREEN, GAME_SCREEN.WARFARE_SCREEN, GAME_SCREEN.RESEARCH_SCREEN })

@@ -518,7 +518,7 @@ public class ProductionScreenController : ScreenController {
 						// and Inspire 2 this gives 180 to 220.
 						double clickAmount = System.Math.Round(TotalCookiesPerSecond * UnityEngine.Random.Range(0.9f, 1.1f) * g.InspireBenefit);
 
-						g.UpdateCookies(clickAmount);
+						g.UpdateCookies(clickAmount, true, true);
 				
 						if (!Singleton<GlobalUIController>.Instance.LowAnimationMode) {
 							ClickLabel cLabel = Singleton<GlobalUIController>.Instance.ClickLabelPrefab.GetPooledInstance<ClickLabel>(ClickSpawnHolder);

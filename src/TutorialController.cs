@@ -343,12 +343,12 @@ public class TutorialController : Singleton<TutorialController> {
 		b = g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.FIRST_SLURPY_EARNED);
 		Singleton<GlobalUIController>.Instance.SlurpiesButton.SetActive(b);
 		Singleton<AdController>.Instance.UpdateAdButtonStatus();
-		b = g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.PRODUCTION_UPGRADE_PRESTIGE_AVAILABLE);
+		b = g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.PRODUCTION_UPGRADES_UNLOCKED);
 		ProductionScreenController.Instance.CookieUpgradeController.gameObject.SetActive(b);
 		// The potions button also shows if any potion count is above zero, even without the intro.
 		b = g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.POTIONS_INTRO) || (int)g.PotionCountEnergy > 0 || (int)g.PotionCountFarsight > 0 || (int)g.PotionCountHotMinute > 0 || (int)g.PotionCountBreeding > 0 ||(int)g.PotionCountTimeWarp > 0;
 		Singleton<PotionsMenuController>.Instance.PotionsMenuButton.gameObject.SetActive(b);
-		b = g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.CANDY_GAME_INTRO);
+		b = g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.FREE_SPINS_INTRO);
 		ProductionScreenController.Instance.CasinoButton.gameObject.SetActive(b);
 		b = g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.FIRST_CANDY_EARNED) || g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.FIRST_WIN);
 		// The candy button also shows while ChronoCandy is above zero.
