@@ -134,7 +134,7 @@ public class EvolutionsPanelController : CloseablePanel {
 	}
 
 	public void WorldCardSelected (WorldCardController wcc) {
-		if (wcc.World.WorldID != currentWorldIndex && currentSelectedSpeciesCard != null) {
+		if (wcc.World.WorldID != currentWorldIndex + 1 && currentSelectedSpeciesCard != null) {
 			currentSelectedSpeciesCard.SetScale(1f);
 			DerpInfoTweenAlpha.PlayReverse();
 			currentSelectedSpeciesCard = null;

@@ -151,7 +151,7 @@ public class PopulationController : Singleton<PopulationController> {
 	
 	#region GameState changes
 	public void GameStateLoaded() {
-		g.ResetPopulationLimits();
+		g.ResetPopulationLimits(true);
 		UpdateEvolutionRequirement();
 		for (int i = 0; i < g.Creatures.Count; i++) {
 			Creature currentC = g.Creatures[i];
@@ -1371,7 +1371,7 @@ public class PopulationController : Singleton<PopulationController> {
 				if (actionList.Count > populationLimit)
 					actionList = actionList.GetRange(0, populationLimit);
 			}
-			else if (draftOption == DRAFT_OPTION.ANGEL_LAST) {
+			else if (draftOption == DRAFT_OPTION.DINNER_BELL) {
 				//remove all angels, then abandon extras
 				
 				bool foundSomething = false;
@@ -1386,7 +1386,7 @@ public class PopulationController : Singleton<PopulationController> {
 				//we didn't find any angels at all, get rid of the first (aka highest) stat on the scrollview
 				if (!foundSomething && actionList.Count > 0) actionList.Remove(actionList[0]);
 
-				// ANGEL_LAST is limited by the free soldier slots, not by populationLimit.
+				// The Dinner Bell is limited by the free soldier slots, not by populationLimit.
 				actionList = actionList.GetRange(0, Mathf.Min(actionList.Count, (int)g.SoldierPopulationLimit - WarfareScreenController.Instance.PlayerArmy.Count));
 			}
 
