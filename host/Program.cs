@@ -98,6 +98,26 @@ public static class GameHost
 				((CandyGamePanelController)c).derpControllers.Add(hole.AddComponent<CandyGameDerpController>());
 				Engine.LoadFromScene(hole);
 			}
+		if (c is RaidPanelController)  // the raid panel prefab's rows, one per raid type, each with a button per duration
+			foreach (RAID_TYPE type in Enum.GetValues(typeof(RAID_TYPE)))
+			{
+				GameObject row = new GameObject(type + " raids");
+				row.transform.SetParent(c.transform, false);
+				RaidItemController ric = row.AddComponent<RaidItemController>();
+				ric.RaidType = type;
+				ric.DurationButtonControllers = new List<RaidDurationButtonController>();
+				foreach (RAID_DURATION d in Enum.GetValues(typeof(RAID_DURATION)))
+				{
+					GameObject b = new GameObject(d + " button");
+					b.transform.SetParent(row.transform, false);
+					RaidDurationButtonController rdbc = b.AddComponent<RaidDurationButtonController>();
+					rdbc.RaidDuration = d;
+					rdbc.Button = b.AddComponent<UIButton>();
+					ric.DurationButtonControllers.Add(rdbc);
+				}
+				((RaidPanelController)c).RaidItemControllers.Add(ric);
+				Engine.LoadFromScene(row);
+			}
 	}
 
 	public static void RegisterScenes()
