@@ -32,7 +32,7 @@ namespace UnityEngine
 				{
 					dataPath = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
 					if (string.IsNullOrEmpty(dataPath))
-						dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "derp-game");
+						dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local", "share", "creature-game");
 					Directory.CreateDirectory(dataPath);
 				}
 				return dataPath;
