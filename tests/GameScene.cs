@@ -14,7 +14,7 @@ public static class GameScene
 	public static void Start(bool keepData = false)
 	{
 		if (!keepData || DataPath == null)
-			DataPath = Path.Combine(Path.GetTempPath(), "derp-tests", Guid.NewGuid().ToString("N"));
+			DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(DataPath);
 		Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
 		if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") == null)
