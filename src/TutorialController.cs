@@ -272,12 +272,12 @@ public class TutorialController : Singleton<TutorialController> {
 
 
 		// LEVEL 5
-		if (g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.RESEARCH_COMPLETED) && !g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.PRODUCTION_UPGRADE_PRESTIGE_AVAILABLE)) {
+		if (g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.RESEARCH_COMPLETED) && !g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.PRODUCTION_UPGRADES_UNLOCKED)) {
 			SpawnDialog(DIALOG_SEQUENCE.QUEST_UNLOCK_PRODUCTION_UPGRADES);
 			DialogTriggers.Add(DIALOG_TRIGGER_CONDITION.PRODUCTION_UPGRADES_UNLOCKED);
 		}
 
-		if (g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.PRODUCTION_UPGRADE_PRESTIGE_AVAILABLE) && 
+		if (g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.PRODUCTION_UPGRADES_UNLOCKED) && 
 			!g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.EVOLUTION_TRIGGERED) && 
 			!g.UnlockedPowers.Contains(POWER_TYPE.SUGAR_RUSH)) 
 		{

@@ -258,6 +258,17 @@ public class JobsTutorialAndMenusTests
 	}
 
 	[Fact]
+	public void Load_AfterTheProductionUpgradesResumesTheSugarRushQuest()
+	{
+		DIALOG_SEQUENCE[] open = { DIALOG_SEQUENCE.NONE, PRODUCTION_UPGRADE_PRESTIGE_AVAILABLE, EVOLUTION_TRIGGERED, QUEST_UNLOCK_SUGAR_RUSH };
+		Play(((DIALOG_SEQUENCE[])System.Enum.GetValues(typeof(DIALOG_SEQUENCE))).Except(open).ToArray());
+		Reload();
+		GameScene.PlayIntro();
+		Assert.Equal(QUEST_UNLOCK_SUGAR_RUSH, T.CurrentDialogSequence);
+		Assert.DoesNotContain(T.ActiveQuests, q => q.DialogSequence == QUEST_UNLOCK_PRODUCTION_UPGRADES);
+	}
+
+	[Fact]
 	public void GodsButton_ClosesThePowersLessonThenShowsTheOpenQuest()
 	{
 		Play();
