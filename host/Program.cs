@@ -132,18 +132,26 @@ public static class GameHost
 	{
 		foreach (Type t in MainSceneControllers)
 			Engine.CreateSceneObject(t.Name, t);
-		DataController dc = UnityEngine.Object.FindObjectOfType<DataController>();
+		DataController dc = Find<DataController>();
 		dc.GameData = LoadGameData();
 		dc.Version = Version;
-		// The screen tabs, one per GAME_SCREEN, in a grid, listed at the index of their screen's value.
-		GlobalUIController ui = UnityEngine.Object.FindObjectOfType<GlobalUIController>();
+
+		GlobalUIController ui = Find<GlobalUIController>();
 		ui.IntroUIPrefab.AddComponent<IntroController>();  // the intro prefab's script
-		UnityEngine.Object.FindObjectOfType<NotificationController>().notificationPanelController.gameObject.SetActive(false);  // the toast bar, hidden until a toast
-		UnityEngine.Object.FindObjectOfType<IAPController>().BlackoutPanelController.gameObject.SetActive(false);  // the purchase blackout, hidden until a purchase
-		AudioController audio = UnityEngine.Object.FindObjectOfType<AudioController>(); audio.SpawnSounds = audio.SacrificeSounds = new[] { new AudioClip { name = "derp" } };  // the scene's spawn and death sounds
+		// Hidden until a toast, and until a purchase.
+		Find<NotificationController>().notificationPanelController.gameObject.SetActive(false);
+		Find<IAPController>().BlackoutPanelController.gameObject.SetActive(false);
+		// The scene's spawn and death sounds.
+		AudioController audio = Find<AudioController>();
+		audio.SpawnSounds = audio.SacrificeSounds = new[] { new AudioClip { name = "derp" } };
 		Engine.CreateSceneObject("Drag and drop root", typeof(UIPanel), typeof(UIDragDropRoot));  // where a dragged card goes
 		UICamera.currentCamera = Engine.CreateSceneObject("UI camera", typeof(Camera), typeof(UICamera)).GetComponent<Camera>();  // the camera that delivers the taps
-		CookieUpgradeController upgrades = UnityEngine.Object.FindObjectOfType<ProductionScreenController>().CookieUpgradeController; upgrades.WarfareUpgradeController.upgradeType = COOKIE_UPGRADE_TYPE.WARFARE; upgrades.ResearchUpgradeController.upgradeType = COOKIE_UPGRADE_TYPE.RESEARCH;  // the screen each cookie upgrade boosts
+		// The screen each cookie upgrade boosts.
+		CookieUpgradeController upgrades = Find<ProductionScreenController>().CookieUpgradeController;
+		upgrades.WarfareUpgradeController.upgradeType = COOKIE_UPGRADE_TYPE.WARFARE;
+		upgrades.ResearchUpgradeController.upgradeType = COOKIE_UPGRADE_TYPE.RESEARCH;
+
+		// The screen tabs, one per GAME_SCREEN, in a grid, listed at the index of their screen's value.
 		Transform tabs = Engine.CreateSceneObject("Screen tabs", typeof(UIGrid)).transform;
 		ui.AreaButtonControllers = new List<AreaButtonController>();
 		foreach (GAME_SCREEN screen in new[] { GAME_SCREEN.BREEDING_SCREEN, GAME_SCREEN.PRODUCTION_SCREEN, GAME_SCREEN.WARFARE_SCREEN, GAME_SCREEN.RESEARCH_SCREEN })
@@ -157,6 +165,8 @@ public static class GameHost
 			sc.ScreenCreatureRole = ScreenRoles[(int)screen];
 		}
 	}
+
+	static T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
 
 	/// <summary>The game's data asset, src/GameData.json, read as the engine reads the asset.</summary>
 	public static GameData LoadGameData()
