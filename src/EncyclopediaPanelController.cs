@@ -165,7 +165,7 @@ public class EncyclopediaPanelController : CloseablePanel {
 		bool showing = g.GetIntPlayerPref(UserPrefKeyForSection(ENCYCLOPEDIA_CLASS.RESEARCH), 1) == 1;
 		if (showing) {
 			AddItemToTable ("About", "lightbulb", "There are oodles of different Powers and Buffs to be unlocked. Research is split into two [GREEN]trees[-] - Active and Idle -  each of which have several [GREEN]tiers[-]. To unlock higher tiers of a tree you need to invest Research Points (RP) into that tree. Some researches can be researched multiple times ... but the cost for adding stacks gets progressively more expensive. These are the RP costs for the first 10 stacks: 1, 2, 3, 4, 6, 8, 10, 12, 15, 18.");
-			// One entry per research that grants a buff; researches whose reward is NONE grant a
+			// One entry per research that grants a buff; researches whose reward is POWER_UNLOCKED grant a
 			// Power and are listed under Powers instead.
 			foreach (var rt in DataController.Instance.GameData.ResearchTrees) {
 				foreach (var tier in rt.ResearchTiers) {
@@ -191,7 +191,7 @@ public class EncyclopediaPanelController : CloseablePanel {
 						// shows up in only one of the two sections.
 						if (rd.ResearchTypeReward == RESEARCH_REWARD_TYPE.POWER_UNLOCKED) {
 							// Find returns null when no Power matches PowerGranted, and the next
-							// line then throws, so every research with a NONE reward needs a
+							// line then throws, so every research with a POWER_UNLOCKED reward needs a
 							// matching Power in GameData.Powers.
 							Power p = DataController.Instance.GameData.Powers.Find ( delegate(Power x) {
 								return x.PowerType == rd.PowerGranted;
