@@ -204,7 +204,7 @@ public class WarfareHexGridController : MonoBehaviour
 	/// </summary>
 	public	WarfareCellController	FindAttackableCell					()
 	{
-		bool hardest											= Singleton<PowersController>.Instance.GeneralMode == 2;
+		bool hardest											= Singleton<PowersController>.Instance.GeneralMode == GENERAL_TUNDA_MODE.STRICT;
 		WarfareCellController ret								= null;
 		foreach (WarfareCellController cell in cells) {
 			if (cell.CellState != WARFARE_CELL_STATE.REVEALED || !OnFrontier(cell)) {

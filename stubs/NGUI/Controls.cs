@@ -88,24 +88,14 @@ public class UIButton : UIButtonColor
 
 public class UIProgressBar : UIWidgetContainer
 {
-	public static UIProgressBar current;
-
 	public UIWidget foregroundWidget;
 	public UIWidget backgroundWidget;
-	public List<EventDelegate> onChange = new List<EventDelegate>();
 
 	[SerializeField] float mValue = 1f;
 
 	public float value {
 		get { return mValue; }
-		set {
-			float v = Mathf.Clamp01(value);
-			if (v == mValue) return;
-			mValue = v;
-			current = this;
-			EventDelegate.Execute(onChange);
-			current = null;
-		}
+		set { mValue = Mathf.Clamp01(value); }
 	}
 
 	public float alpha {
@@ -122,31 +112,11 @@ public class UIProgressBar : UIWidgetContainer
 
 public class UIInput : MonoBehaviour
 {
-	public static UIInput current;
-
-	public List<EventDelegate> onSubmit = new List<EventDelegate>();
-	public List<EventDelegate> onChange = new List<EventDelegate>();
-
 	[SerializeField] string mValue = "";
 
 	public string value {
 		get { return mValue; }
-		set {
-			value = value ?? "";
-			if (value == mValue) return;
-			mValue = value;
-			current = this;
-			EventDelegate.Execute(onChange);
-			current = null;
-		}
-	}
-
-	// The player pressing Enter in the field.
-	public void Submit()
-	{
-		current = this;
-		EventDelegate.Execute(onSubmit);
-		current = null;
+		set { mValue = value ?? ""; }
 	}
 }
 

@@ -29,14 +29,10 @@ public class EventDelegate
 			return true;
 		}
 		if (mTarget == null || string.IsNullOrEmpty(mMethodName)) return false;
-		for (System.Type t = mTarget.GetType(); t != null; t = t.BaseType) {
-			MethodInfo m = t.GetMethod(mMethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, System.Type.EmptyTypes, null);
-			if (m != null) {
-				m.Invoke(mTarget, null);
-				return true;
-			}
-		}
-		return false;
+		MethodInfo m = Engine.FindMethod(mTarget.GetType(), mMethodName, 0);
+		if (m == null) return false;
+		m.Invoke(mTarget, null);
+		return true;
 	}
 
 	bool Same(EventDelegate other)

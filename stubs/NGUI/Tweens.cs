@@ -8,8 +8,6 @@ public abstract class UITweener : MonoBehaviour
 {
 	public enum Style { Once, Loop, PingPong }
 
-	public static UITweener current;
-
 	public Style style = Style.Once;
 	public AnimationCurve animationCurve;
 	public bool ignoreTimeScale = true;
@@ -44,10 +42,7 @@ public abstract class UITweener : MonoBehaviour
 				mFactor = Mathf.Clamp01(mFactor);
 				Sample(mFactor, true);
 				enabled = false;
-				UITweener before = current;
-				current = this;
 				EventDelegate.Execute(onFinished);
-				current = before;
 				return;
 			}
 		} else if (mFactor > 1f || mFactor < 0f) {
@@ -233,8 +228,6 @@ public class SpringPosition : MonoBehaviour
 // [00FF00] or [-] appear whole.
 public class TypewriterEffect : MonoBehaviour
 {
-	public static TypewriterEffect current;
-
 	public int charsPerSecond = 20;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
@@ -284,8 +277,6 @@ public class TypewriterEffect : MonoBehaviour
 		mOffset = mFullText.Length;
 		UILabel label = GetComponent<UILabel>();
 		if (label != null) label.text = mFullText;
-		current = this;
 		EventDelegate.Execute(onFinished);
-		current = null;
 	}
 }

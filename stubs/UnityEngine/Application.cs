@@ -48,7 +48,6 @@ namespace UnityEngine
 
 		// There is no web page hosting the player: the script is only logged.
 		public static void ExternalEval(string script) { Debug.Log("[ExternalEval] " + script.Trim()); }
-		public static void ExternalCall(string functionName, params object[] args) { Debug.Log("[ExternalCall] " + functionName + "(" + string.Join(", ", args) + ")"); }
 	}
 
 	public static class Debug
@@ -59,14 +58,8 @@ namespace UnityEngine
 			lock (Engine.Log) Engine.Log.Add(line);
 		}
 		public static void Log(object message) { Write(message?.ToString() ?? "Null"); }
-		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { Write("Warning: " + message); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Write("Error: " + message); }
-		public static void LogError(object message, Object context) { LogError(message); }
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-		public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 		public static void LogException(Exception exception) { Write("Exception: " + exception); }
 	}
 

@@ -22,10 +22,6 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>() { return _go.GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return _go.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return _go.GetComponentInParent<T>(); }
-		public void SendMessage(string methodName) { _go.SendMessage(methodName); }
-		public void SendMessage(string methodName, object value) { _go.SendMessage(methodName, value); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { _go.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { _go.BroadcastMessage(methodName, value, options); }
 	}
 
 	public class Behaviour : Component
@@ -42,33 +38,19 @@ namespace UnityEngine
 					Engine.Call(mb, value ? "OnEnable" : "OnDisable");
 			}
 		}
-		public bool isActiveAndEnabled { get { return _enabled && _go != null && _go.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour
 	{
 		internal bool awoken, started;
 
-		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine, null); }
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			object r = Engine.Run(this, Engine.FindMethod(GetType(), methodName, value == null ? 0 : 1), value == null ? new object[0] : new[] { value });
-			return r is IEnumerator e ? Engine.StartCoroutine(this, e, methodName) : null;
-		}
+		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
 		public void StopCoroutine(IEnumerator routine) { Engine.coroutines.RemoveAll(c => ReferenceEquals(c.owner, this) && c.routine == routine); }
-		public void StopCoroutine(Coroutine routine) { Engine.coroutines.Remove(routine); }
-		public void StopCoroutine(string methodName) { Engine.coroutines.RemoveAll(c => ReferenceEquals(c.owner, this) && c.methodName == methodName); }
 		public void StopAllCoroutines() { Engine.coroutines.RemoveAll(c => ReferenceEquals(c.owner, this)); }
 
 		public void Invoke(string methodName, float time) { Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, due = Time.time + time, repeat = -1, frame = Time.frameCount }); }
 		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, due = Time.time + time, repeat = repeatRate, frame = Time.frameCount }); }
 		public void CancelInvoke() { Engine.invokes.RemoveAll(i => ReferenceEquals(i.owner, this)); }
-		public void CancelInvoke(string methodName) { Engine.invokes.RemoveAll(i => ReferenceEquals(i.owner, this) && i.method == methodName); }
-		public bool IsInvoking() { return Engine.invokes.Exists(i => ReferenceEquals(i.owner, this)); }
-		public bool IsInvoking(string methodName) { return Engine.invokes.Exists(i => ReferenceEquals(i.owner, this) && i.method == methodName); }
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class AudioClip : Object { }
@@ -77,7 +59,6 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		public float volume { get; set; } = 1f;
-		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
 		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 	}
 

@@ -19,7 +19,6 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
-		internal string methodName;
 		internal object waitFor;      // Coroutine, CustomYieldInstruction/IEnumerator being waited on, or null
 		internal float resumeTime;    // WaitForSeconds: scaled time to resume at
 		internal int frame;           // frame of the last yield: resumes on a later frame

@@ -19,7 +19,7 @@ namespace UnityEngine
 		// Called for each component loaded from a scene or prefab once its placeholders are filled, before it
 		// wakes: the host sets there what the scene or prefab would hold (its tweens' finished callbacks).
 		public static Action<Component> Loaded;
-		public static int PlaceholderDepth = 6;
+		const int PlaceholderDepth = 6;
 
 		internal class Invocation
 		{
@@ -179,7 +179,7 @@ namespace UnityEngine
 			MethodInfo m = FindMethod(mb.GetType(), name, args.Length);
 			if (m == null && args.Length > 0) { m = FindMethod(mb.GetType(), name, 0); args = new object[0]; }
 			if (m == null) return false;
-			if (Run(mb, m, args) is IEnumerator e) StartCoroutine(mb, e, null);
+			if (Run(mb, m, args) is IEnumerator e) StartCoroutine(mb, e);
 			return true;
 		}
 
@@ -314,7 +314,7 @@ namespace UnityEngine
 
 		// ---- coroutines and Invoke ----
 
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (routine == null) return null;
 			if (!owner.gameObject.activeInHierarchy)
@@ -322,7 +322,7 @@ namespace UnityEngine
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			Coroutine c = new Coroutine { owner = owner, routine = routine, methodName = methodName };
+			Coroutine c = new Coroutine { owner = owner, routine = routine };
 			coroutines.Add(c);
 			Advance(c);
 			return c;

@@ -21,20 +21,17 @@ namespace UnityEngine
 	public static class Input
 	{
 		internal static readonly ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
-		static HashSet<KeyCode> down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+		static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
 
 		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
 		public static bool GetKey(KeyCode key) { return down.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
 		public static bool anyKeyDown { get { return down.Count > 0; } }
-		public static bool anyKey { get { return down.Count > 0; } }
 		public static Vector3 mousePosition { get { return Vector3.zero; } }
 
-		// Called at the start of each frame: last frame's keys go up, the next queued line goes down.
+		// Called at the start of each frame: last frame's keys are released, the next queued line goes down.
 		internal static void NextFrame()
 		{
-			up = down;
-			down = new HashSet<KeyCode>();
+			down.Clear();
 			if (!lines.TryDequeue(out string line)) return;
 			foreach (string part in line.Split('+'))
 			{
@@ -49,7 +46,6 @@ namespace UnityEngine
 		{
 			while (lines.TryDequeue(out _)) { }
 			down.Clear();
-			up.Clear();
 		}
 	}
 }

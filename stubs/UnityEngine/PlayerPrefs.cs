@@ -28,10 +28,7 @@ namespace UnityEngine
 		}
 		internal static void Unload() { prefs = null; }
 
-		static void Set(string key, object value) { Prefs[key] = value; Save(); }
-		public static void SetInt(string key, int value) { Set(key, value); }
-		public static void SetFloat(string key, float value) { Set(key, value); }
-		public static void SetString(string key, string value) { Set(key, value); }
+		public static void SetString(string key, string value) { Prefs[key] = value; Save(); }
 		public static int GetInt(string key, int defaultValue = 0) { return Prefs.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
 		public static float GetFloat(string key, float defaultValue = 0f) { return Prefs.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
 		public static string GetString(string key, string defaultValue = "") { return Prefs.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }

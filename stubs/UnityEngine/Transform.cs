@@ -1,11 +1,10 @@
 // Stands in for UnityEngine.Transform: the hierarchy (parent, children) and positions. World position is
 // the parent's world position plus the local position (no parent rotation or scale is applied).
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		Transform _parent;
 		internal readonly List<Transform> children = new List<Transform>();
@@ -35,9 +34,6 @@ namespace UnityEngine
 		public Transform root { get { return ReferenceEquals(_parent, null) ? this : _parent.root; } }
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index) { return children[index]; }
-		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
-		public int GetSiblingIndex() { return ReferenceEquals(_parent, null) ? 0 : _parent.children.IndexOf(this); }
-		public bool IsChildOf(Transform p) { for (Transform t = this; !ReferenceEquals(t, null); t = t._parent) if (t == p) return true; return false; }
 
 		public Vector3 position
 		{
@@ -50,9 +46,7 @@ namespace UnityEngine
 			set { localRotation = ReferenceEquals(_parent, null) ? value : Quaternion.Inverse(_parent.rotation) * value; }
 		}
 		public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public void Rotate(Vector3 eulerAngles) { localRotation = localRotation * Quaternion.Euler(eulerAngles); }
-		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
 		public Vector3 InverseTransformPoint(Vector3 position) { return position - this.position; }
 		public Vector3 TransformPoint(Vector3 position) { return this.position + position; }
 	}
