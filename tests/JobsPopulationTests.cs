@@ -58,7 +58,7 @@ public class JobsPopulationTests
 	{
 		foreach (Stat s in p.King.Stats.Concat(p.Queen.Stats)) s.Value = stat;
 		int count = g.Creatures.Count;
-		Assert.True(GameScene.Until(() => g.Creatures.Count > count, 35f));
+		Assert.True(GameScene.Until(() => g.Creatures.Count > count, 35f, 0.1f));
 	}
 
 	static void EvolveFromThePanel()
@@ -76,7 +76,7 @@ public class JobsPopulationTests
 		GameScene.Start();
 		GameScene.PlayIntro();
 		Assert.Equal(2, g.Creatures.Count);
-		Assert.True(GameScene.Until(() => g.Creatures.Count == 3, 35f));
+		Assert.True(GameScene.Until(() => g.Creatures.Count == 3, 35f, 0.1f));
 		Creature child = g.Creatures[2];
 		// The first of the family: the King's stats, +2 vitality and agility; a male before the sacrifice intro.
 		Assert.Equal(new[] { p.King.Strength, p.King.Vitality + 2, p.King.Agility + 2, p.King.Intelligence }, new[] { child.Strength, child.Vitality, child.Agility, child.Intelligence });

@@ -90,6 +90,11 @@ public class JobsPowersTests
 		Assert.Equal(new[] { "Patch", "Population Icon", "boot camp icon", "heartburn", "Love Potion", "ninja", "sugar cubes" }.OrderBy(s => s), menu.Keys.OrderBy(s => s));
 		Assert.Equal("20", menu["heartburn"].PowerCostLabel.text);
 		Assert.Equal(ACTIONABLE.NO, menu["Patch"].Actionable);  // nobody is wounded
+		// Its button pressed again closes it.
+		Powers.OpenActionMenu();
+		GameScene.Step(1f);
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<PowerActionMenuController>());
+		menu = PowerMenu();
 
 		// A timed power: energy spent, its multiplier set, a timer shown; the menu closes.
 		g.Energy = 100;
@@ -117,17 +122,6 @@ public class JobsPowersTests
 
 		Assert.Equal(3d, Stat(PLAYER_STAT_TYPE.POWERS_USED));
 		Assert.Empty(Engine.Exceptions);
-	}
-
-	[Fact]
-	public void ThePowersMenuToggles()
-	{
-		NewGame(Tutorial);
-		Assert.Single(PowerMenu());  // only Insta Breed is unlocked
-		Powers.OpenActionMenu();
-		GameScene.Step(1f);
-		Assert.Empty(UnityEngine.Object.FindObjectsOfType<PowerActionMenuController>());
-		Assert.Single(PowerMenu());
 	}
 
 	[Fact]
@@ -410,23 +404,35 @@ public class JobsPowersTests
 	}
 
 	[Fact]
-	public void ScreenKeys3And4_TheShownScreensKeyOpensItsRoster_KeysThatWaitForUnlocks()
+	public void ScreenKeysWaitForTheirScreenAndNoDialogOrShift_KAndRForTheirUnlocks()
 	{
 		GameState g = NewGame();
 		GlobalUIController ui = GlobalUIController.Instance;
-		// Before their tutorial or unlock: no warfare screen, auto-sacrifice or Reaper.
-		Key("Alpha3"); Key("K"); Key("R");
+		// Before their tutorial or unlock: no other screen, auto-sacrifice or Reaper.
+		Key("Alpha2"); Key("Alpha3"); Key("K"); Key("R");
 		Assert.Equal(GAME_SCREEN.BREEDING_SCREEN, ui.CurrentScreen);
 		Assert.False(PopulationController.Instance.AutoSacrificeOnReplace);
 		Assert.False(Powers.ReaperEnabled);
 
 		foreach (DIALOG_SEQUENCE d in Tutorial) g.DialogsFinished.Add((int)d);
+		Key("Alpha2");
+		Assert.Equal(GAME_SCREEN.PRODUCTION_SCREEN, ui.CurrentScreen);
 		Key("Alpha3");
 		Assert.Equal(GAME_SCREEN.WARFARE_SCREEN, ui.CurrentScreen);
 		Key("Keypad4");
 		Assert.Equal(GAME_SCREEN.RESEARCH_SCREEN, ui.CurrentScreen);
+		// The shown screen's key opens its roster.
 		Key("Alpha4");
 		Assert.Equal(CREATURE_ROLE.RESEARCH, ui.CurrentNodeDetailsController.NodeCreaturesRole);
+		// Not with Shift held, nor while a dialog runs.
+		Key("LeftShift+Alpha1");
+		Assert.Equal(GAME_SCREEN.RESEARCH_SCREEN, ui.CurrentScreen);
+		TutorialController.Instance.SpawnDialog(DIALOG_SEQUENCE.CANDY_GAME_INTRO);
+		Key("Alpha1");
+		Assert.Equal(GAME_SCREEN.RESEARCH_SCREEN, ui.CurrentScreen);
+		while (Dialog != DIALOG_SEQUENCE.NONE) GameScene.FinishDialog();
+		Key("Keypad1");
+		Assert.Equal(GAME_SCREEN.BREEDING_SCREEN, ui.CurrentScreen);
 		Assert.Empty(Engine.Exceptions);
 	}
 

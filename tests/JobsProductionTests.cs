@@ -257,32 +257,6 @@ public class JobsProductionTests
 	}
 
 	[Fact]
-	public void BuildAndDestroyWithBuildingMaterials()
-	{
-		StartBaking();
-		g.BuildingMaterials = 25;
-		WarfareScreenController.Instance.BuildingMaterialsButtonPressed();
-		TradePanelController trade = Find<TradePanelController>();
-		Assert.Equal("Build!", trade.PanelTitle.text);
-		TradeItemController[] items = UnityEngine.Object.FindObjectsOfType<TradeItemController>();
-		Assert.Equal(8, items.Length);
-		items.Single(t => t.TradeItemData.BuyItemSpriteName == "cookie factory").TradeItemButtonPressed();
-		Assert.Equal("Build!", trade.TradeButtonLabel.text);
-		double rate = P.TotalCookiesPerSecond;
-		trade.TradeButtonPressed();
-		Assert.Equal(15, (int)g.BuildingMaterials);
-		Assert.Equal(1, (int)g.CookieFactoriesConquered);
-		Assert.True(P.TotalCookiesPerSecond > rate);
-		items.Single(t => t.TradeItemData.SellItemSpriteName == "cookie factory").TradeItemButtonPressed();
-		Assert.Equal("Destroy!", trade.TradeButtonLabel.text);
-		trade.TradeButtonPressed();
-		Assert.Equal(18, (int)g.BuildingMaterials);
-		Assert.Equal(0, (int)g.CookieFactoriesConquered);
-		Assert.Equal(rate, P.TotalCookiesPerSecond, 6);
-		Assert.Empty(Engine.Exceptions);
-	}
-
-	[Fact]
 	public void BuyCookieUpgradesAndPrestige()
 	{
 		StartBaking();

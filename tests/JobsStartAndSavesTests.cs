@@ -73,7 +73,8 @@ public class JobsStartAndSavesTests
 	[Fact]
 	public void J04_NoTimeServerOffersRetryAndPlayAnywayThenResyncsEveryMinute()
 	{
-		string server = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+		// The stand-in time server's address, started here if no test has started it yet.
+		string server = TimeServer.Start();
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", ClosedPortUrl());
 		try {
 			GameScene.Start();
@@ -99,8 +100,10 @@ public class JobsStartAndSavesTests
 		} finally {
 			Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
 		}
-		GameScene.Step(49f);
-		Assert.True(GameScene.Until(() => LogCount("got server time") == 1, 15f));
+		// The minute's retry starts inside Until, whose frames give the request real time before its
+		// 3-second (game time) timeout.
+		GameScene.Step(45f);
+		Assert.True(GameScene.Until(() => LogCount("got server time") == 1, 19f));
 		Assert.NotEqual(DateTime.MinValue, GameController.Instance.CurrentServerTime());
 	}
 
@@ -259,6 +262,8 @@ public class JobsStartAndSavesTests
 		GameScene.Start();
 		GameScene.PlayIntro();
 		GameScene.FinishDialog();
+		// Read already: the first-slurpy dialog would otherwise open a moment later and close the panels.
+		TutorialController.Instance.AddDialogSequenceAsComplete(DIALOG_SEQUENCE.FIRST_SLURPY_EARNED);
 		GameScene.G.UpdateSlurpies(7, true, false);
 		string id = GameScene.G.GameSaveUniqueId;
 		string export = OpenImportExport().TextInput.value;
@@ -328,7 +333,9 @@ public class JobsStartAndSavesTests
 		GameScene.G.SetStringPlayerPref("USER_PREF_LAST_APP_RELEASE_NOTES_VERSION_SEEN", "v1.2");
 		DataController.Instance.SaveGame();
 		GameScene.Start(true);
-		Assert.Equal("Update Notes", UnityEngine.Object.FindObjectOfType<ScrollingTextPanelController>().PanelTitle.text);
+		ScrollingTextPanelController notes = UnityEngine.Object.FindObjectOfType<ScrollingTextPanelController>();
+		Assert.Equal("Update Notes", notes.PanelTitle.text);
+		Assert.StartsWith("[00FF00]v1.3[-] - June 20th", notes.ScrollingTextLabel.text);
 		GameScene.Step(11f);
 		GameScene.Start(true);
 		Assert.Null(UnityEngine.Object.FindObjectOfType<ScrollingTextPanelController>());

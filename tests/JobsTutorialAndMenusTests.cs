@@ -328,26 +328,6 @@ public class JobsTutorialAndMenusTests
 	}
 
 	[Fact]
-	public void ScreenKeys_NeedTheScreenUnlockedAndNoDialogOrShift()
-	{
-		Play();
-		Press("Alpha2");
-		Assert.Equal(BREEDING_SCREEN, UI.CurrentScreen);
-		T.AddDialogSequenceAsComplete(PRODUCTION_INTRO);
-		Press("Alpha2");
-		Assert.Equal(PRODUCTION_SCREEN, UI.CurrentScreen);
-		Press("LeftShift+Alpha1");
-		Assert.Equal(PRODUCTION_SCREEN, UI.CurrentScreen);
-		T.SpawnDialog(CANDY_GAME_INTRO);
-		Press("Alpha1");
-		Assert.Equal(PRODUCTION_SCREEN, UI.CurrentScreen);
-		Read();
-		Read();
-		Press("Keypad1");
-		Assert.Equal(BREEDING_SCREEN, UI.CurrentScreen);
-	}
-
-	[Fact]
 	public void ScreenRefresh_ProductionTabTellsWhenCreaturesBake()
 	{
 		Play(PRODUCTION_INTRO);
@@ -506,21 +486,6 @@ public class JobsTutorialAndMenusTests
 		Assert.Equal(1, cancelled);
 		Assert.Empty(Object.FindObjectsOfType<PopupController>());
 		Assert.Empty(UI.OpenGamePanels);
-	}
-
-	[Fact]
-	public void UpdateNotes_ShowOnceWhenTheVersionChanges()
-	{
-		GameScene.Start();
-		Assert.Null(Find<ScrollingTextPanelController>());
-		Assert.Equal("v1.3.0", G.GetStringPlayerPref("USER_PREF_LAST_APP_RELEASE_NOTES_VERSION_SEEN", null));
-		G.SetStringPlayerPref("USER_PREF_LAST_APP_RELEASE_NOTES_VERSION_SEEN", "v1.2.0");
-		Reload();
-		ScrollingTextPanelController notes = Find<ScrollingTextPanelController>();
-		Assert.Equal("Update Notes", notes.PanelTitle.text);
-		Assert.StartsWith("[00FF00]v1.3[-] - June 20th", notes.ScrollingTextLabel.text);
-		Reload();
-		Assert.Null(Find<ScrollingTextPanelController>());
 	}
 
 	[Fact]

@@ -133,6 +133,9 @@ public class JobsWarfareTests : IDisposable
 		g.ArtifactItems.Find(a => a.ArtifactType == ARTIFACT_TYPE.HORN_OF_REJUVENATION).ArtifactState = ARTIFACT_STATE.ACTIVATED;
 		g.UnlockedPowers.Add(POWER_TYPE.PATCH_UP);
 		Farsight();
+		// A fixed seed: the rare extra loot (a potion, candy, slurpy or boards, each under 2%) would
+		// change the lists asserted below.
+		UnityEngine.Random.InitState(3);
 		BattlePanelController panel = Fight("0,3");
 		Assert.Equal("[00FF00]Armory[-]\n+10% To Army Attack Power and Health", panel.TooltipTool.TooltipText);
 		Assert.True(GameScene.Until(() => Loot(panel).Count == 2, 10f, 0.1f));
