@@ -13,6 +13,8 @@ public static class GameScene
 	/// <summary>Starts the game; a fresh data folder unless keepData (a second start of the same player).</summary>
 	public static void Start(bool keepData = false)
 	{
+		if (!keepData && DataPath != null)
+			try { Directory.Delete(DataPath, true); } catch (IOException) { }
 		if (!keepData || DataPath == null)
 			DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(DataPath);
