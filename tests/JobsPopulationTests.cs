@@ -285,24 +285,40 @@ public class JobsPopulationTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	/// <summary>The unassigned derps' cards in the order the grid lays them out.</summary>
+	static Creature[] GridOrder()
+	{
+		return p.UnassignedCreatureCardControllers.OrderBy(c => c.transform.localPosition.x).ThenBy(c => -c.transform.localPosition.y).Select(c => c.Creature).ToArray();
+	}
+
 	[Fact]
-	public void SortingUnassignedDerpsByStatsPutsTheBestFirst()
+	public void J47_SortingUnassignedDerpsByStatsOrXPOrdersTheGrid()
 	{
 		Ready();
-		Creature weak = Derp(SEX.MALE, 8), best = Derp(SEX.FEMALE, 20), mid = Derp(SEX.MALE, 12);
+		Creature weak = Derp(SEX.MALE, 8), best = Derp(SEX.FEMALE, 20), mid = Derp(SEX.MALE, 12), tie = Derp(SEX.FEMALE, 12);
+		tie.Level = 2;
 		HoldBreeding();
 		b.OpenActionMenu();  // the Derps menu, its SORT item
 		GameScene.Step(0.5f);
 		Find<DerpsActionMenuController>().ActionButtonControllers.Cast<DerpsActionButtonController>().Single(i => i.derpsActionItem.DerpsAction == DERPS_ACTION.SORT).ExecuteCallback();
 		SortSelectController s = Find<SortSelectController>();
 		Assert.Equal("Sort Unassigned", s.PanelTitle.text);
-		s.StatsDescendingButtonPressed();
+		s.StatsDescendingButtonPressed();  // equal sums: the higher level first
 		Assert.Equal((int)DERP_SORT_MODE.STATS_DESCENDING, g.GetIntPlayerPref("USER_PREF_UNASSIGNED_DERP_SORT_MODE", 0));
-		Assert.Equal(new[] { "0000", "0001", "0002" }, new[] { Card(best).name, Card(mid).name, Card(weak).name });
+		Assert.Equal(new[] { best, tie, mid, weak }, GridOrder().Where(c => c != p.King && c != p.Queen).Take(4));
 		GameScene.Step(1f);
+
+		// by XP: the order holds for the derps born after it
+		weak.XP = 50;
 		b.SortMethodButtonPressed();
-		Find<SortSelectController>().StatsAscendingButtonPressed();
-		Assert.Equal("0000", Card(weak).name);
+		Find<SortSelectController>().XPDescendingButtonPressed();
+		Assert.Equal(new[] { tie, weak }, GridOrder().Take(2));
+		g.PopulationLimit = g.Creatures.Count + 1;
+		double bred = Stat(PLAYER_STAT_TYPE.DERPS_BRED);
+		GameScene.Step(40f, 0.5f);
+		Assert.Equal(bred + 1, Stat(PLAYER_STAT_TYPE.DERPS_BRED));
+		Creature[] order = GridOrder();
+		Assert.Equal(order.OrderByDescending(c => (int)c.Level).ThenByDescending(c => (double)c.XP), order);
 		Assert.Empty(Engine.Exceptions);
 	}
 

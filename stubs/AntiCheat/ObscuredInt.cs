@@ -1,12 +1,12 @@
 // Stand-in for CodeStage Anti-Cheat Toolkit's ObscuredInt: an int kept XOR-ed with a random key in memory,
-// converting to and from int, written to JSON as the plain number.
+// converting to and from int, ordered by its value, written to JSON as the plain number.
 using System;
 using Newtonsoft.Json;
 
 namespace CodeStage.AntiCheat.ObscuredTypes
 {
 	[JsonConverter(typeof(ObscuredJsonConverter))]
-	public struct ObscuredInt
+	public struct ObscuredInt : IComparable, IComparable<ObscuredInt>
 	{
 		int key;
 		int hidden;
@@ -22,6 +22,9 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
 		public static ObscuredInt operator ++(ObscuredInt o) { return (int)o + 1; }
 		public static ObscuredInt operator --(ObscuredInt o) { return (int)o - 1; }
+
+		public int CompareTo(ObscuredInt other) { return ((int)this).CompareTo((int)other); }
+		public int CompareTo(object obj) { return CompareTo((ObscuredInt)obj); }
 
 		public override bool Equals(object obj) { return obj is ObscuredInt o && (int)o == (int)this; }
 		public override int GetHashCode() { return ((int)this).GetHashCode(); }
