@@ -1,6 +1,6 @@
 // Jobs of the issue "cloud saves and accounts" (J05, J15, J16, J19, J20, J21, cloud load/save), run from the main
-// scene as the host loads it, through the PlayFab stand-in. Google Play sign-in is not available here; where a job
-// needs it, the test sets the Social stand-in's AccountForTest (the account a sign-in finds).
+// scene as the host loads it, through the PlayFab stand-in. Where a job needs a Google Play sign-in, the test sets the
+// player's account setting, GAME_PLAYER_ACCOUNT (the account a sign-in finds); unset, nobody signs in.
 using System;
 using System.Linq;
 using PlayFab;
@@ -11,7 +11,7 @@ public class JobsCloudTests : IDisposable
 {
 	public void Dispose()
 	{
-		Social.AccountForTest = null;
+		Environment.SetEnvironmentVariable("GAME_PLAYER_ACCOUNT", null);
 		PlayFabClientAPI.EndSessionForTest();
 	}
 
@@ -71,7 +71,7 @@ public class JobsCloudTests : IDisposable
 		Assert.False(GameController.Instance.PauseProgress);
 
 		// signed in to Google Play later: the next resume signs in and logs in to the cloud
-		Social.AccountForTest = "g-5";
+		Environment.SetEnvironmentVariable("GAME_PLAYER_ACCOUNT", "g-5");
 		Resume();
 		Assert.Contains("user authenticated:  g-5", Engine.Log);
 		Assert.True(PlayFabController.Instance.LoggedIn());
@@ -82,7 +82,7 @@ public class JobsCloudTests : IDisposable
 	[Fact]
 	public void J16_DeviceAccountLoginMakesTheCloudAccountAndFirstSave()
 	{
-		Social.AccountForTest = "g-16";
+		Environment.SetEnvironmentVariable("GAME_PLAYER_ACCOUNT", "g-16");
 		GameScene.Start();
 		GameScene.PlayIntro();
 		PlayFabAccount a = Account("g-16");
@@ -98,7 +98,7 @@ public class JobsCloudTests : IDisposable
 	[Fact]
 	public void J15_CloudSyncEveryFiveMinutes()
 	{
-		Social.AccountForTest = "g-15";
+		Environment.SetEnvironmentVariable("GAME_PLAYER_ACCOUNT", "g-15");
 		GameScene.Start();
 		GameScene.PlayIntro();
 		GameScene.G.UpdateSlurpies(40, true, false);
@@ -122,7 +122,7 @@ public class JobsCloudTests : IDisposable
 
 		// the session ended on the server side: the sync logs in again and saves
 		Dispose();
-		Social.AccountForTest = "g-15";
+		Environment.SetEnvironmentVariable("GAME_PLAYER_ACCOUNT", "g-15");
 		GameScene.Start();
 		GameScene.PlayIntro();
 		PlayFabClientAPI.EndSessionForTest();
@@ -137,7 +137,7 @@ public class JobsCloudTests : IDisposable
 	[Fact]
 	public void CloudSaveFromOneRunIsLoadedInTheNext()
 	{
-		Social.AccountForTest = "g-1";
+		Environment.SetEnvironmentVariable("GAME_PLAYER_ACCOUNT", "g-1");
 		GameScene.Start();
 		GameScene.PlayIntro();
 		GameScene.G.UpdateSlurpies(77, true, false);
@@ -149,7 +149,7 @@ public class JobsCloudTests : IDisposable
 		PlayerPrefs.DeleteAll();
 		PlayerPrefs.Save();
 		Dispose();
-		Social.AccountForTest = "g-1";
+		Environment.SetEnvironmentVariable("GAME_PLAYER_ACCOUNT", "g-1");
 		GameScene.Start(keepData: true);
 		Assert.True(GameScene.Until(() => GameScene.G.DerpySlurps == 77, 5f));
 		Assert.Contains("cloud game state has more progress than current, loading it.", Engine.Log);
@@ -208,10 +208,10 @@ public class JobsCloudTests : IDisposable
 	[Fact]
 	public void J20_SignUpFromTheLoginPanel()
 	{
-		Social.AccountForTest = "g-20";
+		Environment.SetEnvironmentVariable("GAME_PLAYER_ACCOUNT", "g-20");
 		GameScene.Start();
 		GameScene.PlayIntro();
-		Social.AccountForTest = null;  // signed out of Google Play: the PlayFab session stays
+		Environment.SetEnvironmentVariable("GAME_PLAYER_ACCOUNT", null);  // signed out of Google Play: the PlayFab session stays
 
 		CloudLoginController login = OpenCloudLogin();
 		login.UsernameInput.value = "alice";
@@ -284,7 +284,7 @@ public class JobsCloudTests : IDisposable
 	[Fact]
 	public void J21_GiftInTheAccountInventoryIsClaimedByTapping()
 	{
-		Social.AccountForTest = "g-21";
+		Environment.SetEnvironmentVariable("GAME_PLAYER_ACCOUNT", "g-21");
 		GameScene.Start();
 		GameScene.PlayIntro();
 		ShopItemData slurpies = DataController.Instance.GameData.ShopItems.Find(i => i.ShopItemType == SHOP_ITEM_TYPE.SLURPIES);
@@ -306,7 +306,7 @@ public class JobsCloudTests : IDisposable
 	[Fact]
 	public void J21_RulesOneGiftPerItemUnknownItemsAndItemsGoneElsewhere()
 	{
-		Social.AccountForTest = "g-21";
+		Environment.SetEnvironmentVariable("GAME_PLAYER_ACCOUNT", "g-21");
 		GameScene.Start();
 		GameScene.PlayIntro();
 		string id = Account("g-21").PlayFabId;

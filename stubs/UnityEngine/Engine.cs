@@ -114,6 +114,7 @@ namespace UnityEngine
 			Exceptions.Clear();
 			PlayerPrefs.Unload();
 			Application.ResetPath();
+			Social.SignOut();
 		}
 
 		static void Kill(GameObject go)

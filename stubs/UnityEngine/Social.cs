@@ -1,6 +1,6 @@
-// Stands in for UnityEngine.Social and UnityEngine.SocialPlatforms (ILocalUser, IUserProfile): there is no
-// social platform here, so the local user is never authenticated (unless a test sets AccountForTest) and every
-// report fails (on a later frame).
+// Stands in for UnityEngine.Social and UnityEngine.SocialPlatforms (ILocalUser, IUserProfile): the local
+// player's platform account is a setting, $GAME_PLAYER_ACCOUNT. Unset (as on this machine by default), the local
+// user is never authenticated; set, a sign-in finds that account. Every report fails (on a later frame).
 using System;
 using UnityEngine.SocialPlatforms;
 
@@ -26,17 +26,18 @@ namespace UnityEngine
 		class LocalUser : ILocalUser
 		{
 			public bool signedIn;
-			public string id { get { return AccountForTest ?? "0"; } }
+			public string id { get { return Account ?? "0"; } }
 			public string userName { get { return ""; } }
-			public bool authenticated { get { return signedIn; } }
+			// Signed in until the account is gone from the setting.
+			public bool authenticated { get { return signedIn && Account != null; } }
 			// A sign-in is a round trip: it answers two frames later, after the scene's Start has run.
-			public void Authenticate(Action<bool> callback) { Engine.Post(() => Engine.Post(() => { signedIn = AccountForTest != null; callback(signedIn); })); }
+			public void Authenticate(Action<bool> callback) { Engine.Post(() => Engine.Post(() => { signedIn = Account != null; callback(signedIn); })); }
 		}
 
-		/// <summary>Test hook: the platform account a sign-in finds (null, as on this machine: none).
-		/// Setting it signs the user out until the next Authenticate.</summary>
-		public static string AccountForTest { get { return account; } set { account = value; ((LocalUser)user).signedIn = false; } }
-		static string account;
+		static string Account { get { return Environment.GetEnvironmentVariable("GAME_PLAYER_ACCOUNT"); } }
+
+		// A new start of the program: nobody has signed in yet.
+		internal static void SignOut() { ((LocalUser)user).signedIn = false; }
 
 		static readonly ILocalUser user = new LocalUser();
 		public static ILocalUser localUser { get { return user; } }
