@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -90,6 +91,9 @@ public static class GameHost
 				tween.from = 1f;
 				tween.to = 0f;
 			}
+		// The card grids sort their cards by name, the order the game's sort gives them.
+		if (c is PopulationController) ((PopulationController)c).CreatureCardGrid.sorting = UIGrid.Sorting.Alphabetic;
+		if (c is NodeDetailsController) ((NodeDetailsController)c).CreatureCardGrid.sorting = UIGrid.Sorting.Alphabetic;
 		if (c is CandyGamePanelController)  // the candy game prefab's holes, where the derps pop up
 			for (int i = 0; i < 9; i++)
 			{
@@ -178,6 +182,30 @@ public static class GameHost
 		return data;
 	}
 
+	/// <summary>A line of the console: "click Class.Method" taps the button whose handler that is, on the scene's live
+	/// Class, on the next frame; any other line names keys to press for one frame.</summary>
+	public static void Command(string line)
+	{
+		if (!line.StartsWith("click "))
+		{
+			Engine.PressKeys(line);
+			return;
+		}
+		string[] target = line.Substring(6).Trim().Split('.');
+		Engine.Post(() => {
+			Type type = typeof(GameController).Assembly.GetType(target[0]);
+			UnityEngine.Object instance = type == null ? null : UnityEngine.Object.FindObjectOfType(type);
+			MethodInfo handler = instance == null || target.Length != 2 ? null : type.GetMethod(target[1], Type.EmptyTypes);
+			if (handler == null)
+			{
+				UnityEngine.Debug.Log("click: no " + string.Join(".", target) + " in the scene");
+				return;
+			}
+			UnityEngine.Debug.Log("click: " + type.Name + "." + handler.Name);
+			handler.Invoke(instance, null);
+		});
+	}
+
 	public static void Main(string[] args)
 	{
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", TimeServer.Start());
@@ -189,7 +217,7 @@ public static class GameHost
 		Thread input = new Thread(() => {
 			string line;
 			while ((line = Console.ReadLine()) != null)
-				Engine.PressKeys(line.Trim());
+				Command(line.Trim());
 			inputClosed = true;
 		});
 		input.IsBackground = true;

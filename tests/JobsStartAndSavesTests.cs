@@ -71,6 +71,27 @@ public class JobsStartAndSavesTests
 	}
 
 	[Fact]
+	public void J03_AConsolePlayerPassesWelcomeAndPlayWithClickLines()
+	{
+		GameScene.Start();
+		Assert.True(GameScene.Until(() => TutorialController.Instance.CurrentDialogSequence == DIALOG_SEQUENCE.WELCOME, 5f));
+		for (int i = 0; i < 30 && TutorialController.Instance.CurrentDialogSequence == DIALOG_SEQUENCE.WELCOME; i++)
+		{
+			GameHost.Command("click DialogController.PageButtonPressed");
+			GameScene.Step(1f);
+		}
+		Assert.True(GameScene.Until(() => Intro.PlayOrRetryButton.gameObject.activeSelf, 10f));
+		GameHost.Command("click IntroController.PlayOrRetryButtonPressed");
+		Assert.True(GameScene.Until(() => Intro == null, 5f));
+		Assert.Contains("click: IntroController.PlayOrRetryButtonPressed", Engine.Log);
+		Assert.Equal(DIALOG_SEQUENCE.BREEDING_INTRO, TutorialController.Instance.CurrentDialogSequence);
+		GameHost.Command("click IntroController.PlayOrRetryButtonPressed");
+		GameScene.Step(0.1f);
+		Assert.Contains("click: no IntroController.PlayOrRetryButtonPressed in the scene", Engine.Log);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
 	public void J04_NoTimeServerOffersRetryAndPlayAnywayThenResyncsEveryMinute()
 	{
 		// The stand-in time server's address, started here if no test has started it yet.
