@@ -522,12 +522,11 @@ public class GameController : Singleton<GameController>
 		else 
 		{
 			string time = timeRequest.text;
-			// Int64.Parse throws on a body that isn't an integer, which ends the coroutine without
-			// calling either callback.
-			long unixTime = Int64.Parse(time);
+			long unixTime;
+			Int64.TryParse(time, out unixTime);
 
-			// Zero, negative and Int64.MaxValue stamps count as failed requests and use up a
-			// retry.
+			// A body that isn't an integer reads as zero. Zero, negative and Int64.MaxValue stamps
+			// count as failed requests and use up a retry.
 			if(unixTime <= 0 || unixTime == Int64.MaxValue)
 			{
 				Debug.Log("invalid unix time stamp: "+unixTime);

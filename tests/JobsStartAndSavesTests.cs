@@ -108,6 +108,26 @@ public class JobsStartAndSavesTests
 	}
 
 	[Fact]
+	public void J04_ATimeAnswerThatIsNoNumberOffersRetryAndPlayAnyway()
+	{
+		string server = TimeServer.Start();
+		HttpListener blank = LaterTimeServer(0, out string url, "");
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
+		try {
+			GameScene.Start();
+			GameScene.Until(() => TutorialController.Instance.CurrentDialogSequence == DIALOG_SEQUENCE.WELCOME, 5f);
+			GameScene.FinishDialog();
+			IntroController intro = Intro;
+			Assert.True(GameScene.Until(() => intro.PlayAnywayButton.gameObject.activeSelf, 10f));
+			Assert.Equal("Retry", intro.PlayOrRetryButtonLabel.text);
+			Assert.Equal(3, LogCount("invalid unix time stamp"));
+		} finally {
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
+			blank.Stop();
+		}
+	}
+
+	[Fact]
 	public void J04_TimeIsSyncedAgainEveryFiveMinutes()
 	{
 		GameScene.Start();
@@ -362,8 +382,9 @@ public class JobsStartAndSavesTests
 		return "http://127.0.0.1:" + port;
 	}
 
-	// A time server of the test's own on 127.0.0.1 whose clock runs aheadSeconds ahead: time away, as the game sees it.
-	static HttpListener LaterTimeServer(long aheadSeconds, out string url)
+	// A time server of the test's own on 127.0.0.1 whose clock runs aheadSeconds ahead: time away, as the game sees it;
+	// or one that answers `answer` instead.
+	static HttpListener LaterTimeServer(long aheadSeconds, out string url, string answer = null)
 	{
 		url = ClosedPortUrl();
 		HttpListener listener = new HttpListener();
@@ -373,7 +394,7 @@ public class JobsStartAndSavesTests
 			try {
 				while (true) {
 					HttpListenerContext c = listener.GetContext();
-					byte[] body = Encoding.ASCII.GetBytes((DateTimeOffset.UtcNow.ToUnixTimeSeconds() + aheadSeconds).ToString());
+					byte[] body = Encoding.ASCII.GetBytes(answer ?? (DateTimeOffset.UtcNow.ToUnixTimeSeconds() + aheadSeconds).ToString());
 					c.Response.OutputStream.Write(body, 0, body.Length);
 					c.Response.Close();
 				}
