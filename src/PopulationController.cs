@@ -1044,7 +1044,6 @@ public class PopulationController : Singleton<PopulationController> {
 				// Only the single lowest stat gets the equalize bonus, scaled by species, so the
 				// weakest stat is lifted toward the others.
 				firstFreeStat.Value = Math.Round((double)firstFreeStat.Value + MutationBenefits[MUTATION_TYPE.EQUALIZE_STATS] * (double)SpeciesStatMultiplier);
-				g.UpdateMaxStatValue(PLAYER_STAT_TYPE.HIGHEST_GENERATION_BRED, (int)c.Generation);
 			}
 		}
 
@@ -1056,6 +1055,7 @@ public class PopulationController : Singleton<PopulationController> {
 				//new derp is one more than the highest generation of the two parents
 			else c.Generation = Mathf.Max((int)King.Generation, (int)Queen.Generation) + 1;
 		}
+		if (!c.isEnemy) g.UpdateMaxStatValue(PLAYER_STAT_TYPE.HIGHEST_GENERATION_BRED, (int)c.Generation);
 
 		if (Singleton<DataController>.Instance.debugMode && Singleton<DataController>.Instance.debugDerpStat > 0) {
 			foreach (Stat s in c.Stats)

@@ -91,6 +91,17 @@ public class JobsPopulationTests
 	}
 
 	[Fact]
+	public void BreedingRecordsTheHighestGenerationBred()
+	{
+		GameScene.Start();
+		GameScene.PlayIntro();
+		p.King.Generation = p.Queen.Generation = 4;
+		Assert.True(GameScene.Until(() => g.Creatures.Count == 3, 35f, 0.1f));
+		Assert.Equal(5, (int)g.Creatures[2].Generation);
+		Assert.Equal(5d, Stat(PLAYER_STAT_TYPE.HIGHEST_GENERATION_BRED));
+	}
+
+	[Fact]
 	public void PromotingADerpToLeaderUnassignsTheOldKing()
 	{
 		Ready();
