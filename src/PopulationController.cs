@@ -1304,6 +1304,7 @@ public class PopulationController : Singleton<PopulationController> {
 	/// <returns>The number of creatures in the role</returns>
 	/// <param name="role">Role.</param>
 	public int UnassignFromRole(CREATURE_ROLE role) {
+		if (role == CREATURE_ROLE.UNASSIGNED) return 0;
 		int numActionable = g.Creatures.FindAll(i => i.Role == role).Count;
 		StartCoroutine(_UnassignFromRole(role));
 		return numActionable;

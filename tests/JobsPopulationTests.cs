@@ -217,6 +217,19 @@ public class JobsPopulationTests
 	}
 
 	[Fact]
+	public void ShiftUWithNothingHoveredMovesNoUnassignedDerp()
+	{
+		Ready();
+		Derp(SEX.MALE, 11);
+		Derp(SEX.FEMALE, 11);
+		HoldBreeding();
+		Engine.PressKeys("LeftShift+U");
+		GameScene.Step(1f);
+		Assert.Equal(2, p.UnassignedCreatureCardControllers.Count);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
 	public void ReaperSacrificesAWorseDerpAndAngelPromotesABetterOne()
 	{
 		Ready();
