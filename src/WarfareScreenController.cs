@@ -356,6 +356,7 @@ public class WarfareScreenController : ScreenController
 		if(WarfareHexGridController.EnemyBaseConquered()) {
 			MapLevelButton.isEnabled												= true;
 
+			ExitBattlePanelInstantlyIfNeeded										();
 			InitCurrentOrNextMap													(true);
 			
 			UpdateCurrentArmyState													();

@@ -386,6 +386,26 @@ public class JobsWarfareTests : IDisposable
 	}
 
 	[Fact]
+	public void J70_AdvancingDuringABattleEndsTheBattleFirst()
+	{
+		Recruit(3, 1000);
+		Farsight();
+		GlobalUIController.Instance.SkipBattleAnimation = true;
+		PowersController.Instance.GeneralMode = GENERAL_TUNDA_MODE.STRICT;  // the strongest tile first, so some are left
+		while (!Grid.EnemyBaseConquered()) Take(Grid.FindAttackableCell().CellID);
+		GlobalUIController.Instance.SkipBattleAnimation = false;
+		Assert.NotNull(Fight(Grid.FindAttackableCell().CellID));
+		W.MapButtonPressed();
+		GameScene.Step(0.3f);
+		Popup().ConfirmButtonPressed();
+		GameScene.Step(0.5f);
+		Assert.Null(W.BattlePanelController);
+		Assert.Equal(2, (int)g.WarfareMapLevel);
+		Farsight();
+		Take(Grid.FindAttackableCell().CellID);
+	}
+
+	[Fact]
 	public void J71_TheMapLevelResetCostsSlurpiesAfterTheFirstAndCutsTheLoot()
 	{
 		Assert.False(W.MapResetButton.gameObject.activeSelf);
