@@ -644,6 +644,7 @@ public class ShopPanelController : CloseablePanel {
 		// Clears these flags globally after deactivation, whatever was activated before.
 		Singleton<PowersController>.Instance.TimeWarpPaused = false;
 		WarfareScreenController.Instance.DinnerBellEnabled = false;
+		WarfareScreenController.Instance.UpdateRaidsState();
 		SetArtifactsResetButton();
 		// Rebuilding the list also clears selectedArtifact's tile highlight and hides the buy
 		// button.

@@ -326,6 +326,8 @@ public class JobsShopTests
 		Artifact(ARTIFACT_TYPE.DINNER_BELL).ArtifactState = ARTIFACT_STATE.ACTIVATED;
 		Artifact(ARTIFACT_TYPE.CUP_OF_GAINZ).ArtifactState = ARTIFACT_STATE.UNLOCKED;
 		WarfareScreenController.Instance.DinnerBellEnabled = true;
+		WarfareScreenController.Instance.UpdateRaidsState();
+		Assert.Equal(1, WarfareScreenController.Instance.AllowedRaids);
 		ShopPanelController shop = Shop(s => s.ArtifactsButton);
 		Assert.True(shop.ArtifactsResetButton.gameObject.activeSelf);
 		shop.ArtifactsResetButtonPressed();
@@ -337,6 +339,7 @@ public class JobsShopTests
 		Assert.Equal(75d, (double)G.DerpySlurps);
 		Assert.All(new[] { ARTIFACT_TYPE.WORK_BOOTS, ARTIFACT_TYPE.DINNER_BELL, ARTIFACT_TYPE.CUP_OF_GAINZ }, t => Assert.Equal(ARTIFACT_STATE.UNLOCKED, Artifact(t).ArtifactState));
 		Assert.False(WarfareScreenController.Instance.DinnerBellEnabled);
+		Assert.Equal(0, WarfareScreenController.Instance.AllowedRaids);
 		Assert.False(shop.ArtifactsResetButton.gameObject.activeSelf);
 		Assert.Empty(Engine.Exceptions);
 	}
