@@ -481,6 +481,22 @@ public class JobsShopTests
 	}
 
 	[Fact]
+	public void J99_SecretAchievementsAreEarnedByAGeneration9001BirthAndALevel100Death()
+	{
+		Play(0);
+		PopulationController p = PopulationController.Instance;
+		p.King.Generation = p.Queen.Generation = 9000;
+		int count = G.Creatures.Count;
+		Assert.True(GameScene.Until(() => G.Creatures.Count > count, 35f, 0.1f));
+		Assert.Equal(ACHIEVEMENT_STATE.CLAIMABLE, Achievement(ACHIEVEMENT_TYPE.OVER_9000).AchievementState);
+		StandardCreatureCardController card = p.UnassignedCreatureCardControllers.Last();
+		card.Creature.Level = 100;
+		card.SacrificeCreature();
+		Assert.Equal(ACHIEVEMENT_STATE.CLAIMABLE, Achievement(ACHIEVEMENT_TYPE.UNPLUG).AchievementState);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
 	public void J100_ClaimAnAchievementReward()
 	{
 		Play(0);
