@@ -91,6 +91,17 @@ public class JobsPopulationTests
 	}
 
 	[Fact]
+	public void BreedingRecordsTheHighestGenerationBred()
+	{
+		GameScene.Start();
+		GameScene.PlayIntro();
+		p.King.Generation = p.Queen.Generation = 4;
+		Assert.True(GameScene.Until(() => g.Creatures.Count == 3, 35f, 0.1f));
+		Assert.Equal(5, (int)g.Creatures[2].Generation);
+		Assert.Equal(5d, Stat(PLAYER_STAT_TYPE.HIGHEST_GENERATION_BRED));
+	}
+
+	[Fact]
 	public void PromotingADerpToLeaderUnassignsTheOldKing()
 	{
 		Ready();
@@ -202,6 +213,19 @@ public class JobsPopulationTests
 		GameScene.Step(1f);
 		Assert.Equal(new[] { p.King, p.Queen }, g.Creatures);
 		Assert.Equal(4d, Stat(PLAYER_STAT_TYPE.DERPS_SACRIFICED));
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
+	public void ShiftUWithNothingHoveredMovesNoUnassignedDerp()
+	{
+		Ready();
+		Derp(SEX.MALE, 11);
+		Derp(SEX.FEMALE, 11);
+		HoldBreeding();
+		Engine.PressKeys("LeftShift+U");
+		GameScene.Step(1f);
+		Assert.Equal(2, p.UnassignedCreatureCardControllers.Count);
 		Assert.Empty(Engine.Exceptions);
 	}
 

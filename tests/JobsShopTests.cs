@@ -326,6 +326,8 @@ public class JobsShopTests
 		Artifact(ARTIFACT_TYPE.DINNER_BELL).ArtifactState = ARTIFACT_STATE.ACTIVATED;
 		Artifact(ARTIFACT_TYPE.CUP_OF_GAINZ).ArtifactState = ARTIFACT_STATE.UNLOCKED;
 		WarfareScreenController.Instance.DinnerBellEnabled = true;
+		WarfareScreenController.Instance.UpdateRaidsState();
+		Assert.Equal(1, WarfareScreenController.Instance.AllowedRaids);
 		ShopPanelController shop = Shop(s => s.ArtifactsButton);
 		Assert.True(shop.ArtifactsResetButton.gameObject.activeSelf);
 		shop.ArtifactsResetButtonPressed();
@@ -337,6 +339,7 @@ public class JobsShopTests
 		Assert.Equal(75d, (double)G.DerpySlurps);
 		Assert.All(new[] { ARTIFACT_TYPE.WORK_BOOTS, ARTIFACT_TYPE.DINNER_BELL, ARTIFACT_TYPE.CUP_OF_GAINZ }, t => Assert.Equal(ARTIFACT_STATE.UNLOCKED, Artifact(t).ArtifactState));
 		Assert.False(WarfareScreenController.Instance.DinnerBellEnabled);
+		Assert.Equal(0, WarfareScreenController.Instance.AllowedRaids);
 		Assert.False(shop.ArtifactsResetButton.gameObject.activeSelf);
 		Assert.Empty(Engine.Exceptions);
 	}
@@ -474,6 +477,22 @@ public class JobsShopTests
 		G.IncrementPlayerStat(PLAYER_STAT_TYPE.CASINO_WHEEL_SPINS, 5);
 		Assert.Equal(1000d, spins.Progress);
 		Assert.Equal(ACHIEVEMENT_STATE.CLAIMABLE, spins.AchievementState);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
+	public void J99_SecretAchievementsAreEarnedByAGeneration9001BirthAndALevel100Death()
+	{
+		Play(0);
+		PopulationController p = PopulationController.Instance;
+		p.King.Generation = p.Queen.Generation = 9000;
+		int count = G.Creatures.Count;
+		Assert.True(GameScene.Until(() => G.Creatures.Count > count, 35f, 0.1f));
+		Assert.Equal(ACHIEVEMENT_STATE.CLAIMABLE, Achievement(ACHIEVEMENT_TYPE.OVER_9000).AchievementState);
+		StandardCreatureCardController card = p.UnassignedCreatureCardControllers.Last();
+		card.Creature.Level = 100;
+		card.SacrificeCreature();
+		Assert.Equal(ACHIEVEMENT_STATE.CLAIMABLE, Achievement(ACHIEVEMENT_TYPE.UNPLUG).AchievementState);
 		Assert.Empty(Engine.Exceptions);
 	}
 
