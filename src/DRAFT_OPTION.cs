@@ -8,5 +8,4 @@ public enum DRAFT_OPTION
 {
 	DINNER_BELL,
 	PREFER_REAPERS,
-	ANGEL_LAST,
 }

@@ -2,9 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Save games panel: when the game was last saved here and to the cloud, a save-now button, the
-/// way into cloud saves (login, or a sync once logged in), and the export / import of the save
-/// as text.
+/// Save games panel: when the game was last saved here and to the cloud, the way into cloud saves
+/// (login, or a sync once logged in), and the export / import of the save as text.
 /// </summary>
 public class SaveGamesPanelController : CloseablePanel
 {
@@ -34,14 +33,6 @@ public class SaveGamesPanelController : CloseablePanel
 	static string SaveTimeString(DateTime t)
 	{
 		return t == DateTime.MinValue ? "never" : t.ToString("yyyy-MM-dd HH:mm");
-	}
-
-	public void SaveNowButtonPressed()
-	{
-		AudioController.PlaySelectSFX();
-		Singleton<DataController>.Instance.SaveGame();
-		Singleton<NotificationController>.Instance.SpawnNotification(new Notification("Game Saved!", string.Empty, SFX_TYPE.NONE, false));
-		UpdateSaveLabels();
 	}
 
 	/// <summary>
