@@ -89,10 +89,6 @@ public class MutationsPanelController : CloseablePanel
 	public void UpgradeButtonPressed()
 	{
 		MutationItem mi = CurrentMutation().MutationItem;
-		if (FreeMutationPoints() < mi.UpgradeCost(mi.MutationCount)) {
-			AudioController.PlayErrorSFX();
-			return;
-		}
 		AudioController.PlayMagicalSFX();
 		mi.MutationCount++;
 		Singleton<PopulationController>.Instance.UpdateMutationBenefit(mi.MutationType);

@@ -44,11 +44,6 @@ public class ObjectPool : MonoBehaviour {
 
 	public void AddObject(PooledObject obj)
 	{
-		// A second return of the same instance must not let it be handed out twice.
-		if(availableObjects.Contains(obj))
-		{
-			return;
-		}
 		obj.gameObject.SetActive(false);
 		obj.transform.parent = transform;
 		availableObjects.Add(obj);

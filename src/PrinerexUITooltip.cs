@@ -27,16 +27,12 @@ public class PrinerexUITooltip : MonoBehaviour
 
 	public static void Show(string text)
 	{
-		if (instance != null) {
-			instance.SetText(text);
-		}
+		instance.SetText(text);
 	}
 
 	public static void Hide()
 	{
-		if (instance != null) {
-			instance.SetText(null);
-		}
+		instance.SetText(null);
 	}
 
 	void SetText(string text)

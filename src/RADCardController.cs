@@ -53,11 +53,6 @@ public class RADCardController : PooledObject
 
 	public void UpgradeButtonPressed()
 	{
-		if ((int)radItem.RADCount >= (int)rad.MaxStacks || FreeRADPoints() < radItem.UpgradeCost())
-		{
-			AudioController.PlayErrorSFX();
-			return;
-		}
 		AudioController.PlaySelectSFX();
 
 		radItem.RADCount++;

@@ -242,9 +242,8 @@ public class JobsPopulationTests
 		Assert.Equal("1", m.MutationPointsLabel.text);
 		Assert.StartsWith("Level 1", m.MutationLevelLabel.text);
 		Assert.Equal(1.1, p.MutationBenefits[MUTATION_TYPE.TALENTED], 6);
-		// Level 2 costs 2 points: refused with 1 left.
-		m.UpgradeButtonPressed();
-		Assert.StartsWith("Level 1", m.MutationLevelLabel.text);
+		// Level 2 costs 2 points: the button is off with 1 left.
+		Assert.False(m.UpgradeButton.isEnabled);
 		m.ResetButtonPressed();
 		GameScene.Step(0.5f);
 		ConfirmPopup();
@@ -270,8 +269,8 @@ public class JobsPopulationTests
 		RADCardController card = UnityEngine.Object.FindObjectsOfType<RADCardController>().Single(c => c.NameLabel.text == "Selection");
 		card.UpgradeButtonPressed();
 		card.UpgradeButtonPressed();
-		// The third level costs 3 points: refused with 1 left.
-		card.UpgradeButtonPressed();
+		// The third level costs 3 points: the button is off with 1 left.
+		Assert.False(card.UpgradeButton.isEnabled);
 		Assert.Equal("2/9", card.StackCountLabel.text);
 		Assert.Equal("1", r.RADPointsCountLabel.text);
 		Assert.True(p.PositiveStatBeedingRange > range);
