@@ -47,9 +47,9 @@ public class AchievementsPanelController : CloseablePanel
 			}
 			if (ai.AchievementState == ACHIEVEMENT_STATE.CLAIMABLE) {
 				row.NotificationLabel.gameObject.SetActive(true);
-				// Each claimed level pays 3 Slurpies plus the levels claimed before it.
-				for (int level = (int)ai.LevelClaimed; level < (int)ai.LevelEarned; level++) {
-					claimableRewards += 3 + level;
+				// The item's reward is for its next level; each level after it pays one more.
+				for (int level = 0; level < (int)ai.LevelEarned - (int)ai.LevelClaimed; level++) {
+					claimableRewards += ai.SlurpyReward + level;
 				}
 			}
 		}
