@@ -11,7 +11,6 @@ public static class MegaFormatTests {
 	static readonly string[][] expected = {
 		new[] { "0", "0.05", "1.5", "999", "1K", "999K", "1.23M", "12.3M", "-2.5K", "1UDc", "1.50K" },
 		new[] { "0", "0.05", "1.5", "999", "1e3", "9.99e5", "1.23e6", "1.23e7", "-2.5e3", "1e36", "1.50e3" },
-		new[] { "0", "0.05", "1.5", "999", "1e3", "999e3", "1.23e6", "12.3e6", "-2.5e3", "1e36", "1.50e3" },
 	};
 
 	public static void RunTests() {

@@ -6,14 +6,14 @@ using CodeStage.AntiCheat.ObscuredTypes;
 /// <summary>
 /// Short number strings for labels: three significant digits, cut rather than rounded (999999
 /// reads 999K, never 1000K), and from 1000 up a power of ten in the chosen notation: 12345678
-/// reads 12.3M (STANDARD), 1.23e7 (SCIENTIFIC) or 12.3e6 (ENGINEERING, exponents in steps of 3).
+/// reads 12.3M (STANDARD) or 1.23e7 (SCIENTIFIC).
 /// trimZeros true (the default) drops trailing zeros (1.5K, 2); false keeps all three digits
 /// (1.50K, 2.00), for values that change in small steps.
 /// </summary>
 public static class NumberFormatting {
 	public static NUMBER_FORMAT_NOTATION NumberFormatNotation = NUMBER_FORMAT_NOTATION.STANDARD;
 
-	// STANDARD suffix for each power of 1000; past the last one STANDARD writes "e" like ENGINEERING.
+	// STANDARD suffix for each power of 1000; past the last one STANDARD writes "e" and the power.
 	static string[] suffixes;
 	// Suffix per exponent for the current notation.
 	static Dictionary<int, string> suffixCache = new Dictionary<int, string>();
