@@ -88,7 +88,6 @@ public class UIButton : UIButtonColor
 
 public class UIProgressBar : UIWidgetContainer
 {
-	public UIWidget foregroundWidget;
 	public UIWidget backgroundWidget;
 
 	[SerializeField] float mValue = 1f;
@@ -100,11 +99,9 @@ public class UIProgressBar : UIWidgetContainer
 
 	public float alpha {
 		get {
-			if (foregroundWidget != null) return foregroundWidget.alpha;
 			return backgroundWidget != null ? backgroundWidget.alpha : 1f;
 		}
 		set {
-			if (foregroundWidget != null) foregroundWidget.alpha = value;
 			if (backgroundWidget != null) backgroundWidget.alpha = value;
 		}
 	}

@@ -5,28 +5,23 @@ using UnityEngine;
 
 public class UIGrid : UIWidgetContainer
 {
-	public enum Arrangement { Horizontal, Vertical }
 	public enum Sorting { None, Alphabetic }
 
-	public Arrangement arrangement = Arrangement.Horizontal;
 	public Sorting sorting = Sorting.None;
 	public int maxPerLine;
 	public float cellWidth = 200f;
 	public float cellHeight = 200f;
 	public bool animateSmoothly;
-	public bool hideInactive = true;
 
-	// Lays the children out in cells from the top left: along a row (or down a column, when
-	// vertical), starting a new line after maxPerLine cells (never, when 0).
+	// Lays the children out in cells from the top left: along a row, starting a new line after
+	// maxPerLine cells (never, when 0).
 	public virtual void Reposition()
 	{
-		List<Transform> list = UITable.Children(transform, hideInactive, sorting == Sorting.Alphabetic);
+		List<Transform> list = UITable.Children(transform, true, sorting == Sorting.Alphabetic);
 		int x = 0, y = 0;
 		foreach (Transform t in list) {
 			float z = t.localPosition.z;
-			Vector3 pos = arrangement == Arrangement.Horizontal
-				? new Vector3(cellWidth * x, -cellHeight * y, z)
-				: new Vector3(cellWidth * y, -cellHeight * x, z);
+			Vector3 pos = new Vector3(cellWidth * x, -cellHeight * y, z);
 			if (animateSmoothly && t.gameObject.activeInHierarchy) {
 				SpringPosition sp = t.GetComponent<SpringPosition>();
 				if (sp == null) sp = t.gameObject.AddComponent<SpringPosition>();
@@ -48,18 +43,14 @@ public class UITable : UIWidgetContainer
 {
 	public enum Sorting { None, Alphabetic }
 
-	public int columns;
-	public Vector2 padding = Vector2.zero;
 	public Sorting sorting = Sorting.None;
-	public bool hideInactive = true;
 
-	// Lays the children out in rows of `columns` (all in one row when 0), going down; each column
-	// is as wide and each row as high as its largest child (measured from the child's widgets),
-	// with `padding` around every child.
+	// Lays the children out in one row; each column is as wide and the row as high as its largest
+	// child (measured from the child's widgets).
 	public virtual void Reposition()
 	{
-		List<Transform> list = Children(transform, hideInactive, sorting == Sorting.Alphabetic);
-		int cols = columns > 0 ? columns : Mathf.Max(1, list.Count);
+		List<Transform> list = Children(transform, true, sorting == Sorting.Alphabetic);
+		int cols = Mathf.Max(1, list.Count);
 		Vector3[] min = new Vector3[list.Count], max = new Vector3[list.Count];
 		float[] colWidth = new float[cols], rowHeight = new float[(list.Count + cols - 1) / cols];
 		for (int i = 0; i < list.Count; i++) {
@@ -73,10 +64,10 @@ public class UITable : UIWidgetContainer
 			for (int c = 0; c < cols && r * cols + c < list.Count; c++) {
 				int i = r * cols + c;
 				Transform t = list[i];
-				t.localPosition = new Vector3(x + padding.x - min[i].x, y - padding.y - max[i].y, t.localPosition.z);
-				x += colWidth[c] + padding.x * 2f;
+				t.localPosition = new Vector3(x - min[i].x, y - max[i].y, t.localPosition.z);
+				x += colWidth[c];
 			}
-			y -= rowHeight[r] + padding.y * 2f;
+			y -= rowHeight[r];
 		}
 	}
 
@@ -112,7 +103,6 @@ public class UITable : UIWidgetContainer
 public class UIScrollView : MonoBehaviour
 {
 	public UIProgressBar horizontalScrollBar;
-	public UIProgressBar verticalScrollBar;
 
 	internal Vector3 mHome;
 
@@ -125,7 +115,6 @@ public class UIScrollView : MonoBehaviour
 	{
 		transform.localPosition = mHome;
 		if (horizontalScrollBar != null) horizontalScrollBar.value = 0f;
-		if (verticalScrollBar != null) verticalScrollBar.value = 0f;
 	}
 
 	public bool RestrictWithinBounds(bool instant) { return RestrictWithinBounds(instant, true, true); }

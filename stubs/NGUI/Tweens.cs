@@ -10,7 +10,6 @@ public abstract class UITweener : MonoBehaviour
 
 	public Style style = Style.Once;
 	public AnimationCurve animationCurve;
-	public bool ignoreTimeScale = true;
 	public float delay;
 	public float duration = 1f;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
@@ -28,8 +27,8 @@ public abstract class UITweener : MonoBehaviour
 
 	void Update()
 	{
-		float delta = ignoreTimeScale ? RealTime.deltaTime : Time.deltaTime;
-		float time = ignoreTimeScale ? RealTime.time : Time.time;
+		float delta = RealTime.deltaTime;
+		float time = RealTime.time;
 		if (!mStarted) {
 			mStarted = true;
 			mStartTime = time + delay;
@@ -202,7 +201,6 @@ public class SpringPosition : MonoBehaviour
 {
 	public Vector3 target = Vector3.zero;
 	public float strength = 10f;
-	public bool ignoreTimeScale;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
 	// Waits until the code enables it, as the tweens do.
@@ -210,7 +208,7 @@ public class SpringPosition : MonoBehaviour
 
 	void Update()
 	{
-		float delta = ignoreTimeScale ? RealTime.deltaTime : Time.deltaTime;
+		float delta = Time.deltaTime;
 		Vector3 pos = transform.localPosition;
 		float f = 1f - Mathf.Exp(-strength * delta);
 		pos = pos + (target - pos) * f;
@@ -224,11 +222,10 @@ public class SpringPosition : MonoBehaviour
 	}
 }
 
-// Shows the text of the label on the same object a few characters at a time; colour tags such as
+// Shows the text of the label on the same object twenty characters a second; colour tags such as
 // [00FF00] or [-] appear whole.
 public class TypewriterEffect : MonoBehaviour
 {
-	public int charsPerSecond = 20;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
 	string mFullText = "";
@@ -259,7 +256,7 @@ public class TypewriterEffect : MonoBehaviour
 				if (end > 0) mOffset = end;
 			}
 			mOffset++;
-			mNextChar += 1f / Mathf.Max(1, charsPerSecond);
+			mNextChar += 1f / 20f;
 		}
 		if (mOffset >= mFullText.Length) {
 			Finish();

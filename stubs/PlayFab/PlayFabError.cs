@@ -4,7 +4,6 @@ namespace PlayFab
 {
 	public enum PlayFabErrorCode
 	{
-		Unknown,
 		AccountNotFound,
 		InvalidUsernameOrPassword,
 		UsernameNotAvailable,

@@ -4,9 +4,9 @@ using System;
 
 namespace UnityEngine.Purchasing
 {
-	public enum PurchaseProcessingResult { Complete, Pending }
-	public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
-	public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
+	public enum PurchaseProcessingResult { Complete }
+	public enum InitializationFailureReason { }
+	public enum PurchaseFailureReason { PurchasingUnavailable }
 
 	public interface IStoreController
 	{

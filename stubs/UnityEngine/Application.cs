@@ -7,8 +7,7 @@ namespace UnityEngine
 {
 	public enum RuntimePlatform
 	{
-		OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-		LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17,
+		OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, LinuxPlayer = 13,
 	}
 
 	public static class Application
@@ -16,7 +15,6 @@ namespace UnityEngine
 		static string dataPath;
 
 		public static bool isPlaying { get { return true; } }
-		public static string version { get { return "1.0"; } }
 		public static int targetFrameRate { get; set; } = -1;
 		public static RuntimePlatform platform
 		{

@@ -64,11 +64,10 @@ namespace UnityEngine
 
 	public class Camera : Behaviour
 	{
-		public float orthographicSize = 1f;
 		public Vector3 ViewportToScreenPoint(Vector3 position) { return new Vector3(position.x * Screen.width, position.y * Screen.height, position.z); }
 		public Vector3 ScreenToWorldPoint(Vector3 position)
 		{
-			float unit = Screen.height / 2f / orthographicSize;
+			float unit = Screen.height / 2f;
 			Vector3 p = transform.position;
 			return new Vector3(p.x + (position.x - Screen.width / 2f) / unit, p.y + (position.y - Screen.height / 2f) / unit, position.z);
 		}
