@@ -1,54 +1,20 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // The game's data asset (src/GameData.json) read as the host reads it, then a new game started on it:
 // every row the load and the start path look up must be there.
-public class GameDataTests : IDisposable
+public class GameDataTests
 {
-	readonly string dataPath = Path.Combine(Path.GetTempPath(), "gamedata-tests-" + Guid.NewGuid().ToString("N"));
-	readonly string previousDataPath = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
-	readonly string previousServer = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
-
-	public GameDataTests()
-	{
-		Directory.CreateDirectory(dataPath);
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", TimeServer.Start());
-		Engine.Reset();
-	}
-
-	public void Dispose()
-	{
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", previousDataPath);
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", previousServer);
-		Engine.Reset();
-		Directory.Delete(dataPath, true);
-	}
-
 	static T[] All<T>() { return (T[])Enum.GetValues(typeof(T)); }
-
-	// Starts the game as the host does (splash, then the main scene with its data) on an empty save
-	// and steps until the first tutorial dialog is up.
-	static void StartNewGame()
-	{
-		GameHost.RegisterScenes();
-		SceneManager.LoadScene(0);
-		for (int i = 0; i < 600; i++) {
-			Engine.Step(0.05f);
-			TutorialController tc = UnityEngine.Object.FindObjectOfType<TutorialController>();
-			if (tc != null && tc.CurrentDialogSequence == DIALOG_SEQUENCE.WELCOME)
-				return;
-		}
-	}
 
 	[Fact]
 	public void NewGameFindsEveryRowItLooksUp()
 	{
-		StartNewGame();
+		// Up to the first tutorial dialog.
+		GameScene.Start();
+		GameScene.Until(() => TutorialController.Instance.CurrentDialogSequence == DIALOG_SEQUENCE.WELCOME, 5f);
 
 		Assert.Empty(Engine.Exceptions);
 		lock (Engine.Log) {

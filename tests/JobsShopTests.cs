@@ -10,7 +10,7 @@ using Xunit;
 
 public class JobsShopTests
 {
-	const string FORTUA = "com.norlafen.slurpyderpy.fortua", SLURPIES1 = "com.norlafen.slurpyderpy.slurpies1", WELCOME = "com.norlafen.slurpyderpy.welcomepack";
+	const string FORTUA = Constants.FORTUA_IAP, SLURPIES1 = "com.norlafen.slurpyderpy.slurpies1", WELCOME = "com.norlafen.slurpyderpy.welcomepack";
 
 	static GameState G { get { return GameScene.G; } }
 
@@ -110,7 +110,7 @@ public class JobsShopTests
 
 		shop = Shop(s => s.PotionsButton);
 		Assert.Equal(5, Tiles(shop).Length);
-		Select(shop, "com.norlafen.slurpyderpy.energypotions");
+		Select(shop, Constants.ENERGY_POTION_IAP);
 		Assert.Equal("[00FF00]Wall Bouncer[-] potions. Faster Energy regeneration for a while.", shop.DescriptionLabel.text);
 		Assert.Equal("10", shop.ItemCostLabel.text);
 
@@ -120,7 +120,7 @@ public class JobsShopTests
 		G.SetPlayerStatToValue(PLAYER_STAT_TYPE.TOTAL_EVOLUTIONS, 1);
 		shop = Shop(s => s.GodsButton);
 		// A god still locked by research shows the hint and no buy button.
-		Select(shop, "com.norlafen.slurpyderpy.vita");
+		Select(shop, Constants.VITA_IAP);
 		Assert.StartsWith("Research the [00FF00]", shop.DescriptionLabel.text);
 		Assert.False(shop.BuyButton.gameObject.activeSelf);
 		shop = Shop(s => s.SpecialOffersButton);
@@ -169,7 +169,7 @@ public class JobsShopTests
 	{
 		Play(15);
 		ShopPanelController shop = Shop(s => s.PotionsButton);
-		Select(shop, "com.norlafen.slurpyderpy.energypotions");
+		Select(shop, Constants.ENERGY_POTION_IAP);
 		shop.BuyButtonPressed();
 		Assert.Equal(5, (int)G.PotionCountEnergy);
 		Assert.Equal(5d, (double)G.DerpySlurps);
@@ -178,7 +178,7 @@ public class JobsShopTests
 		Assert.True(PotionsMenuController.Instance.PotionsMenuButton.gameObject.activeSelf);
 
 		// Too few slurpies for the next: the price shows red, the button is off, and a press buys nothing.
-		Select(shop, "com.norlafen.slurpyderpy.breedingpotions");
+		Select(shop, Constants.BREEDING_POTION_IAP);
 		Assert.False(shop.BuyButton.isEnabled);
 		Assert.Equal(Constants.RED_TINT, shop.ItemCostLabel.color);
 		shop.BuyButtonPressed();
@@ -526,9 +526,10 @@ public class JobsShopTests
 	{
 		Play(0);
 		Assert.Contains("[Analytics] LIFECYCLE {event=started}", Engine.Log);
-		// Protected values are sent as their plain values.
-		AnalyticsHelper.LogEvent("TEST", new Dictionary<string, object> { { "Level", (ObscuredInt)3 }, { "Name", (ObscuredString)"x" } });
-		Assert.Contains("[Analytics] TEST {Level=3, Name=x}", Engine.Log);
+		// Protected values are handed on as plain values, written into the caller's dictionary.
+		Dictionary<string, object> values = new Dictionary<string, object> { { "Level", (ObscuredInt)3 }, { "Cookies", (ObscuredDouble)2.5 }, { "Name", (ObscuredString)"x" } };
+		AnalyticsHelper.LogEvent("TEST", values);
+		Assert.Equal(new[] { typeof(int), typeof(double), typeof(string) }, values.Values.Select(v => v.GetType()));
 		AnalyticsHelper.LogEvent("PLAIN");
 		Assert.Contains("[Analytics] PLAIN", Engine.Log);
 	}
