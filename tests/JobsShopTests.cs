@@ -523,19 +523,33 @@ public class JobsShopTests
 	}
 
 	[Fact]
-	public void J101_AchievementSyncToGooglePlayIsSkippedWhileNotSignedIn()
+	public void J101_ClaimedAchievementsAreSentToGooglePlayOnceSignedIn()
 	{
 		Play(0);
 		Assert.False(Social.localUser.authenticated);
-		AchievementItem spins = Achievement(ACHIEVEMENT_TYPE.WHEEL_SPINS);
 		G.IncrementPlayerStat(PLAYER_STAT_TYPE.CASINO_WHEEL_SPINS, 1000);
-		spins.ClaimReward();
+		Achievement(ACHIEVEMENT_TYPE.WHEEL_SPINS).ClaimReward();
 		AchievementsController.Instance.SyncAchievements();
 		// The leaderboard submissions run 10 s after the load, and every minute.
 		GameScene.Step(15f);
-		Assert.Equal(1, (int)spins.LevelClaimed);
 		Assert.DoesNotContain(Engine.Log, l => l.Contains("achievement post"));
-		Assert.Empty(Engine.Exceptions);
+		DataController.Instance.SaveGame();
+
+		// Signed in at the next start: the claimed level is sent, and a new claim at once. (The stand-in fails every report.)
+		Environment.SetEnvironmentVariable("GAME_PLAYER_ACCOUNT", "g-101");
+		try {
+			GameScene.Start(true);
+			GameScene.Step(1f);
+			Assert.Contains(Achievement(ACHIEVEMENT_TYPE.WHEEL_SPINS).ad.AchievementIDs[0] + " achievement post failed", Engine.Log);
+			G.IncrementPlayerStat(PLAYER_STAT_TYPE.TOTAL_EVOLUTIONS, 1);
+			Achievement(ACHIEVEMENT_TYPE.EVOLUTIONS).ClaimReward();
+			GameScene.Step(0.5f);
+			Assert.Contains(Achievement(ACHIEVEMENT_TYPE.EVOLUTIONS).ad.AchievementIDs[0] + " achievement post failed", Engine.Log);
+			Assert.Empty(Engine.Exceptions);
+		} finally {
+			Environment.SetEnvironmentVariable("GAME_PLAYER_ACCOUNT", null);
+			PlayFab.PlayFabClientAPI.EndSessionForTest();
+		}
 	}
 
 	// ---- J105: analytics
