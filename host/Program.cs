@@ -146,6 +146,14 @@ public static class GameHost
 		audio.SpawnSounds = audio.SacrificeSounds = new[] { new AudioClip { name = "derp" } };
 		Engine.CreateSceneObject("Drag and drop root", typeof(UIPanel), typeof(UIDragDropRoot));  // where a dragged card goes
 		UICamera.currentCamera = Engine.CreateSceneObject("UI camera", typeof(Camera), typeof(UICamera)).GetComponent<Camera>();  // the camera that delivers the taps
+		// The energy meter and the free research points label each sit in a box of their own (the power
+		// icon, the research points), which dialog lines lift onto the dialog.
+		foreach (Component c in new Component[] { ui.EnergyMeter, Find<ResearchScreenController>().FreeResearchPointsLabel })
+		{
+			GameObject box = new GameObject(c.name + " box");
+			box.transform.SetParent(c.transform.parent, false);
+			c.transform.SetParent(box.transform, false);
+		}
 		// The screen each cookie upgrade boosts.
 		CookieUpgradeController upgrades = Find<ProductionScreenController>().CookieUpgradeController;
 		upgrades.WarfareUpgradeController.upgradeType = COOKIE_UPGRADE_TYPE.WARFARE;
