@@ -54,17 +54,25 @@ public static class GameScene
 		return cond();
 	}
 
-	/// <summary>Reads the open dialog through to its end, as the player pressing its page button would.</summary>
-	public static void FinishDialog()
+	/// <summary>Reads the open dialog through to its end, as the player pressing its page button would; on each line
+	/// that waits for the player, the player does the next of asked.</summary>
+	public static void FinishDialog(params Action[] asked)
 	{
 		DIALOG_SEQUENCE seq = TutorialController.Instance.CurrentDialogSequence;
+		int next = 0;
 		while (TutorialController.Instance.CurrentDialogSequence == seq && seq != DIALOG_SEQUENCE.NONE)
 		{
 			DialogController d = TutorialController.Instance.DialogController;
-			if (!Until(() => d.PageButton.gameObject.activeSelf || TutorialController.Instance.CurrentDialogSequence != seq, 5f))
+			if (!Until(() => d.PageButton.gameObject.activeSelf || next < asked.Length && d.WaitingOnConditionToBeMet || TutorialController.Instance.CurrentDialogSequence != seq, 5f))
 				throw new Exception("dialog " + seq + " shows no page button");
 			if (TutorialController.Instance.CurrentDialogSequence != seq) break;
-			d.PageButtonPressed();
+			if (d.PageButton.gameObject.activeSelf) d.PageButtonPressed();
+			else {
+				string line = d.CurrentDialogLine.Dialog;
+				asked[next++]();
+				if (!Until(() => d.CurrentDialogLine.Dialog != line || TutorialController.Instance.CurrentDialogSequence != seq, 5f))
+					throw new Exception("dialog " + seq + " still waits on " + d.CurrentDialogLine.AdvanceCondition);
+			}
 			Step(0.1f);
 		}
 		Step(1f);

@@ -148,7 +148,8 @@ public class JobsPowersTests
 		Assert.NotNull(Active(POWER_TYPE.SUGAR_RUSH));
 		GameScene.Step(0.5f);
 		Assert.Equal(DIALOG_SEQUENCE.ERROR_OUT_OF_ENERGY, Dialog);
-		GameScene.FinishDialog();
+		GameScene.FinishDialog(PotionsMenuController.Instance.OpenActionMenu, () => Key("LeftShift+Alpha1"));
+		Assert.Equal(4, (int)g.PotionCountEnergy);  // five given while the menu line waited, one drunk
 
 		// Insta Breed with no room: no derp, and the population dialog (no cookies made yet).
 		g.Energy = 100;
@@ -164,7 +165,7 @@ public class JobsPowersTests
 		Active(POWER_TYPE.SUGAR_RUSH).ActiveTimeRemaining = 3590f;
 		Powers.SugarRushTriggered();
 		Assert.Equal(3600f, Left(POWER_TYPE.SUGAR_RUSH));
-		Assert.Contains("Sugar Rush Max Time Hit!", Toasts(1f));
+		Assert.Contains("Sugar Rush Max Time Hit!", Toasts(6f));  // after the potion's toasts
 		Powers.TimeWarpTriggered(3000);
 		Powers.TimeWarpTriggered(3000);
 		Assert.Equal(6000f, Left(POWER_TYPE.TIME_WARP));

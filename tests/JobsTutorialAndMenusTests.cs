@@ -27,13 +27,11 @@ public class JobsTutorialAndMenusTests
 		T.AddDialogSequencesAsComplete(read);
 	}
 
-	// Gives a dialog of the data asset other lines (the asset's dialogs are one plain line each).
-	static void Lines(DIALOG_SEQUENCE seq, params DialogLine[] lines)
-	{
-		DataController.Instance.GameData.GameDialog.Find(d => d.DialogSequence == seq).DialogLines = lines;
-	}
+	// Reads the open dialog; on each line that waits for the player, the player does the next of asked.
+	static void Read(params System.Action[] asked) { GameScene.FinishDialog(asked); }
 
-	static void Read() { GameScene.FinishDialog(); }
+	// The first unassigned creature's card.
+	static StandardCreatureCardController FirstCard { get { return PopulationController.Instance.UnassignedCreatureCardControllers[0]; } }
 
 	// Saves, quits and starts the same player's game again.
 	static void Reload() { DataController.Instance.SaveGame(); GameScene.Start(true); }
@@ -97,16 +95,16 @@ public class JobsTutorialAndMenusTests
 	[Fact]
 	public void PageButton_FinishesTheLineThenClosesTheDialog()
 	{
-		GameScene.Start();
-		GameScene.PlayIntro();
+		Play();
+		T.SpawnDialog(EXPLAIN_OFFLINE);
 		DialogController d = T.DialogController;
 		Assert.True(GameScene.Until(() => d.TypewriterEffect.isActive, 5f));
 		d.PageButtonPressed();
-		Assert.Equal("[00FF00]Vita:[-] The King and Queen breed new creatures on their own.", d.DialogLabel.text);
+		Assert.Equal("[00FF00]Vita:[-] Time away comes back as Time Warp.", d.DialogLabel.text);
 		Assert.True(d.PageButton.gameObject.activeSelf);
 		d.PageButtonPressed();
 		Assert.Equal(DIALOG_SEQUENCE.NONE, T.CurrentDialogSequence);
-		Assert.Contains((int)BREEDING_INTRO, G.DialogsFinished);
+		Assert.Contains((int)EXPLAIN_OFFLINE, G.DialogsFinished);
 		Step(1.5f);
 		Assert.False(d.gameObject.activeSelf);
 	}
@@ -130,7 +128,7 @@ public class JobsTutorialAndMenusTests
 		Assert.False(UI.AreaButtonControllers[1].gameObject.activeSelf);
 		G.Cookies = 5;
 		T.SpawnDialog(PRODUCTION_INTRO);
-		Read();
+		T.DialogController.SkipButtonPressed();  // not stepped through: the backstop makes up for it
 		Assert.True(UI.AreaButtonControllers[1].gameObject.activeSelf);
 		Assert.Equal(305d, (double)G.Cookies);
 		Assert.Equal(4, (int)G.PopulationLimit);
@@ -150,11 +148,12 @@ public class JobsTutorialAndMenusTests
 		Read();  // the candy earned lesson it brings
 
 		T.SpawnDialog(ERROR_OUT_OF_ENERGY);
-		Read();
+		T.DialogController.SkipButtonPressed();  // not stepped through to its potion
 		Assert.Equal(5, (int)G.PotionCountEnergy);
+		Read();
 
-		GameController.Instance.PauseProgress = true;
-		T.SpawnDialog(TIME_WARP);
+		PowersController.Instance.TimeWarpTriggered(60);  // the first warp pauses progress for its dialog
+		Assert.True(GameController.Instance.PauseProgress);
 		Read();
 		Assert.False(GameController.Instance.PauseProgress);
 	}
@@ -163,63 +162,69 @@ public class JobsTutorialAndMenusTests
 	public void DialogLine_LiftsItsTargetOverTheDialogThenBack()
 	{
 		Play();
-		Lines(FIRST_MUTATION_POINT_EARNED,
-			new DialogLine { Dialog = "Messages come here.", DialogGameObject = DIALOG_GAME_OBJECT.GODS_DIALOG_BUTTON },
-			new DialogLine { Dialog = "Still here.", DialogGameObject = DIALOG_GAME_OBJECT.GODS_DIALOG_BUTTON },
-			new DialogLine { Dialog = "Done." });
-		Transform home = T.GodsDialogButton.transform.parent;
-		T.SpawnDialog(FIRST_MUTATION_POINT_EARNED);
+		AreaButtonController tab = Tab(PRODUCTION_SCREEN);
+		Transform home = tab.ScreenSelectButton.transform.parent;
+		T.SpawnDialog(PRODUCTION_INTRO);
 		Transform panel = T.DialogController.PanelForHighlightedGameObjects;
-		Assert.Same(panel, T.GodsDialogButton.transform.parent);
+		Assert.Same(panel, tab.ScreenSelectButton.transform.parent);
+		Assert.True(tab.gameObject.activeSelf);  // the locked tab shows for the line that names it
 		WaitForPageButton();
 		T.DialogController.PageButtonPressed();
-		WaitForPageButton();
-		Assert.Same(panel, T.GodsDialogButton.transform.parent);
-		T.DialogController.PageButtonPressed();
-		Assert.Same(home, T.GodsDialogButton.transform.parent);
+		Step(1f);
+		Assert.Same(panel, tab.ScreenSelectButton.transform.parent);  // the next line names it too
+		ClickTab(PRODUCTION_SCREEN);
+		Step(0.5f);
+		Assert.Equal("[00FF00]Fortua:[-] Put a creature to work baking.", T.DialogController.DialogLabel.text);
+		Assert.Same(home, tab.ScreenSelectButton.transform.parent);
 		Assert.Empty(Engine.Exceptions);
 	}
 
 	[Fact]
-	public void AdvanceCondition_HoldsTheLineUntilThePlayerOpensTheScreen()
+	public void AdvanceCondition_ANewGamesLessonsWaitForThePlayerToDoWhatTheyAsk()
 	{
-		Play(PRODUCTION_INTRO);
-		Lines(FIRST_MUTATION_POINT_EARNED,
-			new DialogLine { Dialog = "Open the production screen.", AdvanceCondition = DIALOG_ADVANCE_CONDITION.OPENED_PRODUCTION_SCREEN },
-			new DialogLine { Dialog = "Well done." });
-		T.SpawnDialog(FIRST_MUTATION_POINT_EARNED);
-		DialogController d = T.DialogController;
-		Step(5f);
-		Assert.True(d.WaitingOnConditionToBeMet);
-		Assert.False(d.PageButton.gameObject.activeSelf);
-		ClickTab(PRODUCTION_SCREEN);
+		GameScene.Start();
+		GameScene.PlayIntro();
+		Read();  // its lines that wait for a first and a second creature pass at once: the King and Queen count
+		Assert.True(GameScene.Until(() => T.CurrentDialogSequence == LEADERING_INTRO, 35f, 0.1f));
+		Read(() => FirstCard.SetAsLeader());
+		Assert.Equal(1d, (double)G.GetPlayerStat(PLAYER_STAT_TYPE.LEADERS_REPLACED).StatValue);
+
+		// The sacrifice line holds, with progress paused, until the player sacrifices.
+		Assert.Equal(SACRIFICE_INTRO, T.CurrentDialogSequence);
 		WaitForPageButton();
-		Assert.Equal("[00FF00]Vita:[-] Well done.", d.DialogLabel.text);
-	}
-
-	[Fact]
-	public void AdvanceCondition_PopulationLineTopsUpCookiesAndWaitsForThePanel()
-	{
-		Play();
-		Lines(FIRST_MUTATION_POINT_EARNED,
-			new DialogLine { Dialog = "Open the population.", AdvanceCondition = DIALOG_ADVANCE_CONDITION.GLOBAL_POPULATION_DETAILS_OPENED },
-			new DialogLine { Dialog = "Good." });
-		G.Cookies = 0;
-		T.SpawnDialog(FIRST_MUTATION_POINT_EARNED);
+		T.DialogController.PageButtonPressed();
 		Step(3f);
-		Assert.Equal(300d, (double)G.Cookies);
-		Assert.Equal("+300 Cookies!", ToastText);
 		Assert.True(T.DialogController.WaitingOnConditionToBeMet);
-		BreedingScreenController.Instance.OpenNodeDetailsPanel();
-		Step(0.5f);
-		Assert.False(T.DialogController.WaitingOnConditionToBeMet);
+		Assert.False(T.DialogController.PageButton.gameObject.activeSelf);
+		Assert.True(GameController.Instance.PauseProgress);
+		Read(() => FirstCard.SacrificeCreature());
+
+		// The powers lesson: the menu, a creature bred at once (progress goes on), the gods' button.
+		Assert.Equal(POWERS_INTRO, T.CurrentDialogSequence);
+		Read(PowersController.Instance.OpenActionMenu,
+			() => Find<PowerActionMenuController>().ActionButtonControllers[0].ExecuteCallback(),
+			() => { Assert.False(GameController.Instance.PauseProgress); T.GodsDialogButtonPressed(); });
+		Read();  // the production quest
+
+		// The production lesson: the screen, a baker, back to breeding, the population, its upgrade.
+		PopulationController.Instance.MaxPopulationStat = 20;
+		Assert.True(GameScene.Until(() => T.CurrentDialogSequence == PRODUCTION_INTRO, 2f));
+		Read(() => ClickTab(PRODUCTION_SCREEN), () => FirstCard.SetAsCookieProduction(), () => ClickTab(BREEDING_SCREEN),
+			BreedingScreenController.Instance.OpenNodeDetailsPanel, () => UI.CurrentNodeDetailsController.UpgradeButtonPressed(),
+			() => Find<UpgradePanelController>().BuyUpgradeWithCookiesButtonPressed());
+		Assert.Single(ProductionScreenController.Instance.CookieWorkers);
+		Assert.Equal(4, (int)G.PopulationLimit);
+		Assert.InRange((double)G.Cookies, 350d, 360d);  // 300 given while the population line waited, 250 spent, 300 at its end
+		Assert.Equal(QUEST_UNLOCK_WARFARE, T.CurrentDialogSequence);
+		Assert.Empty(Engine.Exceptions);
 	}
 
-	// Reads the sacrifice lesson: the powers lesson follows and the production quest waits behind it.
+	// Reads the sacrifice lesson (the player breeds one at once and sacrifices it): the powers lesson
+	// follows and the production quest waits behind it.
 	static void ReadSacrificeLesson()
 	{
 		T.SpawnDialog(SACRIFICE_INTRO);
-		Read();
+		Read(() => { PowersController.Instance.InstaBreedTriggered(); FirstCard.SacrificeCreature(); });
 		Assert.Equal(POWERS_INTRO, T.CurrentDialogSequence);
 	}
 
@@ -228,7 +233,7 @@ public class JobsTutorialAndMenusTests
 	{
 		Play();
 		ReadSacrificeLesson();
-		Read();
+		T.GodsDialogButtonPressed();
 		Read();
 		Assert.Contains(T.ActiveQuests, q => q.DialogSequence == QUEST_UNLOCK_PRODUCTION);
 		GameController.Instance.PauseProgress = true;
