@@ -328,6 +328,7 @@ public class JobsShopTests
 		WarfareScreenController.Instance.DinnerBellEnabled = true;
 		WarfareScreenController.Instance.UpdateRaidsState();
 		Assert.Equal(1, WarfareScreenController.Instance.AllowedRaids);
+		GameScene.FinishDialog(WarfareScreenController.Instance.RaidsButtonPressed);  // the second artifact's lesson opens the raids
 		ShopPanelController shop = Shop(s => s.ArtifactsButton);
 		Assert.True(shop.ArtifactsResetButton.gameObject.activeSelf);
 		shop.ArtifactsResetButtonPressed();
