@@ -159,7 +159,7 @@ public class JobsTutorialAndMenusTests
 	}
 
 	[Fact]
-	public void DialogLine_LiftsItsTargetOverTheDialogThenBack()
+	public void J84_DialogLineLiftsItsTargetOverTheDialogThenBack()
 	{
 		Play();
 		AreaButtonController tab = Tab(PRODUCTION_SCREEN);
@@ -180,7 +180,7 @@ public class JobsTutorialAndMenusTests
 	}
 
 	[Fact]
-	public void AdvanceCondition_ANewGamesLessonsWaitForThePlayerToDoWhatTheyAsk()
+	public void J85_ANewGamesLessonsWaitForThePlayerToDoWhatTheyAsk()
 	{
 		GameScene.Start();
 		GameScene.PlayIntro();
