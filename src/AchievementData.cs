@@ -20,9 +20,8 @@ public class AchievementData : ISerializable
     {
         AchievementType = (ACHIEVEMENT_TYPE)info.GetValue("AchievementType", typeof(ACHIEVEMENT_TYPE));
         AchievementName = (string) info.GetValue("AchievementName", typeof(string));
-        // Reads key "AchievementID" while GetObjectData writes "AchievementIDs", so a round trip
-        // through this pair throws on this read.
-        AchievementIDs = (string[])info.GetValue("AchievementID", typeof(string[]));
+        // Reads key "AchievementIDs", the same key GetObjectData writes.
+        AchievementIDs = (string[])info.GetValue("AchievementIDs", typeof(string[]));
         RequirementSuffix = (string) info.GetValue("RequirementSuffix", typeof(string));
         AchievementLevels = (int)info.GetValue("AchievementLevels", typeof(int));
         Secret = (bool) info.GetValue("Secret", typeof(bool));
