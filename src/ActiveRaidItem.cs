@@ -2,9 +2,10 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using System.Runtime.Serialization;
 
 /// <summary>
-/// Unlike the others this class has no [Serializable], so BinaryFormatter-style serialization
-/// rejects it unless that is added.
+/// Like the others this class is marked [Serializable], so BinaryFormatter-style serialization
+/// accepts it.
 /// </summary>
+[System.Serializable]
 public class ActiveRaidItem : ISerializable
 {
     public RAID_TYPE RaidType;
