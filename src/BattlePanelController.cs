@@ -301,7 +301,7 @@ public class BattlePanelController : PooledObject
 		// Attack interval in seconds: a soldier with average agility waits 2s, more agile ones
 		// wait less, clamped to 1.5..2.5s. Example: average agility 10, creature agility 20 gives
 		// 10/20*2 = 1s, clamped up to 1.5s.
-		float attackSpeedRelativeToAverage = Mathf.Clamp((float)(averageAgility / c.Agility) * averageAttackSpeed, fastestPossibleAttackSpeed, slowestPossibleAttackSpeed);
+		float attackSpeedRelativeToAverage = Mathf.Clamp((float)(averageAgility / (c.isEnemy ? c.Agility : c.Agility * g.ResearchAttackSpeedMultiplier)) * averageAttackSpeed, fastestPossibleAttackSpeed, slowestPossibleAttackSpeed);
 		
 		if (!c.isEnemy) {
 			// Bloodthirsty shortens only friendly intervals; with a benefit of 1.25 a 2s wait

@@ -215,6 +215,18 @@ public class JobsWarfareTests : IDisposable
 	}
 
 	[Fact]
+	public void Job3_AttackSpeedResearchShortensTheArmysWaitBetweenBlows()
+	{
+		// As agile as the tile's enemies (12 and 13), so neither wait is at its bound.
+		Recruit(1, 13);
+		Farsight();
+		float before = Soldiers(Fight("1,2").FriendlyArmyGrid)[0].AttackSpeed;
+		W.ResetState();
+		g.ResearchAttackSpeedMultiplier = 1.5;
+		Assert.True(Soldiers(Fight("1,2").FriendlyArmyGrid)[0].AttackSpeed < before);
+	}
+
+	[Fact]
 	public void Job6_TheDraftButtonSendsUnassignedDerpsIntoTheRunningBattle()
 	{
 		g.SoldierPopulationLimit = 3;
