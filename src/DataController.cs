@@ -452,7 +452,7 @@ public class DataController : Singleton<DataController>
             CurrentGameState.UpdateSlurpies(100, true, true);     // reset old saves with 100 slurpies starting point
 
         // fix bad artifact cost
-        if (oldVersionNumbers[0] < 1 || (oldVersionNumbers[0] >= 1 && oldVersionNumbers[1] < 1))
+        if (oldVersionNumbers[0] < 1 || (oldVersionNumbers[0] == 1 && oldVersionNumbers[1] < 1))
         {
             ArtifactItem ai = CurrentGameState.ArtifactItems.Find(i => i.ArtifactType == ARTIFACT_TYPE.SANDS_OF_TIME);
             if (ai != null && ai.ArtifactState == ARTIFACT_STATE.ACTIVATED)
