@@ -197,9 +197,9 @@ public class DialogController : PooledObject {
 	
 	public void BlackoutTweenAlphaCompleted()
 	{
-		// Reaching the target alpha means the fade-in ended; only the reverse fade runs the
+		// A forward play means the fade-in ended; only the reverse fade runs the
 		// callback and releases the object.
-		if(BlackoutTweenAlpha.value == BlackoutTweenAlpha.to)
+		if(BlackoutTweenAlpha.direction == AnimationOrTween.Direction.Forward)
 		{
 			return;
 		}

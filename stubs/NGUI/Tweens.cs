@@ -4,6 +4,11 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+namespace AnimationOrTween
+{
+	public enum Direction { Reverse = -1, Toggle = 0, Forward = 1 }
+}
+
 public abstract class UITweener : MonoBehaviour
 {
 	public enum Style { Once, Loop, PingPong }
@@ -62,6 +67,9 @@ public abstract class UITweener : MonoBehaviour
 	}
 
 	protected abstract void OnUpdate(float factor, bool isFinished);
+
+	// The way the tween last played.
+	public AnimationOrTween.Direction direction { get { return mDirection < 0 ? AnimationOrTween.Direction.Reverse : AnimationOrTween.Direction.Forward; } }
 
 	public void PlayForward() { Play(true); }
 
