@@ -68,11 +68,11 @@ public static class SBUtils
 
             // Splits the number at the largest scale it reaches and recurses on both halves. For
             // 2345: log is 1, place is 1000, giving "two thousand" plus ToWords(345) = "three
-            // hundred forty-five". For an exact multiple such as 2000, the remainder turns into
-            // "zero" and is appended as well.
-            words = string.Format("{0} {1}", ToWords(number / place, scale), ToWords(number % place)).Trim();
+            // hundred forty-five". For an exact multiple such as 2000, the zero remainder is left
+            // out.
+            words = string.Format("{0} {1}", ToWords(number / place, scale), (number % place) > 0 ? ToWords(number % place) : "").Trim();
         }
-        return words;
+        return (words + " " + appendScale).Trim();
     }
 
     public static Vector2 MouseWorldPosition()
