@@ -154,6 +154,7 @@ public class Serializer
         }
         catch (Exception e)
         {
+            g = null;
             Debug.LogError("Exception in deserializing game state : " + e.Message);
             Debug.Log("gamestate json: " + json);
         }
