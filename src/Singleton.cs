@@ -39,7 +39,7 @@ public abstract class Singleton<T> : MonoBehaviour where T : MonoBehaviour
                     // Search for existing instance.
                     _instance = (T)FindObjectOfType(typeof(T));
 
-                    // Once an instance of this T has been destroyed, lookup returns null instead
+                    // Once the application is quitting, lookup returns null instead
                     // of creating a new object that would be left over at shutdown.
                     if (applicationIsQuitting)
                     {
@@ -100,10 +100,16 @@ public abstract class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 
 
     /// <summary>
-    /// Set on any destroy, not only at quit, so later lookups of this T that find nothing return
-    /// null.
+    /// Destroying an instance during play does not set the quitting flag.
     /// </summary>
     public virtual void OnDestroy()
+    {
+    }
+
+    /// <summary>
+    /// Set at quit, so later lookups of this T that find nothing return null.
+    /// </summary>
+    protected virtual void OnApplicationQuit()
     {
         applicationIsQuitting = true;
     }

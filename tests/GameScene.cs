@@ -2,6 +2,7 @@
 // placeholders and src/GameData.json), on a data folder of the test's own, and steps its frames.
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -22,6 +23,10 @@ public static class GameScene
 		if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") == null)
 			Environment.SetEnvironmentVariable("GAME_SERVER_URL", TimeServer.Start());
 		Engine.Reset();
+		// A start is a new process, so no singleton is left quitting from a test that quit the game.
+		foreach (Type t in typeof(DataController).Assembly.GetTypes())
+			if (t.BaseType != null && t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(Singleton<>))
+				t.BaseType.GetField("applicationIsQuitting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		GameHost.RegisterScenes();
 		SceneManager.LoadScene(0);
 		Until(() => Loaded, 5f);
