@@ -29,7 +29,7 @@ public class WorldCardController : PooledObject {
 			worldClears--;
 		}
 		// Zero-padded names such as "005" keep the cards in order when sorted by name.
-		name = World.FirstTimeRADPointsGranted.ToString("D3");
+		name = World.WorldID.ToString("D3");
 		AddSpecies ();
 	}
 
