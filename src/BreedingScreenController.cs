@@ -367,13 +367,13 @@ public class BreedingScreenController : ScreenController {
     /// An existing SortSelectController is reused so a second sort popup is never opened.
     /// </summary>
     public void SortMethodButtonPressed() {
-        var sortPrefab = FindObjectOfType<SortSelectController>();
+        var sortSelectController = FindObjectOfType<SortSelectController>();
 
-        if (sortPrefab == null) {
-            sortPrefab = GlobalUIController.Instance.SortSelectControllerPrefab.GetPooledInstance<SortSelectController>(GlobalUIController.Instance.CurrentScreenController.ScreenUIOverlay);
+        if (sortSelectController == null) {
+            sortSelectController = GlobalUIController.Instance.SortSelectControllerPrefab.GetPooledInstance<SortSelectController>(GlobalUIController.Instance.CurrentScreenController.ScreenUIOverlay);
         }
 
-        sortPrefab.SetSortModes(true);
+        sortSelectController.SetSortModes(true);
     }
 
     /// <summary>

@@ -21,9 +21,9 @@ public class CandySpawnController : PooledObject
         // Starts within 100 units of the centre, then tweens to a random spot kept 150 units from
         // the sides and 250 from top and bottom; with a 1080-wide root, x falls in -390..390.
         base.gameObject.transform.localPosition = new Vector3(UnityEngine.Random.Range(-100, 100), UnityEngine.Random.Range(-100, 100), 0f);
-        UIRoot component = Singleton<GlobalUIController>.Instance.UIRoot.GetComponent<UIRoot>();
-        float x = UnityEngine.Random.Range(-(component.manualWidth / 2 - 150), (component.manualWidth / 2 - 150));
-        float y = UnityEngine.Random.Range(-(component.manualHeight / 2 - 250), ((component.manualHeight / 2 - 250)));
+        UIRoot uiRoot = Singleton<GlobalUIController>.Instance.UIRoot.GetComponent<UIRoot>();
+        float x = UnityEngine.Random.Range(-(uiRoot.manualWidth / 2 - 150), (uiRoot.manualWidth / 2 - 150));
+        float y = UnityEngine.Random.Range(-(uiRoot.manualHeight / 2 - 250), ((uiRoot.manualHeight / 2 - 250)));
         this.TweenPosition.from = base.gameObject.transform.localPosition;
         this.TweenPosition.to = new Vector3(x, y, 0f);
         this.TweenAlpha.PlayForward();

@@ -481,8 +481,8 @@ public class DataController : Singleton<DataController>
         for (int i = CurrentGameState.MutationItems.Count - 1; i >= 0; i--)
         {
             MutationItem mi = CurrentGameState.MutationItems[i];
-            Mutation deQ = GameData.Mutations.Find(m => m.MutationType == mi.MutationType);
-            if (deQ == null)
+            Mutation definition = GameData.Mutations.Find(m => m.MutationType == mi.MutationType);
+            if (definition == null)
             {
                 CurrentGameState.MutationItems.Remove(mi);
             }
@@ -500,8 +500,8 @@ public class DataController : Singleton<DataController>
         for (int i = CurrentGameState.RADItems.Count - 1; i >= 0; i--)
         {
             RADItem ri = CurrentGameState.RADItems[i];
-            RAD deQ = GameData.RADs.Find(r => r.RADType == ri.RADType);
-            if (deQ == null)
+            RAD definition = GameData.RADs.Find(r => r.RADType == ri.RADType);
+            if (definition == null)
             {
                 CurrentGameState.RADItems.Remove(ri);
             }
@@ -520,8 +520,8 @@ public class DataController : Singleton<DataController>
         for (int i = CurrentGameState.AchievementItems.Count - 1; i >= 0; i--)
         {
             AchievementItem existingItem = CurrentGameState.AchievementItems[i];
-            AchievementData deQ = GameData.Achievements.Find(ai => ai.AchievementType == existingItem.AchievementType);
-            if (deQ == null)
+            AchievementData definition = GameData.Achievements.Find(ai => ai.AchievementType == existingItem.AchievementType);
+            if (definition == null)
             {
                 Debug.Log("achievement " + existingItem.AchievementType + " no longer in-game, removing it from game save.");
                 CurrentGameState.AchievementItems.Remove(existingItem);
@@ -541,8 +541,8 @@ public class DataController : Singleton<DataController>
         for (int i = CurrentGameState.ArtifactItems.Count - 1; i >= 0; i--)
         {
             ArtifactItem ai = CurrentGameState.ArtifactItems[i];
-            ArtifactData deQ = GameData.Artifacts.Find(a => a.ArtifactType == ai.ArtifactType);
-            if (deQ == null)
+            ArtifactData definition = GameData.Artifacts.Find(a => a.ArtifactType == ai.ArtifactType);
+            if (definition == null)
             {
                 CurrentGameState.ArtifactItems.Remove(ai);
             }
@@ -577,17 +577,16 @@ public class DataController : Singleton<DataController>
         }
 
         // Free points are recomputed as earned minus invested. For example, 20 earned and 14
-        // invested leaves 6. Despite its name, unused holds the invested total. When nothing has
-        // been earned, the stored value is kept.
+        // invested leaves 6. When nothing has been earned, the stored value is kept.
         if (CurrentGameState.EarnedResearchPoints > 0)
         {
-            int unused = 0;
+            int invested = 0;
             foreach (ResearchItem ri in CurrentGameState.ResearchItems)
             {
-                unused += ri.InvestedResearchPoints();
+                invested += ri.InvestedResearchPoints();
             }
 
-            CurrentGameState.FreeResearchPoints = CurrentGameState.EarnedResearchPoints - unused;
+            CurrentGameState.FreeResearchPoints = CurrentGameState.EarnedResearchPoints - invested;
         }
     }
 

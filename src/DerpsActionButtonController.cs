@@ -144,8 +144,8 @@ public class DerpsActionButtonController : ActionButtonController {
 				case DERPS_ACTION.SORT:
 					this.ButtonLabel.gameObject.SetActive(true);
 					// Sort mode is read from the saved player pref, defaulting to 0.
-					DERP_SORT_MODE intPlayerPref = (DERP_SORT_MODE)Singleton<DataController>.Instance.CurrentGameState.GetIntPlayerPref("USER_PREF_UNASSIGNED_DERP_SORT_MODE", 0);
-					this.ButtonLabel.text = "Sort:\n" + SBUtils.SortModeDescriptionForSortType(intPlayerPref, true);
+					DERP_SORT_MODE sortMode = (DERP_SORT_MODE)Singleton<DataController>.Instance.CurrentGameState.GetIntPlayerPref("USER_PREF_UNASSIGNED_DERP_SORT_MODE", 0);
+					this.ButtonLabel.text = "Sort:\n" + SBUtils.SortModeDescriptionForSortType(sortMode, true);
 					this.ButtonSprite.spriteName = "Arrows";
 					break;
 				case DERPS_ACTION.RADS:

@@ -47,16 +47,16 @@ public class GameMenuActionButtonController : ActionButtonController {
 				break;
 			case GAME_MENU_ACTION.SFX:
 				this.ButtonSprite.spriteName = "SoundOn";
-				float floatPlayerPref = Singleton<DataController>.Instance.CurrentGameState.GetFloatPlayerPref("USER_PREF_SFX_VOLUME", 1f);
+				float sfxVolume = Singleton<DataController>.Instance.CurrentGameState.GetFloatPlayerPref("USER_PREF_SFX_VOLUME", 1f);
 				// Only an exact zero volume shows the red tint; missing prefs default to 1 and
 				// show white.
-				this.ButtonSprite.color = ((floatPlayerPref != 0f) ? Color.white : Constants.RED_TINT);
+				this.ButtonSprite.color = ((sfxVolume != 0f) ? Color.white : Constants.RED_TINT);
 				this.ButtonSprite.width = 86;
 				break;
 			case GAME_MENU_ACTION.MUSIC:
 				this.ButtonSprite.spriteName = "Music";
-				float floatPlayerPref2 = Singleton<DataController>.Instance.CurrentGameState.GetFloatPlayerPref("USER_PREF_MUSIC_VOLUME", 1f);
-				this.ButtonSprite.color = ((floatPlayerPref2 != 0f) ? Color.white : Constants.RED_TINT);
+				float musicVolume = Singleton<DataController>.Instance.CurrentGameState.GetFloatPlayerPref("USER_PREF_MUSIC_VOLUME", 1f);
+				this.ButtonSprite.color = ((musicVolume != 0f) ? Color.white : Constants.RED_TINT);
 				this.ButtonSprite.width = 86;
 				break;
 			case GAME_MENU_ACTION.STATS:

@@ -117,16 +117,16 @@ public class GameMenuController : Singleton<GameMenuController>, IActionMenu
     {
 		AudioController.PlaySelectSFX();
 
-		float newValue = g.GetFloatPlayerPref("USER_PREF_MUSIC_VOLUME", 1f);
-		Singleton<AudioController>.Instance.SetMusicVolume(newValue == 0 ? 1 : 0);
+		float currentVolume = g.GetFloatPlayerPref("USER_PREF_MUSIC_VOLUME", 1f);
+		Singleton<AudioController>.Instance.SetMusicVolume(currentVolume == 0 ? 1 : 0);
     }
 
     public void SFXToggled()
     {
 		AudioController.PlaySelectSFX();
 
-		float newValue = g.GetFloatPlayerPref("USER_PREF_SFX_VOLUME", 1f);
-		Singleton<AudioController>.Instance.SetSFXVolume(newValue == 0 ? 1 : 0);
+		float currentVolume = g.GetFloatPlayerPref("USER_PREF_SFX_VOLUME", 1f);
+		Singleton<AudioController>.Instance.SetSFXVolume(currentVolume == 0 ? 1 : 0);
     }
     public void OpenDialogs()
     {

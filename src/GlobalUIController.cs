@@ -408,32 +408,32 @@ public class GlobalUIController : Singleton<GlobalUIController> {
 	}
 
 	private bool OtherKeyActions() {
-		// Despite its name, this flag marks that a handled key was pressed. The key press is
-		// consumed even when the action is refused.
-		bool invalidKeyPress = false;
+		// Marks that a handled key was pressed. The key press is consumed even when the action is
+		// refused.
+		bool keyHandled = false;
 		bool keyTriggered = false;
 
 		if(Input.GetKeyDown(KeyCode.T)) {
 			Singleton<PowersController>.Instance.ToggleTimeWarpPause();
-			invalidKeyPress = true;
+			keyHandled = true;
 			// For T, the sound depends on whether a time-warp power is active after the toggle,
 			// not on the toggle call itself.
 			keyTriggered = (g.ActivePowers.Find (i => i.PowerType == POWER_TYPE.TIME_WARP) != null);
 		} else if(Input.GetKeyDown(KeyCode.K)) { // K for kull
-			invalidKeyPress = true;
+			keyHandled = true;
 			if(g.DialogsFinished.Contains(6)) {
 				BreedingScreenController.Instance.ToggleAutoSacrifice();
 				keyTriggered = true;
 			}
 		} else if(Input.GetKeyDown(KeyCode.N)) {
-			invalidKeyPress = true;
+			keyHandled = true;
 			if(Singleton<TutorialController>.Instance.CurrentDialogSequence == DIALOG_SEQUENCE.NONE) { // don't want any playing with the tutorials going on!
 				ToggleUnassignedDerpsPanel();
 				keyTriggered = true;
 			}
 		}
 
-		if(invalidKeyPress) {
+		if(keyHandled) {
 			if(keyTriggered) {
 				AudioController.PlaySelectSFX();
 			} else {
@@ -441,7 +441,7 @@ public class GlobalUIController : Singleton<GlobalUIController> {
 			}
 		}
 
-		return invalidKeyPress;
+		return keyHandled;
 	}
 
 	private bool DerpsKeyComboActioned(int derpsActioned, bool closeMenusIfActioned) {
@@ -704,10 +704,10 @@ public class GlobalUIController : Singleton<GlobalUIController> {
 	}
 	
 	public void DestroyThenRepositionGrid(GameObject g, UIGrid grid) {
-		StartCoroutine(Destroyerrrr(g, grid));
+		StartCoroutine(_DestroyThenRepositionGrid(g, grid));
 	}
 	
-	private IEnumerator Destroyerrrr(GameObject g, UIGrid grid) {
+	private IEnumerator _DestroyThenRepositionGrid(GameObject g, UIGrid grid) {
 		// The object is deactivated before the destroy so the grid's Reposition after the frame
 		// lays out the remaining children without it.
 		g.SetActive(false);

@@ -1357,17 +1357,17 @@ public class PopulationController : Singleton<PopulationController> {
 			//keep the angels back where possible, then abandon extras
 			if (draftOption == DRAFT_OPTION.PREFER_REAPERS) {
 				if (actionList.Count > populationLimit) {
-					// Despite the name, this finds the male angel card. When there are more cards
+					// This finds the male angel card. When there are more cards
 					// than slots, each sex's angel is kept back before the rest is cut to the
 					// limit.
-					StandardCreatureCardController reaper = actionList.Find(i => i.Creature.Sex == SEX.MALE && i.AngelActive == true);
-					if (reaper != null)
-						actionList.Remove(reaper);
+					StandardCreatureCardController angel = actionList.Find(i => i.Creature.Sex == SEX.MALE && i.AngelActive == true);
+					if (angel != null)
+						actionList.Remove(angel);
 				}
 				if (actionList.Count > populationLimit) {
-					StandardCreatureCardController reaper = actionList.Find(i => i.Creature.Sex == SEX.FEMALE && i.AngelActive == true);
-					if (reaper != null)
-						actionList.Remove(reaper);
+					StandardCreatureCardController angel = actionList.Find(i => i.Creature.Sex == SEX.FEMALE && i.AngelActive == true);
+					if (angel != null)
+						actionList.Remove(angel);
 				}
 				if (actionList.Count > populationLimit)
 					actionList = actionList.GetRange(0, populationLimit);

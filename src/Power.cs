@@ -76,7 +76,7 @@ public class Power {
 	/// The multiplier is the SUPER_POWERED benefit once that power is unlocked, and 1 otherwise.
 	/// </summary>
 	public float AdjustedBenefit () {
-		float DURATION_MULTIPLE = !Singleton<DataController>.Instance.CurrentGameState.UnlockedPowers.Contains (POWER_TYPE.SUPER_POWERED) ? 1 : Singleton<DataController>.Instance.GameData.Powers.Find (i => {
+		float superPoweredMultiplier = !Singleton<DataController>.Instance.CurrentGameState.UnlockedPowers.Contains (POWER_TYPE.SUPER_POWERED) ? 1 : Singleton<DataController>.Instance.GameData.Powers.Find (i => {
 			return i.PowerType == POWER_TYPE.SUPER_POWERED;
 		}).Benefit;
 		float result = Benefit;
@@ -96,7 +96,7 @@ public class Power {
 				// applied, so the two effects compound.
 				result = Benefit * 1.2f;
 			}
-			result *= DURATION_MULTIPLE;
+			result *= superPoweredMultiplier;
 			break;
 		case POWER_TYPE.BOOT_CAMP:
 			ai = Singleton<DataController>.Instance.CurrentGameState.ArtifactItems.Find (i => {
@@ -108,7 +108,7 @@ public class Power {
 			} else if (ai.ArtifactState == ARTIFACT_STATE.ACTIVATED) {
 				result = Benefit * 10;
 			}
-			result *= DURATION_MULTIPLE;
+			result *= superPoweredMultiplier;
 			break;
 		case POWER_TYPE.SUGAR_RUSH:
 			ai = Singleton<DataController>.Instance.CurrentGameState.ArtifactItems.Find (i => {
@@ -120,15 +120,15 @@ public class Power {
 			} else if (ai.ArtifactState == ARTIFACT_STATE.ACTIVATED) {
 				result = Benefit * 2;
 			}
-			result *= DURATION_MULTIPLE;
+			result *= superPoweredMultiplier;
 			break;
 		case POWER_TYPE.WAR_SONG:
 			// Only the part above 1 is scaled. A benefit of 1.5 with a multiplier of 2 gives 1 +
 			// 0.5*2 = 2.0.
-			result = 1 + (result - 1) * DURATION_MULTIPLE;
+			result = 1 + (result - 1) * superPoweredMultiplier;
 			break;
 		case POWER_TYPE.HEART_BURN:
-			result *= DURATION_MULTIPLE;
+			result *= superPoweredMultiplier;
 			break;
 		}
 

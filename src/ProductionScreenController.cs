@@ -500,7 +500,7 @@ public class ProductionScreenController : ScreenController {
 					float negAmount = -1f;
 					// The click label is made smaller while the unassigned-creature panel is
 					// shown.
-					float derpsTooltipAdjust = Singleton<GlobalUIController>.Instance.UnassignedDerpsShown ? 0.5f : 1f;
+					float clickLabelSizeScale = Singleton<GlobalUIController>.Instance.UnassignedDerpsShown ? 0.5f : 1f;
 
 					g.UpdateEnergy(negAmount);
 
@@ -522,7 +522,7 @@ public class ProductionScreenController : ScreenController {
 				
 						if (!Singleton<GlobalUIController>.Instance.LowAnimationMode) {
 							ClickLabel cLabel = Singleton<GlobalUIController>.Instance.ClickLabelPrefab.GetPooledInstance<ClickLabel>(ClickSpawnHolder);
-							cLabel.InitLabel(clickAmount, "Awesome Biscuit", (int)(120f * derpsTooltipAdjust));
+							cLabel.InitLabel(clickAmount, "Awesome Biscuit", (int)(120f * clickLabelSizeScale));
 							CookieFactoryTweenScale.ResetToBeginning();
 							CookieFactoryTweenScale.PlayForward();
 						}

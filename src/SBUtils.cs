@@ -1671,16 +1671,16 @@ public static class SBUtils
         Creature leader = creature.Sex == SEX.MALE ? Singleton<PopulationController>.Instance.King : Singleton<PopulationController>.Instance.Queen;
 
         // unassigned creatures of the same sex, excluding this creature
-        List<Creature> oppositeSexUnassignedCreatures = g.Creatures.FindAll(c => c.Sex == creature.Sex && c != creature && c.Role == CREATURE_ROLE.UNASSIGNED);
-        for (int i = 0; i < oppositeSexUnassignedCreatures.Count; i++)
+        List<Creature> sameSexUnassignedCreatures = g.Creatures.FindAll(c => c.Sex == creature.Sex && c != creature && c.Role == CREATURE_ROLE.UNASSIGNED);
+        for (int i = 0; i < sameSexUnassignedCreatures.Count; i++)
         {
-            Creature c = oppositeSexUnassignedCreatures[i];
+            Creature c = sameSexUnassignedCreatures[i];
             // Angel mode 2 skips peers that have any stat at or below the leader's. Only peers
             // strictly better in every stat are compared. This mode needs a leader of this sex,
             // since leader is dereferenced here.
             if (Singleton<PowersController>.Instance.AngelMode == 2)
             {
-                bool possibleEvolutionTarget = false;
+                bool hasStatAtOrBelowLeader = false;
                 for (int j = 0; j < c.Stats.Count; j++)
                 {
                     Stat itemStat = c.Stats[j];
@@ -1688,12 +1688,12 @@ public static class SBUtils
 
                     if (itemStat.Value <= leaderStat.Value)
                     {
-                        possibleEvolutionTarget = true;
+                        hasStatAtOrBelowLeader = true;
                         break;
                     }
                 }
 
-                if (possibleEvolutionTarget)
+                if (hasStatAtOrBelowLeader)
                 {
                     continue;
                 }
@@ -1745,13 +1745,12 @@ public static class SBUtils
 
     public static void UpdateCreatureCardControllersStatsVsNewLeader(List<StandardCreatureCardController> cards, Creature newLeader)
     {
-        // Despite the variable name, this selects cards of the same sex as the new leader, the
-        // ones whose delta depends on that leader.
-        List<StandardCreatureCardController> leaderOppositeSexCards = cards.FindAll(i => i.Creature.Sex == newLeader.Sex);
+        // Cards of the same sex as the new leader: the ones whose delta depends on that leader.
+        List<StandardCreatureCardController> leaderSameSexCards = cards.FindAll(i => i.Creature.Sex == newLeader.Sex);
 
-        for (int i = 0; i < leaderOppositeSexCards.Count; i++)
+        for (int i = 0; i < leaderSameSexCards.Count; i++)
         {
-            StandardCreatureCardController c = leaderOppositeSexCards[i];
+            StandardCreatureCardController c = leaderSameSexCards[i];
             c.UpdateStatLabels(false);
         }
     }

@@ -142,27 +142,27 @@ public class ShopPanelController : CloseablePanel {
 
 		if (this.currentShopArea == SHOP_AREA.ARTIFACTS) {
 			foreach (ArtifactItem artifact in g.ArtifactItems) {
-				ShopItem item3 = ArtifactItemPrefab.GetPooledInstance<ShopItem>(ShopItemsGrid.transform);
-				item3.InitWithArtifactData(artifact.ArtifactData, this);
+				ShopItem artifactShopItem = ArtifactItemPrefab.GetPooledInstance<ShopItem>(ShopItemsGrid.transform);
+				artifactShopItem.InitWithArtifactData(artifact.ArtifactData, this);
 				itemCount++;
 			}
 		} else {
 			List<ShopItemData> itemsForArea = Singleton<IAPController>.Instance.AvailableShopItemsForArea(this.currentShopArea);
 
-			ShopItem pooledInstance;
+			ShopItem itemPrefab;
 			if (this.currentShopArea == SHOP_AREA.GODS) {
-				pooledInstance = GodItemPrefab;
+				itemPrefab = GodItemPrefab;
 			} else if (this.currentShopArea == SHOP_AREA.SLURPIES) {
-				pooledInstance = SlurpyItemPrefab;
+				itemPrefab = SlurpyItemPrefab;
 			} else if (this.currentShopArea == SHOP_AREA.SPECIAL_OFFERS) {
-				pooledInstance = BonusPackItemPrefab;
+				itemPrefab = BonusPackItemPrefab;
 			} else {
-				pooledInstance = SlurpyItemPrefab;
+				itemPrefab = SlurpyItemPrefab;
 			}
 
 			for (int i = 0; i < itemsForArea.Count; i++) {
 				ShopItemData shopItemData = itemsForArea[i];
-				ShopItem shopItem = pooledInstance.GetPooledInstance<ShopItem>(ShopItemsGrid.transform);
+				ShopItem shopItem = itemPrefab.GetPooledInstance<ShopItem>(ShopItemsGrid.transform);
 				shopItem.InitWithShopItemData(shopItemData, this);
 				itemCount++;
 			}
@@ -284,8 +284,8 @@ public class ShopPanelController : CloseablePanel {
 
 		this.SetBuyButtonUI();
 
-		var prefabs = ShopItemsGrid.GetComponentsInChildren<ShopItem>();
-		foreach (ShopItem shopItem in prefabs) {
+		var shopItems = ShopItemsGrid.GetComponentsInChildren<ShopItem>();
+		foreach (ShopItem shopItem in shopItems) {
 			if (shopItem.ShopItemData == this.itemToBePurchased) {
 				shopItem.transform.localScale = new Vector3(1.1f, 1.1f, 1.1f);
 			} else {

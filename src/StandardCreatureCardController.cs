@@ -366,8 +366,8 @@ public class StandardCreatureCardController : CreatureCardController, IActionMen
         }
         // Returns false when the move is not allowed, for example when the creature is dead;
         // nothing on the card changes in that case.
-        bool prom = Singleton<PopulationController>.Instance.CreatureCardControllerActionable(this, Creature.Role, role, false);
-        if (prom) {
+        bool canPromote = Singleton<PopulationController>.Instance.CreatureCardControllerActionable(this, Creature.Role, role, false);
+        if (canPromote) {
             //returns false if it's dead
             CardSpringPosition.enabled = false;
             SpringPosition sp = Panel.GetComponent<SpringPosition>();

@@ -205,34 +205,34 @@ public class TradePanelController : CloseablePanel
             AddTradeItem("potion timewarp", "slurpy", 3, 1);
         } else {
             // Work boots
-            int candyMillCost = Int32.MaxValue;
+            int buildingCost = Int32.MaxValue;
             ArtifactItem workBootsAI = g.ArtifactItems.Find(i => i.ArtifactType == ARTIFACT_TYPE.WORK_BOOTS);
             if (workBootsAI == null) {
                 Debug.LogWarning("Hrmmm error in getting work boots AI");
             } else {
                 // Activated work boots lower the build cost from 10 to 8 materials.
-                candyMillCost = (workBootsAI.ArtifactState != ARTIFACT_STATE.ACTIVATED) ? 10 : 8;
+                buildingCost = (workBootsAI.ArtifactState != ARTIFACT_STATE.ACTIVATED) ? 10 : 8;
             }
 
-            AddTradeItem("wood boards", "armory icon", candyMillCost, 1);
-            AddTradeItem("wood boards", "candy mill", candyMillCost, 1);
-            AddTradeItem("wood boards", "cookie factory", candyMillCost, 1);
-            AddTradeItem("wood boards", "university", candyMillCost, 1);
+            AddTradeItem("wood boards", "armory icon", buildingCost, 1);
+            AddTradeItem("wood boards", "candy mill", buildingCost, 1);
+            AddTradeItem("wood boards", "cookie factory", buildingCost, 1);
+            AddTradeItem("wood boards", "university", buildingCost, 1);
 
-            // Bag of holding
-            int cookieFactorySaleQty = 0;
-            ArtifactItem bagOfHoldingAI = g.ArtifactItems.Find(i => i.ArtifactType == ARTIFACT_TYPE.BAG_OF_COLLECTING);
-            if (bagOfHoldingAI == null) {
+            // Bag of Collecting
+            int materialsPerDestroyedBuilding = 0;
+            ArtifactItem bagOfCollectingAI = g.ArtifactItems.Find(i => i.ArtifactType == ARTIFACT_TYPE.BAG_OF_COLLECTING);
+            if (bagOfCollectingAI == null) {
                 Debug.LogWarning("Hrmmm error in getting bag AI");
             } else {
                 // Activated bag raises materials returned per destroyed building from 3 to 4.
-                cookieFactorySaleQty = (bagOfHoldingAI.ArtifactState != ARTIFACT_STATE.ACTIVATED) ? 3 : 4;
+                materialsPerDestroyedBuilding = (bagOfCollectingAI.ArtifactState != ARTIFACT_STATE.ACTIVATED) ? 3 : 4;
             }
 
-            AddTradeItem("armory icon", "wood boards", 1, cookieFactorySaleQty);
-            AddTradeItem("candy mill", "wood boards", 1, cookieFactorySaleQty);
-            AddTradeItem("cookie factory", "wood boards", 1, cookieFactorySaleQty);
-            AddTradeItem("university", "wood boards", 1, cookieFactorySaleQty);
+            AddTradeItem("armory icon", "wood boards", 1, materialsPerDestroyedBuilding);
+            AddTradeItem("candy mill", "wood boards", 1, materialsPerDestroyedBuilding);
+            AddTradeItem("cookie factory", "wood boards", 1, materialsPerDestroyedBuilding);
+            AddTradeItem("university", "wood boards", 1, materialsPerDestroyedBuilding);
         }
         TradeItemGrid.Reposition();
         // Reset scroll after reposition so the list starts at the top with the new item layout.

@@ -167,12 +167,12 @@ public class UpgradePanelController : CloseablePanel
             }
         }
         
-        UpgradeDescription.text = SetDescription();
+        UpgradeDescription.text = DescriptionForUpgradeContext();
         CookieUpgradeCostLabel.text = NumberFormatting.MegaFormat(cookieUpgradeCost, true);
         SetQtyButtonState();
     }
     
-    private string SetDescription()
+    private string DescriptionForUpgradeContext()
     {
         switch (UpgradeContext)
         {

@@ -779,13 +779,13 @@ public class WarfareScreenController : ScreenController
 	public		void				UpdateRaidsState							()
 	{
 		ActiveRaids										= g.ActiveRaidItems.Count;
-		int kMaxAllowed									= g.ArtifactItems.FindAll (i => i.ArtifactState == ARTIFACT_STATE.ACTIVATED).Count;
-		if (kMaxAllowed >= 2) {
+		int activatedArtifacts									= g.ArtifactItems.FindAll (i => i.ArtifactState == ARTIFACT_STATE.ACTIVATED).Count;
+		if (activatedArtifacts >= 2) {
 			Singleton<TutorialController>.Instance.SpawnDialog(DIALOG_SEQUENCE.SECOND_ARTIFACT_ACTIVATED);
 		}
 		// Every two activated artifacts allow one more raid, capped at kMaxRaids: 7 activated
 		// artifacts give 3 raids, 12 give 5. Integer division means a single artifact allows none.
-		AllowedRaids									= Mathf.Min (kMaxAllowed / 2, kMaxRaids);
+		AllowedRaids									= Mathf.Min (activatedArtifacts / 2, kMaxRaids);
 		RaidNotificationLabel.gameObject.SetActive		(g.ActiveRaidItems.Find (i => i.ActiveTimeRemaining == 0f) != null);
 		if (AllowedRaids == 0) {
 			RaidStatusLabel.text						= "Raids!";
