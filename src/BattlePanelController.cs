@@ -233,7 +233,7 @@ public class BattlePanelController : PooledObject
 	private void SpawnHammer (double damageDone)
 	{
 		HammerHitController hController = HammerHitControllerPrefab.GetPooledInstance<HammerHitController>(BackgroundSprite.transform);
-		hController.transform.localPosition = (Vector3)SBUtils.ScreenToParentPixels(BackgroundSprite.transform);
+		hController.transform.localPosition = SBUtils.ScreenToParentPixels(BackgroundSprite.transform);
 		hController.transform.localPosition -= BackgroundSprite.transform.localPosition;
 		Singleton<GlobalUIController>.Instance.SpawnFloatingLabel("-" + NumberFormatting.MegaFormat(damageDone, true), "heart", Constants.RED_TINT, hController.transform);
 	}

@@ -291,14 +291,14 @@ public class BreedingScreenController : ScreenController {
     /// </summary>
     public void AngelButtonToggled() {
         switch (Singleton<PowersController>.Instance.AngelMode) {
-            case (int)ANGEL_MODE.OFF:
-                Singleton<PowersController>.Instance.EnableAngel((int)ANGEL_MODE.ON, true);
+            case ANGEL_MODE.OFF:
+                Singleton<PowersController>.Instance.EnableAngel(ANGEL_MODE.ON, true);
                 break;
-            case (int)ANGEL_MODE.ON:
-                Singleton<PowersController>.Instance.EnableAngel((int)ANGEL_MODE.STRICT, true);
+            case ANGEL_MODE.ON:
+                Singleton<PowersController>.Instance.EnableAngel(ANGEL_MODE.STRICT, true);
                 break;
-            case (int)ANGEL_MODE.STRICT:
-                Singleton<PowersController>.Instance.EnableAngel((int)ANGEL_MODE.OFF, true);
+            case ANGEL_MODE.STRICT:
+                Singleton<PowersController>.Instance.EnableAngel(ANGEL_MODE.OFF, true);
                 break;
         }
     }

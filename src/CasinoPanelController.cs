@@ -186,7 +186,7 @@ public class CasinoPanelController : CloseablePanel {
 			// The spin is only charged when the tween finishes, so the label shows the count minus
 			// one while it turns.
 			CasinoWheelSpinsCountLabel.text = ((int)g.CasinoWheelSpins - 1) + string.Empty;
-			WheelTweenRotation.to = new Vector3(0,0,(float)rotationDelta);
+			WheelTweenRotation.to = new Vector3(0,0,rotationDelta);
 			
 			// Each spin in the same opening is half a second shorter, from 2.5s down to a floor of
 			// 0.5s.

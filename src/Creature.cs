@@ -174,7 +174,7 @@ public class Creature : ISerializable {
 			if (_tintColor == default(Color))
 			{
 				UnityEngine.Random.InitState(Seed);
-				_tintColor = new Color((float)UnityEngine.Random.Range(180, 255) / 255.0f, (float)UnityEngine.Random.Range(180, 255) / 255.0f, (float)UnityEngine.Random.Range(180, 255) / 255.0f);
+				_tintColor = new Color(UnityEngine.Random.Range(180, 255) / 255.0f, UnityEngine.Random.Range(180, 255) / 255.0f, UnityEngine.Random.Range(180, 255) / 255.0f);
 			}
 			return _tintColor;
 		}

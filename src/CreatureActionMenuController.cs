@@ -34,13 +34,13 @@ public class CreatureActionMenuController : ActionMenuController {
 		}
 		for (int i = 0; i < actionItems.Count; i++)
 		{
-			double angle = -angleStep * (double)i + startAngle;
+			double angle = -angleStep * i + startAngle;
 			// Casting to int truncates toward zero, so positions can be off by up to a pixel; with
 			// radius 200 at 3π/2 this gives (0, -200).
-			x = (int)((double)radius * Math.Cos(angle));
-			y = (int)((double)radius * Math.Sin(angle));
+			x = (int)(radius * Math.Cos(angle));
+			y = (int)(radius * Math.Sin(angle));
 			CreatureActionButtonController pooledInstance = this.CreatureActionButtonPrefab.GetPooledInstance<CreatureActionButtonController>(base.gameObject.transform);
-			pooledInstance.transform.localPosition = new Vector3((float)x, (float)y, 0f);
+			pooledInstance.transform.localPosition = new Vector3(x, y, 0f);
 			this.ActionButtonControllers.Add(pooledInstance);
 			// Each button's delay grows by DelayIncrement so the buttons pop in one after another.
 			this.Delay += this.DelayIncrement;
@@ -49,7 +49,7 @@ public class CreatureActionMenuController : ActionMenuController {
 			// spoke.
 			x = (int)(3.0 * Math.Cos(angle));
 			y = (int)(3.0 * Math.Sin(angle));
-			pooledInstance.InitWithDetails(creature, this.Delay, this.widget.localCenter, actionItem, new Vector3((float)x, (float)y, 0f), new Vector3((float)(-(float)x), (float)(-(float)y), 0f));
+			pooledInstance.InitWithDetails(creature, this.Delay, this.widget.localCenter, actionItem, new Vector3(x, y, 0f), new Vector3(-x, -y, 0f));
 		}
 		UISprite shadowSprite = this.ShadowTweenScale.GetComponent<UISprite>();
 		// Shadow width is fixed here, unlike the group menu which widens it for six or more items.

@@ -569,8 +569,7 @@ public class DataController : Singleton<DataController>
             ResearchItem ri = CurrentGameState.ResearchItems[i];
             // A null ResearchData means the ID has no match in the current research data, so the
             // item is dropped.
-            ResearchData rdHold = ri.ResearchData;
-            if (rdHold == null)
+            if (ri.ResearchData == null)
             {
                 CurrentGameState.ResearchItems.Remove(ri);
             }

@@ -22,18 +22,17 @@ public class DerpsActionMenuController : ActionMenuController {
 		{
 			// Starts at angle 0 (straight right) and goes clockwise; eight items fill the full
 			// circle and a ninth would overlap the first.
-			angle = -angleStep * (double)i;
-			x = (int)((double)distance * Math.Cos(angle));
-			y = (int)((double)distance * Math.Sin(angle));
+			angle = -angleStep * i;
+			x = (int)(distance * Math.Cos(angle));
+			y = (int)(distance * Math.Sin(angle));
 			DerpsActionButtonController pooledInstance = this.DerpsActionButtonPrefab.GetPooledInstance<DerpsActionButtonController>(base.gameObject.transform);
-			pooledInstance.transform.localPosition = new Vector3((float)x, (float)y, 0f);
+			pooledInstance.transform.localPosition = new Vector3(x, y, 0f);
 			this.ActionButtonControllers.Add(pooledInstance);
 			// 3-pixel tween offset along the spoke, mirrored for the end position.
 			x = (int)(3.0 * Math.Cos(angle));
 			y = (int)(3.0 * Math.Sin(angle));
 			this.Delay += this.DelayIncrement;
-			DerpsActionItem dai = actionItems[i];
-			pooledInstance.InitWithDetails(this.Delay, this.widget.localCenter, dai, context, new Vector3((float)x, (float)y, 0f), new Vector3((float)(-(float)x), (float)(-(float)y), 0f));
+			pooledInstance.InitWithDetails(this.Delay, this.widget.localCenter, actionItems[i], context, new Vector3(x, y, 0f), new Vector3(-x, -y, 0f));
 		}
 		UISprite shadowSprite = this.ShadowTweenScale.GetComponent<UISprite>();
 		// Five or fewer buttons fit the small shadow; six or more use the wider one.

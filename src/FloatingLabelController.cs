@@ -66,7 +66,7 @@ public class FloatingLabelController : PooledObject
 		public void SetPosition (Vector2 pos)
 		{
 				// Moving the label restarts its rise from the new spot.
-				transform.localPosition = (Vector3)pos;
+				transform.localPosition = pos;
 				SetTweenPosition ();
 		}
 }

@@ -30,7 +30,7 @@ public class ObjectPool : MonoBehaviour {
 		}
 		else
 		{
-			obj = Instantiate(prefab, parent) as PooledObject;
+			obj = Instantiate(prefab, parent);
 			obj.name = prefab.name;
 		}
 

@@ -252,7 +252,7 @@ public class PopulationController : Singleton<PopulationController> {
 				g.IncrementPlayerStat(PLAYER_STAT_TYPE.DERPS_BRED, 1);
 			}
 			if (globalUIUpdates)
-				BreedingScreenController.Instance.UpdateGlobalProgressUI(SBUtils.FormatSecondsAsTimeString((float)baseBreedingTime / breedSpeedCombinedMultiplier - (float)baseBreedingTime / breedSpeedCombinedMultiplier * breedingProgress), (float)breedingProgress);
+				BreedingScreenController.Instance.UpdateGlobalProgressUI(SBUtils.FormatSecondsAsTimeString((float)baseBreedingTime / breedSpeedCombinedMultiplier - (float)baseBreedingTime / breedSpeedCombinedMultiplier * breedingProgress), breedingProgress);
 		}
 	}
 	#endregion
@@ -586,7 +586,7 @@ public class PopulationController : Singleton<PopulationController> {
 		}
 		UnassignedCreatureCardControllers.Clear();
 
-		ObjectPool[] pools = GameObject.FindObjectsOfType<ObjectPool>() as ObjectPool[];
+		ObjectPool[] pools = GameObject.FindObjectsOfType<ObjectPool>();
 		foreach (ObjectPool pool in pools) pool.ClearPool();
 
 		foreach (Creature c in g.Creatures) {

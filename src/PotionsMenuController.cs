@@ -19,8 +19,7 @@ public class PotionsMenuController : Singleton<PotionsMenuController>, IActionMe
     protected override void Awake()
     {
         base.Awake();
-        TooltipTool component = PotionsMenuButton.GetComponent<TooltipTool>();
-        component.TooltipText = "[00FF00]Potions![-] Speed up time itself, recharge your Energy, etc.";
+        PotionsMenuButton.GetComponent<TooltipTool>().TooltipText = "[00FF00]Potions![-] Speed up time itself, recharge your Energy, etc.";
     }
 
     /// <summary>
@@ -37,7 +36,7 @@ public class PotionsMenuController : Singleton<PotionsMenuController>, IActionMe
     {
         // Called back when the menu closes by any route. The reference must be cleared here, or
         // OpenActionMenu would keep treating the menu as open.
-        this.PotionsMenuActionMenuController = (PotionsMenuActionMenuController)null;
+        this.PotionsMenuActionMenuController = null;
     }
 
     /// <summary>
@@ -46,7 +45,7 @@ public class PotionsMenuController : Singleton<PotionsMenuController>, IActionMe
     /// </summary>
     public void OpenActionMenu()
     {
-        if (this.PotionsMenuActionMenuController != (UnityEngine.Object)null)
+        if (this.PotionsMenuActionMenuController != null)
         {
             this.PotionsMenuActionMenuController.CloseMenu(false);
         }
@@ -107,7 +106,7 @@ public class PotionsMenuController : Singleton<PotionsMenuController>, IActionMe
         g.IncrementPlayerStat(PLAYER_STAT_TYPE.ENERGY_POTIONS_USED, 1.0);
         string name = "USED POTION";
         Dictionary<string, object> dictionary = new Dictionary<string, object>();
-        dictionary.Add("potion", (object)"wall bouncer");
+        dictionary.Add("potion", "wall bouncer");
         AnalyticsHelper.LogEvent(name, dictionary);
         Singleton<NotificationController>.Instance.SpawnNotification(new Notification("Wall Bouncer!", "potion energy", SFX_TYPE.NONE, false));
         Singleton<PowersController>.Instance.WallBouncerTriggered();
@@ -131,13 +130,12 @@ public class PotionsMenuController : Singleton<PotionsMenuController>, IActionMe
         g.IncrementPlayerStat(PLAYER_STAT_TYPE.GENE_GENIE_POTIONS_USED, 1.0);
         string name = "USED POTION";
         Dictionary<string, object> dictionary = new Dictionary<string, object>();
-        dictionary.Add("potion", (object)"gene genie");
+        dictionary.Add("potion", "gene genie");
         AnalyticsHelper.LogEvent(name, dictionary);
         Singleton<NotificationController>.Instance.SpawnNotification(new Notification("Gene Genie!", "potion breeding", SFX_TYPE.NONE, false));
-        GameState gameState = g;
         // The value is read out of the protected int, raised by 20 and wrapped again. Assigning it
         // back is what stores the change.
-        gameState.GeneGenieSpawns = (CodeStage.AntiCheat.ObscuredTypes.ObscuredInt)((int)gameState.GeneGenieSpawns + 20);
+        g.GeneGenieSpawns = (CodeStage.AntiCheat.ObscuredTypes.ObscuredInt)((int)g.GeneGenieSpawns + 20);
         Singleton<PowersController>.Instance.AddGeneGeniePowerTimer();
     }
 
@@ -159,7 +157,7 @@ public class PotionsMenuController : Singleton<PotionsMenuController>, IActionMe
         g.IncrementPlayerStat(PLAYER_STAT_TYPE.HOT_MINUTE_POTIONS_USED, 1.0);
         string name = "USED POTION";
         Dictionary<string, object> dictionary = new Dictionary<string, object>();
-        dictionary.Add("potion", (object)"hot minute");
+        dictionary.Add("potion", "hot minute");
         AnalyticsHelper.LogEvent(name, dictionary);
         Singleton<PowersController>.Instance.HotMinuteTriggered();
     }
@@ -184,7 +182,7 @@ public class PotionsMenuController : Singleton<PotionsMenuController>, IActionMe
         g.IncrementPlayerStat(PLAYER_STAT_TYPE.FARSIGHT_POTIONS_USED, 1.0);
         string name = "USED POTION";
         Dictionary<string, object> dictionary = new Dictionary<string, object>();
-        dictionary.Add("potion", (object)"farsight");
+        dictionary.Add("potion", "farsight");
         AnalyticsHelper.LogEvent(name, dictionary);
         WarfareScreenController.Instance.WarfareHexGridController.RevealUnscoutedTiles();
     }
@@ -207,7 +205,7 @@ public class PotionsMenuController : Singleton<PotionsMenuController>, IActionMe
         g.IncrementPlayerStat(PLAYER_STAT_TYPE.MOLTEN_SANDS_POTIONS_USED, 1.0);
         string name = "USED POTION";
         Dictionary<string, object> dictionary = new Dictionary<string, object>();
-        dictionary.Add("potion", (object)"molten sand");
+        dictionary.Add("potion", "molten sand");
         AnalyticsHelper.LogEvent(name, dictionary);
         // A fixed 3600 is passed on every use. The count is not raised for more than one potion at
         // a time.

@@ -196,7 +196,7 @@ public class ProductionScreenController : ScreenController {
 	public void UpdateCandyUI() {
 		CandyCountLabel.text = string.Empty + g.ChronoCandy;
 
-		CandyGamePanelController candyGame = FindObjectOfType<CandyGamePanelController>() as CandyGamePanelController;
+		CandyGamePanelController candyGame = FindObjectOfType<CandyGamePanelController>();
 
 		if (candyGame != null) {
 			candyGame.UpdateCandyUI();

@@ -611,41 +611,35 @@ public static class SBUtils
         if (m.MutationType == MUTATION_TYPE.TALENTED)
         {
             // TALENTED compounds per level: benefit^count, so a count of 0 yields 1x.
-            double b = Math.Pow((float)m.MutationBenefit, (int)ei.MutationCount);
-            return b;
+            return Math.Pow((float)m.MutationBenefit, (int)ei.MutationCount);
         }
         else if (m.MutationType == MUTATION_TYPE.FREAKY_STATS)
         {
             // FREAKY_STATS is floored and rounded to 2 significant digits. Zero owned gives
             // exactly 0 rather than benefit^0 = 1.
-            double b = (int)ei.MutationCount != 0 ? Math.Floor(Math.Pow((float)m.MutationBenefit, (int)ei.MutationCount)).RoundToSignificantDigits(2) : 0;
-            return b;
+            return (int)ei.MutationCount != 0 ? Math.Floor(Math.Pow((float)m.MutationBenefit, (int)ei.MutationCount)).RoundToSignificantDigits(2) : 0;
         }
         else if (m.MutationType == MUTATION_TYPE.EQUALIZE_STATS)
         {
             // EQUALIZE_STATS uses a fixed base of 1.22 raised to count*benefit. For example, count
             // 2 with benefit 5 gives 1.22^10 ≈ 7.3, which rounds to 7.
-            double b = (int)ei.MutationCount != 0 ? Math.Round(Math.Pow(1.22, (int)ei.MutationCount * (float)m.MutationBenefit)).RoundToSignificantDigits(2) : 0;
-            return b;
+            return (int)ei.MutationCount != 0 ? Math.Round(Math.Pow(1.22, (int)ei.MutationCount * (float)m.MutationBenefit)).RoundToSignificantDigits(2) : 0;
         }
         else if (m.MutationType == MUTATION_TYPE.WISDOM_STAT_BONUS)
         {
-            double b = (int)ei.MutationCount * (float)m.MutationBenefit;
-            return b;
+            return (int)ei.MutationCount * (float)m.MutationBenefit;
         }
         else if (m.MutationType == MUTATION_TYPE.BREEDING_SPEED || m.MutationType == MUTATION_TYPE.SCOUTING_SPEED)
         {
             // Speed mutations add (benefit - 1) per level to a base of 1. For example, a benefit
             // of 1.1 at count 3 gives 1.3x.
-            double b = 1 + ((float)m.MutationBenefit - 1) * (int)ei.MutationCount;
-            return b;
+            return 1 + ((float)m.MutationBenefit - 1) * (int)ei.MutationCount;
         }
 
         {
             // Any other mutation is read as a percentage multiplier: 1 + count*benefit.
             // AppendTotalBenefit then shows (total - 1) as a percent.
-            double b = 1 + (int)ei.MutationCount * (float)m.MutationBenefit;
-            return b;
+            return 1 + (int)ei.MutationCount * (float)m.MutationBenefit;
         }
     }
 

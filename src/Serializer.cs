@@ -79,10 +79,7 @@ public class Serializer
     }
     public static string JSONSerializedGame(GameState g)
     {
-        string json;
-        
-        json = JsonConvert.SerializeObject(g);
-        return json;
+        return JsonConvert.SerializeObject(g);
     }
 
     public static string StringFromBase64Encrypted(string str)

@@ -484,7 +484,7 @@ public class ShopPanelController : CloseablePanel {
 						currentGameState.VitaUnlockLevel++;
 
 						if (currentGameState.UnlockedPowers.Contains(POWER_TYPE.ANGEL)) {
-							int currentAngel = (int)Singleton<PowersController>.Instance.AngelMode;
+							int currentAngel = Singleton<PowersController>.Instance.AngelMode;
 							// Re-enables Angel at its current mode through mode 0 first, so the
 							// new upgrade level takes effect.
 							Singleton<PowersController>.Instance.EnableAngel(0, false);

@@ -808,8 +808,7 @@ public class TutorialController : Singleton<TutorialController> {
 		GameDialog gd = null;
 		bool show = false;
 		foreach (Dialog d in Dialogs) {
-			GameDialog gdt = Singleton<DataController>.Instance.GameData.GameDialog.Find(i => i.DialogSequence == d.DialogSequence);
-			gd = gdt;
+			gd = Singleton<DataController>.Instance.GameData.GameDialog.Find(i => i.DialogSequence == d.DialogSequence);
 			show = true;
 			break;
 		}
@@ -883,23 +882,20 @@ public class TutorialController : Singleton<TutorialController> {
 				removeTrigger = CheckStatTrigger(20, DIALOG_SEQUENCE.PRODUCTION_INTRO, DIALOG_TRIGGER_CONDITION.STAT_PRODUCTION_TRIGGER);
 				if (removeTrigger) {
 {
-	var match = ActiveQuests.Find(d => d.DialogSequence == DIALOG_SEQUENCE.QUEST_UNLOCK_PRODUCTION);
-	questCompleted = match.DialogSequence;
+	questCompleted = ActiveQuests.Find(d => d.DialogSequence == DIALOG_SEQUENCE.QUEST_UNLOCK_PRODUCTION).DialogSequence;
 }
 				}
 				break;
 			case DIALOG_TRIGGER_CONDITION.STAT_WARFARE_TRIGGER:
 				removeTrigger = CheckStatTrigger(40, DIALOG_SEQUENCE.WARFARE_INTRO, DIALOG_TRIGGER_CONDITION.STAT_WARFARE_TRIGGER);
 				if (removeTrigger) {
-					var match = ActiveQuests.Find(d => d.DialogSequence == DIALOG_SEQUENCE.QUEST_UNLOCK_WARFARE);
-					questCompleted = match.DialogSequence;
+					questCompleted = ActiveQuests.Find(d => d.DialogSequence == DIALOG_SEQUENCE.QUEST_UNLOCK_WARFARE).DialogSequence;
 				}
 				break;
 			case DIALOG_TRIGGER_CONDITION.STAT_RESEARCH_TRIGGER:
 				removeTrigger = CheckStatTrigger(60, DIALOG_SEQUENCE.RESEARCH_INTRO, DIALOG_TRIGGER_CONDITION.STAT_RESEARCH_TRIGGER);
 				if (removeTrigger) {
-					var match = ActiveQuests.Find(d => d.DialogSequence == DIALOG_SEQUENCE.QUEST_UNLOCK_RESEARCH);
-					questCompleted = match.DialogSequence;
+					questCompleted = ActiveQuests.Find(d => d.DialogSequence == DIALOG_SEQUENCE.QUEST_UNLOCK_RESEARCH).DialogSequence;
 				}
 				break;
 			case DIALOG_TRIGGER_CONDITION.PRODUCTION_UPGRADES_UNLOCKED:
@@ -908,16 +904,14 @@ public class TutorialController : Singleton<TutorialController> {
 				if (removeTrigger) {
 					Singleton<GlobalUIController>.Instance.SwitchScreenIfNeeded(GAME_SCREEN.PRODUCTION_SCREEN);
 					SpawnDialog(DIALOG_SEQUENCE.PRODUCTION_UPGRADES_UNLOCKED);
-					var match = ActiveQuests.Find(d => d.DialogSequence == DIALOG_SEQUENCE.QUEST_UNLOCK_PRODUCTION_UPGRADES);
-					questCompleted = match.DialogSequence;
+					questCompleted = ActiveQuests.Find(d => d.DialogSequence == DIALOG_SEQUENCE.QUEST_UNLOCK_PRODUCTION_UPGRADES).DialogSequence;
 				}
 				break;
 			case DIALOG_TRIGGER_CONDITION.SUGAR_RUSH_UNLOCKED:
 				removeTrigger = g.UnlockedPowers.Contains(POWER_TYPE.SUGAR_RUSH);
 				
 				if (removeTrigger) {
-					var match = ActiveQuests.Find(d => d.DialogSequence == DIALOG_SEQUENCE.QUEST_UNLOCK_SUGAR_RUSH);
-					questCompleted = match.DialogSequence;
+					questCompleted = ActiveQuests.Find(d => d.DialogSequence == DIALOG_SEQUENCE.QUEST_UNLOCK_SUGAR_RUSH).DialogSequence;
 					GameAnalyticsSDK.GameAnalytics.NewProgressionEvent(GameAnalyticsSDK.GAProgressionStatus.Complete, "Tutorial", "SugarRush");
 					// queue up the next dialog trigger
 					if (!g.UnlockedPowers.Contains(POWER_TYPE.ANGEL) || !g.UnlockedPowers.Contains(POWER_TYPE.REAPER)) {
@@ -930,8 +924,7 @@ public class TutorialController : Singleton<TutorialController> {
 				removeTrigger = g.UnlockedPowers.Contains(POWER_TYPE.ANGEL) && g.UnlockedPowers.Contains(POWER_TYPE.REAPER);
 				
 				if (removeTrigger) {
-					var match = ActiveQuests.Find(d => d.DialogSequence == DIALOG_SEQUENCE.QUEST_UNLOCK_ANGEL_AND_REAPER);
-					questCompleted = match.DialogSequence;
+					questCompleted = ActiveQuests.Find(d => d.DialogSequence == DIALOG_SEQUENCE.QUEST_UNLOCK_ANGEL_AND_REAPER).DialogSequence;
 					GameAnalyticsSDK.GameAnalytics.NewProgressionEvent(GameAnalyticsSDK.GAProgressionStatus.Complete, "Tutorial", "AutoBreeding");
 				}
 				break;
@@ -941,8 +934,7 @@ public class TutorialController : Singleton<TutorialController> {
 	if (removeTrigger) {
 		Singleton<GlobalUIController>.Instance.SwitchScreenIfNeeded(GAME_SCREEN.WARFARE_SCREEN);
 		SpawnDialog(DIALOG_SEQUENCE.TILE_SCOUTED);
-		var match = ActiveQuests.Find(d => d.DialogSequence == DIALOG_SEQUENCE.QUEST_SCOUT_TILE);
-		questCompleted = match.DialogSequence;
+		questCompleted = ActiveQuests.Find(d => d.DialogSequence == DIALOG_SEQUENCE.QUEST_SCOUT_TILE).DialogSequence;
 	}
 }
 				break;
@@ -959,8 +951,7 @@ public class TutorialController : Singleton<TutorialController> {
 				
 				if (removeTrigger) {
 					SpawnDialog(DIALOG_SEQUENCE.RESEARCH_COMPLETED);
-					var match = ActiveQuests.Find(d => d.DialogSequence == DIALOG_SEQUENCE.QUEST_COMPLETE_RESEARCH);
-					questCompleted = match.DialogSequence;
+					questCompleted = ActiveQuests.Find(d => d.DialogSequence == DIALOG_SEQUENCE.QUEST_COMPLETE_RESEARCH).DialogSequence;
 				}
 				break;
 			case DIALOG_TRIGGER_CONDITION.SPECIES_UNLOCKED:

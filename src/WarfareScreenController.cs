@@ -554,7 +554,7 @@ public class WarfareScreenController : ScreenController
 				sb.Append ("\n* ");
 				sb.Append ("[00FF00]");
 				// Synergy is shown as 2^(soldiers − 1): 4 soldiers show 8.
-				sb.Append (Mathf.Pow (2f, (float)PlayerArmy.Count - 1f).MegaFormat (true));
+				sb.Append (Mathf.Pow (2f, PlayerArmy.Count - 1f).MegaFormat (true));
 				sb.Append ("[-] (Synergy)");
 			}
 
