@@ -454,14 +454,14 @@ public class BattlePanelController : PooledObject
 			
 			// The base's 18% building-material chance ignores the loot percentage, unlike the
 			// other rolls.
-			if (UnityEngine.Random.value < 0.18f && g.DialogsFinished.Contains(35)) {
+			if (UnityEngine.Random.value < 0.18f && g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.MAP_BUILDING_TILE_REVEALED)) {
 				buildingMaterialsReward = 1;
 			}
 		} else {
 			slurpyReward = UnityEngine.Random.value < 0.0007f * lootPercentage;
 			chronoCandyReward = UnityEngine.Random.value < 0.001f * lootPercentage;
 			potionReward = UnityEngine.Random.value < 0.001f * lootPercentage;
-			if (UnityEngine.Random.value < 0.015f * lootPercentage && g.DialogsFinished.Contains(35)) {
+			if (UnityEngine.Random.value < 0.015f * lootPercentage && g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.MAP_BUILDING_TILE_REVEALED)) {
 				buildingMaterialsReward = 1;
 			}
 		}

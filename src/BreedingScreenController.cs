@@ -80,7 +80,7 @@ public class BreedingScreenController : ScreenController {
         base.Awake();
 
         // Area button slot 0 is the one whose status text UpdateGlobalStatusLabel writes.
-        AreaButtonController = GlobalUIController.Instance.AreaButtonControllers[0];
+        AreaButtonController = GlobalUIController.Instance.AreaButtonControllers[(int)GAME_SCREEN.BREEDING_SCREEN];
         MutationProgressRequirementLabel.text = "All Stats Above";
         ScreenRewardProgressBar.GetComponentInChildren<TooltipTool>(true).TooltipText = "Breed higher stats to trigger Evolutions!";
     }
@@ -262,9 +262,9 @@ public class BreedingScreenController : ScreenController {
         Singleton<AchievementsController>.Instance.CheckSecretAchievement(ACHIEVEMENT_TYPE.TWELFTH_MAN, (int)g.PopulationLimit);
 
         var evolutions = g.GetPlayerStat(PLAYER_STAT_TYPE.EVOLUTIONS);
-        // The offline explanation is offered once the limit reaches 8, unless dialog 13 is already
+        // The offline explanation is offered once the limit reaches 8, unless TIME_WARP is already
         // in DialogsFinished.
-        if ((int)g.PopulationLimit >= 8 && !g.DialogsFinished.Contains(13)) {
+        if ((int)g.PopulationLimit >= 8 && !g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.TIME_WARP)) {
             Singleton<TutorialController>.Instance.SpawnDialog(DIALOG_SEQUENCE.EXPLAIN_OFFLINE);
         }
 

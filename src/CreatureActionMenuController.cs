@@ -25,10 +25,10 @@ public class CreatureActionMenuController : ActionMenuController {
 		double startAngle = 4.71238898038469;
 		double angleStep = 0.78539816339744828;
 		// Unassigned creatures start one step (45°) earlier, and a second step earlier until
-		// dialog 5 has started, shifting the arc to fit a different button set.
+		// SACRIFICE_INTRO has started, shifting the arc to fit a different button set.
 		if (creature.Role == CREATURE_ROLE.UNASSIGNED) {
 			startAngle -= angleStep;
-			if (!Singleton<DataController>.Instance.CurrentGameState.DialogsStarted.Contains(5)) {
+			if (!Singleton<DataController>.Instance.CurrentGameState.DialogsStarted.Contains((int)DIALOG_SEQUENCE.SACRIFICE_INTRO)) {
 				startAngle -= angleStep;
 			}
 		}

@@ -435,15 +435,15 @@ public class DataController : Singleton<DataController>
         // Index 0 is read as the major part and index 1 as the minor part of the save version.
         int[] oldVersionNumbers = SBUtils.VersionNumbersFromString(CurrentGameState.GameSaveVersion);
 
-        // Only saves below 0.34 are affected. Dialog 16 is removed from both the finished and
+        // Only saves below 0.34 are affected. CREATURE_REPLACED is removed from both the finished and
         // started lists.
         if (oldVersionNumbers[0] == 0 && oldVersionNumbers[1] < 34)
         {
-            if (CurrentGameState.DialogsFinished.Contains(16))
-                CurrentGameState.DialogsFinished.Remove(16);
+            if (CurrentGameState.DialogsFinished.Contains((int)DIALOG_SEQUENCE.CREATURE_REPLACED))
+                CurrentGameState.DialogsFinished.Remove((int)DIALOG_SEQUENCE.CREATURE_REPLACED);
 
-            if (CurrentGameState.DialogsStarted.Contains(16))
-                CurrentGameState.DialogsStarted.Remove(16);
+            if (CurrentGameState.DialogsStarted.Contains((int)DIALOG_SEQUENCE.CREATURE_REPLACED))
+                CurrentGameState.DialogsStarted.Remove((int)DIALOG_SEQUENCE.CREATURE_REPLACED);
         }
 
         // Every pre-1.0 save goes through this slurpies update on each load, because the stored

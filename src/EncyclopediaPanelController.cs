@@ -44,9 +44,9 @@ public class EncyclopediaPanelController : CloseablePanel {
 		AddMutationItems ();
 
 		// Meta Evolutions don't start until after this dialog
-		if (g.DialogsFinished.Contains(22)) {
+		if (g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.FIRST_META_EVOLUTION)) {
 
-			// Until dialog 22 has been seen, neither the header nor the items of this section are
+			// Until FIRST_META_EVOLUTION has been seen, neither the header nor the items of this section are
 			// added, so it cannot be toggled before then.
 			AddMetaEvolutionItems ();
 			
@@ -102,8 +102,8 @@ public class EncyclopediaPanelController : CloseablePanel {
 			AddItemToTable ("XP and Leveling", "Shield Icon", "Derps gain XP automatically over time. When they get enough XP they'll 'level up' which will increase their stats by the current 'level up stat bonus' shown on the breeding screen. Higher stats mean Derps bake faster, hit harder, research quicker etc.");
 			
 			// use the having seen dialog 5 to determine whether to show this item. Otherwise it's just confusing with so few Derps
-			if (g.DialogsFinished.Contains(5)) {
-				// Gated on dialog 5, so this entry stays hidden early in the game while there are
+			if (g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.SACRIFICE_INTRO)) {
+				// Gated on SACRIFICE_INTRO, so this entry stays hidden early in the game while there are
 				// few Derps.
 				AddItemToTable ("Sacrifice", "Skull", "Free up population space by killing off your Derps! Each time you sacrifice a Derp you'll gain some Energy, more if they're higher level.");
 			}
@@ -243,17 +243,17 @@ public class EncyclopediaPanelController : CloseablePanel {
 			AddItemToTable ("About", null, "All alone for centuries the Derps started to conjure Gods to fill their dull existence ... and the Gods answered, blessing them with new abilities and purposes in life.");
 			AddItemToTable ("Vita", "Vita-head", "The first God to be created as a way for those very early derps to feel loved and wanted. She sees no flaws and loves all Derps equally. Everyone loves Vita. She gave us our first stat, Vitality. Finally, something to live for!", ATLAS_TYPE.GODS);
 			// Each God after Vita only appears once the story dialog that brings it in has been
-			// seen (4, 5, 8, 36).
-			if (g.DialogsFinished.Contains(4)) {
+			// seen.
+			if (g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.LEADERING_INTRO)) {
 				AddItemToTable ("Fortua", "Fortua-head", "Turns out, Vitality alone makes for truly stupid Derps. Fortua, who thinks no Derp is ever smart enough, tries to add in a little smarts to the mix and granted the Derps Intelligence!", ATLAS_TYPE.GODS);
 			}
-			if (g.DialogsFinished.Contains(5)) {
+			if (g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.SACRIFICE_INTRO)) {
 				AddItemToTable ("Loko", "Loko-head", "The Derps were loved, amped up on war, tempered back down with Intelligence and then finally we just needed a little crazy. That’s right: To maintain an edge, an unpredictability the Derps created Loko. He gave the Derps their final stat, Agility.", ATLAS_TYPE.GODS);
 			}
-			if (g.DialogsFinished.Contains(8)) {
+			if (g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.WARFARE_INTRO)) {
 				AddItemToTable ("Tunda", "Tunda-head", "Tunda’s sole goal is to take that mushy Derp exterior and turn them into fighting machines. He gave the Derps Strength … something worth fighting for.", ATLAS_TYPE.GODS);
 			}
-			if (g.DialogsFinished.Contains(36)) {
+			if (g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.ENEMY_BASE_REVEALED)) {
 				AddItemToTable ("Bob", "Bob-head", "Eventually the happy lives of the Derps started to show flaws, another emotion personified came into being: anger! Bob populates his armies with the Derps you sacrifice, ready for their vengeance!", ATLAS_TYPE.GODS);
 			}
 		}

@@ -226,7 +226,7 @@ public class GameController : Singleton<GameController>
 		g.IncrementPlayerStat(PLAYER_STAT_TYPE.GAME_TIME_ELAPSED_THIS_WORLD, deltaTime);	
 
 
-		if(g.DialogsFinished.Contains(23))
+		if(g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.FIRST_SLURPY_EARNED))
 		{
 			// INCREMENT COUNTERS AND CHECK FOR RANDOM SPAWNS
 			secondsSinceCheckingSpawns += deltaTime;
@@ -446,7 +446,7 @@ public class GameController : Singleton<GameController>
 	public void ProcessOfflineTime ()
 	{
 		// only process once derpedia has been seen
-		if(!g.DialogsFinished.Contains(6))
+		if(!g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.PRODUCTION_INTRO))
 		{
 			return;
 		}

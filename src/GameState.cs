@@ -407,9 +407,9 @@ public class GameState : ISerializable
         newPopCap += SoldierUpgradesPurchasedWithSlurpies;
         SoldierPopulationLimit = noLowerThanCurrent ? Math.Max(SoldierPopulationLimit, newPopCap) : newPopCap;
         
-        // The overall population cap is recomputed only after dialog 6 has finished. Until then it
+        // The overall population cap is recomputed only after PRODUCTION_INTRO has finished. Until then it
         // keeps whatever value it had. Its base of 3 matches the field default.
-        if (DialogsFinished.Contains(6))
+        if (DialogsFinished.Contains((int)DIALOG_SEQUENCE.PRODUCTION_INTRO))
         {
             newPopCap = 3 + (int)Singleton<PopulationController>.Instance.RADBenefits[RAD_TYPE.FREE_POPULATION_SLOTS];
             newPopCap += PopulationUpgradesPurchasedWithSlurpies;

@@ -192,19 +192,19 @@ public class GlobalUIController : Singleton<GlobalUIController> {
 				return true;
 			}
 			if(Input.GetKeyDown(KeyCode.Alpha2) || Input.GetKeyDown(KeyCode.Keypad2)) {
-				if(g.DialogsFinished.Contains(6)) {
+				if(g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.PRODUCTION_INTRO)) {
 					Singleton<GlobalUIController>.Instance.ScreenSelectTriggered(GAME_SCREEN.PRODUCTION_SCREEN);
 					return true;
 				}
 			}
 			if(Input.GetKeyDown(KeyCode.Alpha3) || Input.GetKeyDown(KeyCode.Keypad3)) {
-				if(g.DialogsFinished.Contains(8)) {
+				if(g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.WARFARE_INTRO)) {
 					Singleton<GlobalUIController>.Instance.ScreenSelectTriggered(GAME_SCREEN.WARFARE_SCREEN);
 					return true;
 				}
 			}
 			if(Input.GetKeyDown(KeyCode.Alpha4) || Input.GetKeyDown(KeyCode.Keypad4)) {
-				if(g.DialogsFinished.Contains(7)) {
+				if(g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.RESEARCH_INTRO)) {
 					Singleton<GlobalUIController>.Instance.ScreenSelectTriggered(GAME_SCREEN.RESEARCH_SCREEN);
 					return true;
 				}
@@ -280,19 +280,19 @@ public class GlobalUIController : Singleton<GlobalUIController> {
 			
 			if(Input.GetKeyDown(KeyCode.Z) && Singleton<TutorialController>.Instance.CurrentDialogSequence != DIALOG_SEQUENCE.PRODUCTION_INTRO) {
 				derpsActioned = scc.PromoteToRole(CREATURE_ROLE.LEADER, true) ? 1 : 0;
-			} else if(Input.GetKeyDown(KeyCode.X) && g.DialogsStarted.Contains(5) && Singleton<TutorialController>.Instance.CurrentDialogSequence != DIALOG_SEQUENCE.PRODUCTION_INTRO) {
+			} else if(Input.GetKeyDown(KeyCode.X) && g.DialogsStarted.Contains((int)DIALOG_SEQUENCE.SACRIFICE_INTRO) && Singleton<TutorialController>.Instance.CurrentDialogSequence != DIALOG_SEQUENCE.PRODUCTION_INTRO) {
 				scc.SacrificeCreature();
 				derpsActioned = 1;
 			} else if(Input.GetKeyDown(KeyCode.U) && scc.Creature.Role != CREATURE_ROLE.UNASSIGNED) {
 				scc.MoveCardToUnassigned();
 				derpsActioned = 1;
-			} else if(Input.GetKeyDown(KeyCode.C) && g.DialogsStarted.Contains(6)) {
+			} else if(Input.GetKeyDown(KeyCode.C) && g.DialogsStarted.Contains((int)DIALOG_SEQUENCE.PRODUCTION_INTRO)) {
 				scc.SetAsCookieProduction();
 				derpsActioned = 1;
-			} else if(Input.GetKeyDown(KeyCode.V) && g.DialogsStarted.Contains(8)) {
+			} else if(Input.GetKeyDown(KeyCode.V) && g.DialogsStarted.Contains((int)DIALOG_SEQUENCE.WARFARE_INTRO)) {
 				scc.SetAsSoldier();
 				derpsActioned = 1;
-			} else if(Input.GetKeyDown(KeyCode.B) && g.DialogsStarted.Contains(7)) {
+			} else if(Input.GetKeyDown(KeyCode.B) && g.DialogsStarted.Contains((int)DIALOG_SEQUENCE.RESEARCH_INTRO)) {
 				scc.SetAsResearch();
 				derpsActioned = 1;
 			}
@@ -329,7 +329,7 @@ public class GlobalUIController : Singleton<GlobalUIController> {
 	private int TriggerMassDerpActions(CREATURE_ROLE fromRole) {
 		int derpsActioned = -1;
 		if(KeyModifierHeld()) {
-			if(Input.GetKeyDown(KeyCode.X) && g.DialogsStarted.Contains(5) && Singleton<TutorialController>.Instance.CurrentDialogSequence != DIALOG_SEQUENCE.PRODUCTION_INTRO) { // sacrifice all
+			if(Input.GetKeyDown(KeyCode.X) && g.DialogsStarted.Contains((int)DIALOG_SEQUENCE.SACRIFICE_INTRO) && Singleton<TutorialController>.Instance.CurrentDialogSequence != DIALOG_SEQUENCE.PRODUCTION_INTRO) { // sacrifice all
 				if(fromRole == CREATURE_ROLE.LEADER) {
 					derpsActioned = Singleton<PopulationController>.Instance.SacrificeAllCreaturesInRole(CREATURE_ROLE.COOKIE_PRODUCTION);
 					derpsActioned += Singleton<PopulationController>.Instance.SacrificeAllCreaturesInRole(CREATURE_ROLE.SOLDIER);
@@ -421,7 +421,7 @@ public class GlobalUIController : Singleton<GlobalUIController> {
 			keyTriggered = (g.ActivePowers.Find (i => i.PowerType == POWER_TYPE.TIME_WARP) != null);
 		} else if(Input.GetKeyDown(KeyCode.K)) { // K for kull
 			keyHandled = true;
-			if(g.DialogsFinished.Contains(6)) {
+			if(g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.PRODUCTION_INTRO)) {
 				BreedingScreenController.Instance.ToggleAutoSacrifice();
 				keyTriggered = true;
 			}

@@ -107,7 +107,7 @@ public class IntroController : MonoBehaviour {
         GameController.Instance.ProcessOfflineTime();
 
         yield return Yielders.WaitFor(IntroAlphaTween.duration);
-        if (!DataController.Instance.CurrentGameState.DialogsFinished.Contains(3)) {
+        if (!DataController.Instance.CurrentGameState.DialogsFinished.Contains((int)DIALOG_SEQUENCE.BREEDING_INTRO)) {
             TutorialController.Instance.SpawnDialog(DIALOG_SEQUENCE.BREEDING_INTRO);
         }
 
@@ -197,10 +197,10 @@ public class IntroController : MonoBehaviour {
             LogoTweenAlpha.PlayForward();
         }
 
-        // The message differs by whether dialog 4 has been finished. Retry and Play Anyway are
+        // The message differs by whether LEADERING_INTRO has been finished. Retry and Play Anyway are
         // both offered.
         if (GameController.Instance.CurrentServerTime() == DateTime.MinValue) {
-            if (DataController.Instance.CurrentGameState.DialogsFinished.Contains(4)) {
+            if (DataController.Instance.CurrentGameState.DialogsFinished.Contains((int)DIALOG_SEQUENCE.LEADERING_INTRO)) {
                 ServerSyncLabel.text = "Sync failed, offline progress couldn't be calculated :(\nPlease check your internet connection before retrying!";
             } else {
                 ServerSyncLabel.text = "Couldn't get internet time (needed for tracking offline progress)\nPlease check your internet connection before retrying!";

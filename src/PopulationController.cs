@@ -930,9 +930,9 @@ public class PopulationController : Singleton<PopulationController> {
 
 	public Creature SpawnCreature(SEX creatureSex = SEX.NONE) {
 
-		// Until dialog 5 is done, sexes are fixed in the order male, female, then male, so the
+		// Until SACRIFICE_INTRO is done, sexes are fixed in the order male, female, then male, so the
 		// tutorial has a known pair. After that each sex has an even chance.
-		if (!g.DialogsFinished.Contains(5)) {
+		if (!g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.SACRIFICE_INTRO)) {
 			if (g.Creatures.Count == 0) creatureSex = SEX.MALE;
 			else if (g.Creatures.Count == 1) creatureSex = SEX.FEMALE;
 			else creatureSex = SEX.MALE;
@@ -942,10 +942,10 @@ public class PopulationController : Singleton<PopulationController> {
 
 		Creature spawned = AddCreatureToPopulation(creatureSex);
 		// A spawn no better than its leader counts as lame. The counter widens the next roll's
-		// lower bound, and it counts double until dialog 20 is finished.
+		// lower bound, and it counts double until SPECIES_UNLOCKED is finished.
 		if (SBUtils.StatDeltaVsLeader(spawned, true) <= 0) {
 			lameDerpSpawns++;
-			if (!g.DialogsFinished.Contains(20)) lameDerpSpawns++;
+			if (!g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.SPECIES_UNLOCKED)) lameDerpSpawns++;
 		}
 		else
 			lameDerpSpawns = 0;

@@ -206,7 +206,7 @@ public class PowersController : Singleton<PowersController>, IActionMenu {
   {
     // The first warp shows the Time Warp dialog and pauses progress, so the loop below waits until
     // the dialog is gone and progress resumes.
-    if (!g.DialogsFinished.Contains(13))
+    if (!g.DialogsFinished.Contains((int)DIALOG_SEQUENCE.TIME_WARP))
     {
       TutorialController.Instance.SpawnDialog(DIALOG_SEQUENCE.TIME_WARP);
       GameController.Instance.PauseProgress = true;

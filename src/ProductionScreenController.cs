@@ -256,7 +256,7 @@ public class ProductionScreenController : ScreenController {
 
 		// While any tutorial dialog other than the production intro is running, baking and the
 		// timer labels are skipped; the daily spin and candy mill above still advance.
-		if ((int)Singleton<TutorialController>.Instance.CurrentDialogSequence != 0 && Singleton<TutorialController>.Instance.CurrentDialogSequence != DIALOG_SEQUENCE.PRODUCTION_INTRO) {
+		if (Singleton<TutorialController>.Instance.CurrentDialogSequence != DIALOG_SEQUENCE.NONE && Singleton<TutorialController>.Instance.CurrentDialogSequence != DIALOG_SEQUENCE.PRODUCTION_INTRO) {
 			return;
 		}
 		//  Baking

@@ -75,7 +75,7 @@ public class ResearchScreenController : ScreenController {
 		base.Awake();
 		Singleton<PowersController>.Instance.OnPowerTriggered.Add(PowerTriggered);
 		Singleton<PowersController>.Instance.OnPowerEnded.Add(PowerEnded);
-		this.AreaButtonController = Singleton<GlobalUIController>.Instance.AreaButtonControllers[3];
+		this.AreaButtonController = Singleton<GlobalUIController>.Instance.AreaButtonControllers[(int)GAME_SCREEN.RESEARCH_SCREEN];
 		MutationProgressRequirementLabel.text = "Research Points";
 		ScreenRewardProgressBar.GetComponentInChildren<TooltipTool>(true).TooltipText = "Gain more Research Points to earn Mutation Points.";
 	}

@@ -487,7 +487,7 @@ public class ShopPanelController : CloseablePanel {
 							int currentAngel = Singleton<PowersController>.Instance.AngelMode;
 							// Re-enables Angel at its current mode through mode 0 first, so the
 							// new upgrade level takes effect.
-							Singleton<PowersController>.Instance.EnableAngel(0, false);
+							Singleton<PowersController>.Instance.EnableAngel(ANGEL_MODE.OFF, false);
 							Singleton<PowersController>.Instance.EnableAngel(currentAngel, false);
 						}
 

@@ -718,20 +718,20 @@ public class StandardCreatureCardController : CreatureCardController, IActionMen
             actions.Add(new CreatureActionItem(MoveCardToUnassigned, "Modifiers_Sleep", CREATURE_ROLE.UNASSIGNED));
         }
         //hold off adding sacrifice until an execution
-        if (dialogsStarted.Contains(5)) {
+        if (dialogsStarted.Contains((int)DIALOG_SEQUENCE.SACRIFICE_INTRO)) {
             actions.Add(new CreatureActionItem(SacrificeCreature, "Skull", CREATURE_ROLE.SACRIFICED));
         }
         //must always be let to breed - lulzy!
         actions.Add(new CreatureActionItem(SetAsLeader, "CrownIcon", CREATURE_ROLE.LEADER));
-        if (dialogsStarted.Contains(6)) {
+        if (dialogsStarted.Contains((int)DIALOG_SEQUENCE.PRODUCTION_INTRO)) {
             actions.Add(new CreatureActionItem(SetAsCookieProduction, "Awesome Biscuit", CREATURE_ROLE.COOKIE_PRODUCTION));
         }
         //hold off soldiers until a node can be captured
-        if (dialogsStarted.Contains(8)) {
+        if (dialogsStarted.Contains((int)DIALOG_SEQUENCE.WARFARE_INTRO)) {
             actions.Add(new CreatureActionItem(SetAsSoldier, "Sword", CREATURE_ROLE.SOLDIER));
         }
         //and hold off research until encoding is unlocked
-        if (dialogsStarted.Contains(7)) {
+        if (dialogsStarted.Contains((int)DIALOG_SEQUENCE.RESEARCH_INTRO)) {
             actions.Add(new CreatureActionItem(SetAsResearch, "lightbulb", CREATURE_ROLE.RESEARCH));
         }
 

@@ -98,7 +98,7 @@ public class WarfareScreenController : ScreenController
 		Singleton<PowersController>.Instance.OnPowerTriggered					.Add (PowerTriggered);
 		Singleton<PowersController>.Instance.OnPowerEnded						.Add (PowerEnded);
 
-		AreaButtonController													= Singleton<GlobalUIController>.Instance.AreaButtonControllers[2];
+		AreaButtonController													= Singleton<GlobalUIController>.Instance.AreaButtonControllers[(int)GAME_SCREEN.WARFARE_SCREEN];
 
 		MutationProgressRequirementLabel.text									= "Map Conquered";
 		ScreenRewardProgressBar.GetComponentInChildren<TooltipTool>(true).TooltipText = "Conquer more maps to earn Mutation Points.";
@@ -311,7 +311,7 @@ public class WarfareScreenController : ScreenController
 		// Cautious mode scouts before it attacks, while aggressive mode attacks first. The first
 		// call can set CurrentWarfareCellController or BattlePanelController, which then blocks
 		// the second call through its guard.
-		if(Singleton<PowersController>.Instance.GeneralMode == 1) {
+		if(Singleton<PowersController>.Instance.GeneralMode == GENERAL_TUNDA_MODE.FORGIVING) {
 			TryToTriggerAutoScout				();
 			TryToTriggerAutoBattle				();
 		}
@@ -674,7 +674,7 @@ public class WarfareScreenController : ScreenController
 
 	private		void					TryToTriggerAutoScout						()
 	{
-		if ((Singleton<PowersController>.Instance.GeneralMode <= 0) || (CurrentWarfareCellController != null) || (PlayerArmy.Count == 0) || (!AutoBattleActionAllowed)) {
+		if ((Singleton<PowersController>.Instance.GeneralMode <= GENERAL_TUNDA_MODE.INACTIVE) || (CurrentWarfareCellController != null) || (PlayerArmy.Count == 0) || (!AutoBattleActionAllowed)) {
 			return;
 		}
 				
@@ -690,20 +690,20 @@ public class WarfareScreenController : ScreenController
 		// An attack needs the timer to have run out and no battle already open.
 		// AutoBattleActionAllowed is cleared while the player is deciding something manually, such
 		// as the advance popup.
-		if ((Singleton<PowersController>.Instance.GeneralMode <= 0) || TimeSinceGeneralAction <  GeneralAutoActionTime || BattlePanelController != null || !AutoBattleActionAllowed) {
+		if ((Singleton<PowersController>.Instance.GeneralMode <= GENERAL_TUNDA_MODE.INACTIVE) || TimeSinceGeneralAction <  GeneralAutoActionTime || BattlePanelController != null || !AutoBattleActionAllowed) {
 			return;
 		}
 		
 		// Cautious mode (1) attacks only at full HP. Aggressive mode (2) also attacks while the
 		// army is still recovering.
 		if(ArmyState != ARMY_STATE.READY_TO_FIGHT) {
-			if(Singleton<PowersController>.Instance.GeneralMode == 1) {										// cautious - don't auto attack unless HP is good ..
+			if(Singleton<PowersController>.Instance.GeneralMode == GENERAL_TUNDA_MODE.FORGIVING) {										// cautious - don't auto attack unless HP is good ..
 				return;
 			}
 		}
 		
 		if(ArmyState != ARMY_STATE.READY_TO_FIGHT && ArmyState != ARMY_STATE.RECOVERING) {
-			if(Singleton<PowersController>.Instance.GeneralMode == 2) {	
+			if(Singleton<PowersController>.Instance.GeneralMode == GENERAL_TUNDA_MODE.STRICT) {	
 				return;
 			}
 		}
@@ -722,7 +722,7 @@ public class WarfareScreenController : ScreenController
 		
 		// Cautious mode skips any target whose HP is more than half of the army's max HP, or whose
 		// power is more than half of the army's power.
-		if((wcc != null) && (Singleton<PowersController>.Instance.GeneralMode == 1)) {
+		if((wcc != null) && (Singleton<PowersController>.Instance.GeneralMode == GENERAL_TUNDA_MODE.FORGIVING)) {
 			if(((wcc.ArmyHP * 2) > PlayerArmyMaxHP) || ((wcc.ArmyPower * 2) > PlayerArmyPower)) {
 				wcc														= null;
 			}
@@ -931,14 +931,14 @@ public class WarfareScreenController : ScreenController
 		// Cycles the modes off → cautious (1) → aggressive (2) → off. Any other value leaves the
 		// mode unchanged.
 		switch(Singleton<PowersController>.Instance.GeneralMode) {
-		case 0:
-			Singleton<PowersController>.Instance.EnableGeneral(1, true);
+		case GENERAL_TUNDA_MODE.INACTIVE:
+			Singleton<PowersController>.Instance.EnableGeneral(GENERAL_TUNDA_MODE.FORGIVING, true);
 			break;
-		case 1:
-			Singleton<PowersController>.Instance.EnableGeneral(2, true);
+		case GENERAL_TUNDA_MODE.FORGIVING:
+			Singleton<PowersController>.Instance.EnableGeneral(GENERAL_TUNDA_MODE.STRICT, true);
 			break;
-		case 2:
-			Singleton<PowersController>.Instance.EnableGeneral(0, true);
+		case GENERAL_TUNDA_MODE.STRICT:
+			Singleton<PowersController>.Instance.EnableGeneral(GENERAL_TUNDA_MODE.INACTIVE, true);
 			break;
 		}
 
@@ -952,17 +952,17 @@ public class WarfareScreenController : ScreenController
 		if(Singleton<DataController>.Instance.CurrentGameState.UnlockedPowers.Contains(POWER_TYPE.GENERAL)) {
 			GeneralToggleButton.gameObject.SetActive		(true);
 			switch(Singleton<PowersController>.Instance.GeneralMode) {
-			case 0:
+			case GENERAL_TUNDA_MODE.INACTIVE:
 				GeneralToggleButtonSprite.color							= Color.white;
 				GeneralToggleButtonSprite.alpha							= 0.5f;
 				GeneralAutoActionTimerLabel.gameObject.SetActive		(false);
 				break;
-			case 1:
+			case GENERAL_TUNDA_MODE.FORGIVING:
 				GeneralToggleButtonSprite.color							= Color.white;
 				GeneralToggleButtonSprite.alpha							= 1f;
 				GeneralAutoActionTimerLabel.gameObject.SetActive		(true);
 				break;
-			case 2:
+			case GENERAL_TUNDA_MODE.STRICT:
 				GeneralToggleButtonSprite.color							= Color.red;
 				GeneralToggleButtonSprite.alpha							= 1f;
 				GeneralAutoActionTimerLabel.gameObject.SetActive		(true);
@@ -978,7 +978,7 @@ public class WarfareScreenController : ScreenController
 
 	public		void				UpdateResetButton								()
 	{
-		if((Singleton<DataController>.Instance.CurrentGameState.DialogsFinished.Contains(23)) && (Singleton<DataController>.Instance.CurrentGameState.WarfareMapLevel > 1)) {
+		if((Singleton<DataController>.Instance.CurrentGameState.DialogsFinished.Contains((int)DIALOG_SEQUENCE.FIRST_SLURPY_EARNED)) && (Singleton<DataController>.Instance.CurrentGameState.WarfareMapLevel > 1)) {
 			MapResetButton.gameObject.SetActive			(true);
 
 			float lootPercent							= LootPercentage(1);
@@ -996,15 +996,15 @@ public class WarfareScreenController : ScreenController
 
 		int generalMode										= Singleton<PowersController>.Instance.GeneralMode;
 		switch(generalMode) {
-		case 0:
+		case GENERAL_TUNDA_MODE.INACTIVE:
 			sb.Append("[FF4444]");
 			sb.Append("General - Inactive[-]");
 			break;
-		case 1:
+		case GENERAL_TUNDA_MODE.FORGIVING:
 			sb.Append("[00FF00]");
 			sb.Append("General - Cautious[-]");
 			break;
-		case 2:
+		case GENERAL_TUNDA_MODE.STRICT:
 			sb.Append("[00FF00]");
 			sb.Append("General - Aggressive[-]");
 			break;
