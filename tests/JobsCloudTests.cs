@@ -1,4 +1,4 @@
-// Jobs of the issue "cloud saves and accounts" (J05, J15, J16, J19, J20, J21, cloud load/save), run from the main
+// Jobs of the cloud saves and accounts (sign-in, cloud sync, cloud load/save, login and sign-up, gifts), run from the main
 // scene as the host loads it, through the PlayFab stand-in. Where a job needs a Google Play sign-in, the test sets the
 // player's account setting, GAME_PLAYER_ACCOUNT (the account a sign-in finds); unset, nobody signs in.
 using System;

@@ -9,8 +9,11 @@ using Xunit;
 public class JobsPowersTests
 {
 	// The tutorial up to the four screens, a scouted and a conquered tile and a first research.
-	// (LEADERING, SACRIFICE, POWERS, PRODUCTION, NODE_POPULATION_UPGRADE, WARFARE, TILE_SCOUTED, TILE_CONQUERED, RESEARCH, RESEARCH_COMPLETED)
-	static readonly DIALOG_SEQUENCE[] Tutorial = new[] { 4, 5, 40, 6, 37, 8, 9, 10, 7, 12 }.Select(d => (DIALOG_SEQUENCE)d).ToArray();
+	static readonly DIALOG_SEQUENCE[] Tutorial = {
+		DIALOG_SEQUENCE.LEADERING_INTRO, DIALOG_SEQUENCE.SACRIFICE_INTRO, DIALOG_SEQUENCE.POWERS_INTRO, DIALOG_SEQUENCE.PRODUCTION_INTRO,
+		DIALOG_SEQUENCE.NODE_POPULATION_UPGRADE, DIALOG_SEQUENCE.WARFARE_INTRO, DIALOG_SEQUENCE.TILE_SCOUTED, DIALOG_SEQUENCE.TILE_CONQUERED,
+		DIALOG_SEQUENCE.RESEARCH_INTRO, DIALOG_SEQUENCE.RESEARCH_COMPLETED
+	};
 
 	static PowersController Powers { get { return PowersController.Instance; } }
 	static DIALOG_SEQUENCE Dialog { get { return TutorialController.Instance.CurrentDialogSequence; } }
@@ -286,8 +289,8 @@ public class JobsPowersTests
 		Assert.True(Powers.TimeWarpPaused);
 		Assert.InRange((double)g.Energy, energy - 0.01, energy + 1);  // restoring charges nothing
 		Assert.False(Powers.ReaperEnabled);
-		Assert.Equal(2, Powers.AngelMode);
-		Assert.Equal(2, Powers.GeneralMode);
+		Assert.Equal(ANGEL_MODE.STRICT, Powers.AngelMode);
+		Assert.Equal(GENERAL_TUNDA_MODE.STRICT, Powers.GeneralMode);
 		Assert.True(PopulationController.Instance.AutoSacrificeOnReplace);
 		Assert.Empty(Engine.Exceptions);
 	}
@@ -311,8 +314,8 @@ public class JobsPowersTests
 			Key("A"); angel.Add(Powers.AngelMode);
 			Key("G"); general.Add(Powers.GeneralMode);
 		}
-		Assert.Equal(new[] { 1, 2, 0 }, angel);
-		Assert.Equal(new[] { 1, 2, 0 }, general);
+		Assert.Equal(new[] { ANGEL_MODE.ON, ANGEL_MODE.STRICT, ANGEL_MODE.OFF }, angel);
+		Assert.Equal(new[] { GENERAL_TUNDA_MODE.FORGIVING, GENERAL_TUNDA_MODE.STRICT, GENERAL_TUNDA_MODE.INACTIVE }, general);
 		Assert.Equal(0, g.GetIntPlayerPref("USER_PREF_ANGEL_ENABLED", -1));
 
 		Key("K");
@@ -533,8 +536,8 @@ public class JobsPowersTests
 		Assert.Equal(2f, Powers.SugarRushBenefitMultiplier);
 		Assert.True(Powers.FirstStrikeActive);
 		Assert.True(Powers.ReaperEnabled);
-		Assert.Equal(1, Powers.AngelMode);
-		Assert.Equal(1, Powers.GeneralMode);
+		Assert.Equal(ANGEL_MODE.ON, Powers.AngelMode);
+		Assert.Equal(GENERAL_TUNDA_MODE.FORGIVING, Powers.GeneralMode);
 		Assert.Equal(140d, Stat(PLAYER_STAT_TYPE.ENERGY_CONSUMED));
 		Assert.Empty(Engine.Exceptions);
 	}
@@ -583,21 +586,21 @@ public class JobsPowersTests
 		Key("LeftShift+C");
 		Assert.Equal(4, count(CREATURE_ROLE.COOKIE_PRODUCTION));
 		// Over the bakery tab: from the bakers.
-		tabs[1].TabHoveredOver();
+		tabs[(int)GAME_SCREEN.PRODUCTION_SCREEN].TabHoveredOver();
 		Key("LeftShift+V");
 		Assert.Equal(4, count(CREATURE_ROLE.SOLDIER));
-		tabs[1].TabHoveredOut();
-		tabs[2].TabHoveredOver();
+		tabs[(int)GAME_SCREEN.PRODUCTION_SCREEN].TabHoveredOut();
+		tabs[(int)GAME_SCREEN.WARFARE_SCREEN].TabHoveredOver();
 		Key("LeftShift+U");
 		Assert.Equal(4, count(CREATURE_ROLE.UNASSIGNED));
-		tabs[2].TabHoveredOut();
+		tabs[(int)GAME_SCREEN.WARFARE_SCREEN].TabHoveredOut();
 		// A role's own key over its tab pulls in the unassigned.
-		tabs[3].TabHoveredOver();
+		tabs[(int)GAME_SCREEN.RESEARCH_SCREEN].TabHoveredOver();
 		Key("LeftShift+B");
 		Assert.Equal(4, count(CREATURE_ROLE.RESEARCH));
-		tabs[3].TabHoveredOut();
+		tabs[(int)GAME_SCREEN.RESEARCH_SCREEN].TabHoveredOut();
 		// Over the leaders: sacrifice every worker.
-		tabs[0].TabHoveredOver();
+		tabs[(int)GAME_SCREEN.BREEDING_SCREEN].TabHoveredOver();
 		Key("LeftShift+X");
 		Assert.Equal(2, g.Creatures.Count(c => c.Role == CREATURE_ROLE.LEADER));
 		Assert.Equal(2, g.Creatures.Count);

@@ -74,7 +74,7 @@ public class JobsResearchTests
 		Creature c = Researcher(30);
 		GameScene.Step(2f);
 		Assert.Equal(3, (double)R.ResearchPerSecond, 3);
-		Assert.StartsWith("Complete: ", GlobalUIController.Instance.AreaButtonControllers[3].StatusLabel.text);
+		Assert.StartsWith("Complete: ", GlobalUIController.Instance.AreaButtonControllers[(int)GAME_SCREEN.RESEARCH_SCREEN].StatusLabel.text);
 		Assert.InRange((double)g.ResearchPointProgress, 5, 6.5);
 		Assert.Equal(0, (int)g.EarnedResearchPoints);
 
@@ -117,7 +117,7 @@ public class JobsResearchTests
 		double progress = g.ResearchPointProgress;
 		GameScene.Step(1f);
 		Assert.Equal(progress, (double)g.ResearchPointProgress);
-		Assert.Equal("No Researchers!", GlobalUIController.Instance.AreaButtonControllers[3].StatusLabel.text);
+		Assert.Equal("No Researchers!", GlobalUIController.Instance.AreaButtonControllers[(int)GAME_SCREEN.RESEARCH_SCREEN].StatusLabel.text);
 		// Each point costs 1.4 times the last, cut to two significant digits: 100, 140, 190, 270.
 		Assert.Equal(100, (double)R.CurrentResearchPointCost);
 		Earn(1);
@@ -132,7 +132,7 @@ public class JobsResearchTests
 	{
 		GameScene.Start();
 		GameScene.PlayIntro();
-		Click(GlobalUIController.Instance.AreaButtonControllers[3].ScreenSelectButton, GlobalUIController.Instance.ScreenSelected);
+		Click(GlobalUIController.Instance.AreaButtonControllers[(int)GAME_SCREEN.RESEARCH_SCREEN].ScreenSelectButton, GlobalUIController.Instance.ScreenSelected);
 		Assert.Equal(GAME_SCREEN.RESEARCH_SCREEN, GlobalUIController.Instance.CurrentScreen);
 		Assert.False(Panel.gameObject.activeSelf);
 		// The active tree first: four tiers, the first open, the others locked behind their costs.

@@ -68,7 +68,7 @@ public class JobsShopTests
 	static void Select(ShopPanelController shop, ARTIFACT_TYPE type) { Tiles(shop).Single(t => t.ArtifactData.ArtifactType == type).ShopItemButtonPressed(); }
 	static ArtifactItem Artifact(ARTIFACT_TYPE type) { return G.ArtifactItems.Single(a => a.ArtifactType == type); }
 
-	// ---- J90 / J91: the shop and its areas
+	// ---- the shop and its areas
 
 	[Fact]
 	public void J90_OpenTheSlurpyShop()
@@ -135,7 +135,7 @@ public class JobsShopTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// ---- J92 / J93: slurpy purchases
+	// ---- slurpy purchases
 
 	[Fact]
 	public void J92_BuyAGodUpgradeWithSlurpies()
@@ -187,7 +187,7 @@ public class JobsShopTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// ---- J94 / J95: real money (billing stand-in: unpaid unless the test approves one purchase)
+	// ---- real money (billing stand-in: unpaid unless the test approves one purchase)
 
 	[Fact]
 	public void J94_BuySlurpiesWithRealMoneyFailsUnpaid()
@@ -286,7 +286,7 @@ public class JobsShopTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// ---- J96 / J97: artifacts
+	// ---- artifacts
 
 	[Fact]
 	public void J96_ActivateAnArtifact()
@@ -345,7 +345,7 @@ public class JobsShopTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// ---- J98 / job 31: the video-ad gift (the ad service's callbacks arrive through the Kongregate layer)
+	// ---- the video-ad gift (the ad service's callbacks arrive through the Kongregate layer)
 
 	[Fact]
 	public void J98_VideoAdRewardGift()
@@ -404,7 +404,7 @@ public class JobsShopTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// ---- jobs 32 / 33: artifact-found and free-slurpy spawns
+	// ---- artifact-found and free-slurpy spawns
 
 	[Fact]
 	public void Job32_ArtifactFoundPopup()
@@ -450,7 +450,7 @@ public class JobsShopTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	// ---- J99-J101 / job 54: achievements
+	// ---- achievements
 
 	static AchievementItem Achievement(ACHIEVEMENT_TYPE t) { return G.AchievementItems.Single(a => a.AchievementType == t); }
 
@@ -553,7 +553,7 @@ public class JobsShopTests
 		}
 	}
 
-	// ---- J105: analytics
+	// ---- analytics
 
 	[Fact]
 	public void J105_AnalyticsEventsAreLogged()
@@ -568,7 +568,7 @@ public class JobsShopTests
 		Assert.Contains("[Analytics] PLAIN", Engine.Log);
 	}
 
-	// ---- J109: debug settings
+	// ---- debug settings
 
 	[Fact]
 	public void J109_DebugSettingsStayOffUnlessSetAgainAfterAwake()

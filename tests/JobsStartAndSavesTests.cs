@@ -7,7 +7,7 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-// Jobs of the start, the server time, the saves and their export / import (J01-J18, J31), run from the
+// Jobs of the start, the server time, the saves and their export / import, run from the
 // scene as the host loads it.
 public class JobsStartAndSavesTests
 {

@@ -125,11 +125,11 @@ public class JobsTutorialAndMenusTests
 	public void DialogCompleted_ProductionIntroOpensTheTabGivesCookiesAndRoom()
 	{
 		Play();
-		Assert.False(UI.AreaButtonControllers[1].gameObject.activeSelf);
+		Assert.False(Tab(PRODUCTION_SCREEN).gameObject.activeSelf);
 		G.Cookies = 5;
 		T.SpawnDialog(PRODUCTION_INTRO);
 		T.DialogController.SkipButtonPressed();  // not stepped through: the backstop makes up for it
-		Assert.True(UI.AreaButtonControllers[1].gameObject.activeSelf);
+		Assert.True(Tab(PRODUCTION_SCREEN).gameObject.activeSelf);
 		Assert.Equal(305d, (double)G.Cookies);
 		Assert.Equal(4, (int)G.PopulationLimit);
 		Assert.Equal(QUEST_UNLOCK_WARFARE, T.CurrentDialogSequence);
@@ -538,7 +538,7 @@ public class JobsTutorialAndMenusTests
 		T.GodsDialogButton.gameObject.SendMessage("OnTooltip", false);
 		Assert.Equal("", tip.TooltipLabel.text);
 		Assert.Equal("[00FF00]Breeding Screen[-]: Breed better Species 1!",
-			UI.AreaButtonControllers[0].ScreenSelectButton.GetComponent<TooltipTool>().TooltipText);
+			Tab(BREEDING_SCREEN).ScreenSelectButton.GetComponent<TooltipTool>().TooltipText);
 	}
 
 	[Fact]

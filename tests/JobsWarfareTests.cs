@@ -115,13 +115,13 @@ public class JobsWarfareTests : IDisposable
 		List<Creature> enemies = Soldiers(panel.EnemyArmyGrid).Select(s => s.Creature).ToList();
 
 		Assert.True(GameScene.Until(() => panel.BattleResultLabel.text == "Battle Lost!", 30f, 0.1f));
-		Assert.Equal("Battle Lost!", GlobalUIController.Instance.AreaButtonControllers[2].StatusLabel.text);
+		Assert.Equal("Battle Lost!", GlobalUIController.Instance.AreaButtonControllers[(int)GAME_SCREEN.WARFARE_SCREEN].StatusLabel.text);
 		Assert.True(GameScene.Until(() => W.BattlePanelController == null, 5f, 0.1f));
 		Assert.Equal(WARFARE_CELL_STATE.REVEALED, Cell("0,1").CellState);
 		Assert.All(enemies, e => Assert.Equal((double)e.MaxHP, (double)e.CurrentHP));
 		Assert.DoesNotContain(army[0], g.Creatures);
 		Assert.Equal(ARMY_STATE.NO_ARMY, W.ArmyState);
-		Assert.StartsWith("No Soldier ", GlobalUIController.Instance.AreaButtonControllers[2].StatusLabel.text);
+		Assert.StartsWith("No Soldier ", GlobalUIController.Instance.AreaButtonControllers[(int)GAME_SCREEN.WARFARE_SCREEN].StatusLabel.text);
 	}
 
 	[Fact]
@@ -297,7 +297,7 @@ public class JobsWarfareTests : IDisposable
 		W.GeneralToggled();
 		GameScene.Step(0.2f);
 		Assert.Equal(ARMY_STATE.PAUSED, W.ArmyState);
-		Assert.Equal("Battle Paused!", GlobalUIController.Instance.AreaButtonControllers[2].StatusLabel.text);
+		Assert.Equal("Battle Paused!", GlobalUIController.Instance.AreaButtonControllers[(int)GAME_SCREEN.WARFARE_SCREEN].StatusLabel.text);
 		Assert.Null(W.BattlePanelController);
 		W.CloseNodeDetailsPanel();
 		GameScene.Step(0.2f);
@@ -421,7 +421,7 @@ public class JobsWarfareTests : IDisposable
 	public void J71_TheMapLevelResetCostsSlurpiesAfterTheFirstAndCutsTheLoot()
 	{
 		Assert.False(W.MapResetButton.gameObject.activeSelf);
-		TutorialController.Instance.AddDialogSequenceAsComplete((DIALOG_SEQUENCE)23);
+		TutorialController.Instance.AddDialogSequenceAsComplete(DIALOG_SEQUENCE.FIRST_SLURPY_EARNED);
 		g.WarfareMapLevel = 3;
 		g.SetPlayerStatToValue(PLAYER_STAT_TYPE.MAPS_CONQUERED, 2);
 		W.ResetState();
