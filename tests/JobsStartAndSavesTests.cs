@@ -98,12 +98,7 @@ public class JobsStartAndSavesTests
 		string server = TimeServer.Start();
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", ClosedPortUrl());
 		try {
-			GameScene.Start();
-			GameScene.Until(() => TutorialController.Instance.CurrentDialogSequence == DIALOG_SEQUENCE.WELCOME, 5f);
-			GameScene.FinishDialog();
-			IntroController intro = Intro;
-			Assert.True(GameScene.Until(() => intro.PlayAnywayButton.gameObject.activeSelf, 10f));
-			Assert.Equal("Retry", intro.PlayOrRetryButtonLabel.text);
+			IntroController intro = StartUntilRetryAndPlayAnyway();
 			Assert.StartsWith("Couldn't get internet time", intro.ServerSyncLabel.text);
 			Assert.Equal(3, LogCount("couldn't get server time error"));
 			Assert.Contains("failed to get server time, can't calculate offline progress", Engine.Log);
@@ -135,12 +130,7 @@ public class JobsStartAndSavesTests
 		HttpListener blank = LaterTimeServer(0, out string url, "");
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
 		try {
-			GameScene.Start();
-			GameScene.Until(() => TutorialController.Instance.CurrentDialogSequence == DIALOG_SEQUENCE.WELCOME, 5f);
-			GameScene.FinishDialog();
-			IntroController intro = Intro;
-			Assert.True(GameScene.Until(() => intro.PlayAnywayButton.gameObject.activeSelf, 10f));
-			Assert.Equal("Retry", intro.PlayOrRetryButtonLabel.text);
+			IntroController intro = StartUntilRetryAndPlayAnyway();
 			Assert.Equal(3, LogCount("invalid unix time stamp"));
 		} finally {
 			Environment.SetEnvironmentVariable("GAME_SERVER_URL", server);
@@ -392,6 +382,18 @@ public class JobsStartAndSavesTests
 		UnityEngine.Object.FindObjectOfType<SaveGamesPanelController>().ImportExportButtonPressed();
 		GameScene.Step(0.5f);
 		return UnityEngine.Object.FindObjectOfType<ImportExportPanelController>();
+	}
+
+	// A start whose time sync fails: WELCOME paged, then the intro offers Retry and Play Anyway.
+	static IntroController StartUntilRetryAndPlayAnyway()
+	{
+		GameScene.Start();
+		GameScene.Until(() => TutorialController.Instance.CurrentDialogSequence == DIALOG_SEQUENCE.WELCOME, 5f);
+		GameScene.FinishDialog();
+		IntroController intro = Intro;
+		Assert.True(GameScene.Until(() => intro.PlayAnywayButton.gameObject.activeSelf, 10f));
+		Assert.Equal("Retry", intro.PlayOrRetryButtonLabel.text);
+		return intro;
 	}
 
 	static string ClosedPortUrl()
