@@ -763,10 +763,11 @@ public class PopulationController : Singleton<PopulationController> {
 
 				NodeDetailsController ndc = Singleton<GlobalUIController>.Instance.CurrentNodeDetailsController;
 				// When the node panel for this role is open, its card does the replacement so the
-				// panel stays in step. An unactionable card cancels the whole move.
+				// panel stays in step. An unactionable card cancels the whole move; without a card
+				// (the panel still fading in) the creature is replaced directly.
 				if (ndc != null && (ndc.NodeCreaturesRole == newRole || ndc.NodeCreaturesRole == CREATURE_ROLE.LEADER)) {
 					replaceController = ndc.CreatureCardControllers.Find(i => i.Creature == replaceC);
-					if (!CreatureCardControllerActionable(replaceController, replaceController.Creature.Role, newRole, true)) return;
+					if (replaceController != null && !CreatureCardControllerActionable(replaceController, replaceController.Creature.Role, newRole, true)) return;
 				}
 
 				if (AutoSacrificeOnReplace) {

@@ -146,6 +146,29 @@ public class JobsPopulationTests
 	}
 
 	[Fact]
+	public void AssigningToAFullJobWhileTheAllAssignedRosterFadesInReplacesItsWeakestMember()
+	{
+		Ready();
+		g.CookieProductionLimit = 1;
+		Creature slow = Derp(SEX.MALE, 12, 12, 11), fast = Derp(SEX.FEMALE, 12, 12, 20);
+		HoldBreeding();
+		Card(slow).SetAsCookieProduction();
+		GameScene.Step(1f);
+		// Reopened from the pool, the roster builds its cards once faded in, so it has none yet.
+		b.OpenNodeDetailsPanel();
+		GameScene.Step(1f);
+		b.OpenNodeDetailsPanel();
+		GameScene.Step(1f);
+		b.OpenNodeDetailsPanel();
+		Card(fast).SetAsCookieProduction();
+		GameScene.Step(1f);
+		Assert.Equal(CREATURE_ROLE.UNASSIGNED, slow.Role);
+		Assert.NotNull(Card(slow));
+		Assert.Equal(CREATURE_ROLE.COOKIE_PRODUCTION, fast.Role);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
 	public void CardMenuPutsADerpToWorkAndItsJobRosterUnassignsIt()
 	{
 		Ready();
