@@ -1140,9 +1140,9 @@ public class PopulationController : Singleton<PopulationController> {
 			StandardCreatureCardController scc = UnassignedCreatureCardControllers[i];
 			if (Singleton<PowersController>.Instance.ReaperEnabled && scc.Creature.Role == CREATURE_ROLE.UNASSIGNED && !scc.ReaperBlocked) {
 				percentDeltaVsLeader = SBUtils.StatDeltaVsLeader(scc.Creature);
-				// percentDeltaVsUnassigned is a field and is refreshed only when the leader delta
-				// is positive. Otherwise the last stored value is used.
-				if (percentDeltaVsLeader > 0)
+				// percentDeltaVsUnassigned is a field and is refreshed whenever the leader delta is
+				// not negative; a negative or NaN delta marks the card whatever it holds.
+				if (percentDeltaVsLeader >= 0)
 					percentDeltaVsUnassigned = SBUtils.StatDeltaVsUnassigned(scc.Creature);
 				// A card gets the reaper mark when it is worse than its leader, equal to the
 				// leader but at least as high in level, worse than another unassigned card, or

@@ -274,6 +274,23 @@ public class JobsPopulationTests
 	}
 
 	[Fact]
+	public void ReaperJudgesADerpEqualToItsYoungerLeaderOnlyAgainstItsOwnPeers()
+	{
+		Ready();
+		g.UnlockedPowers.Add(POWER_TYPE.REAPER);
+		// A better sister, a rival she outdoes, then a derp with the King's stats below his level.
+		Creature sister = Derp(SEX.FEMALE, 50), rival = Derp(SEX.FEMALE, 40);
+		Creature twin = Derp(SEX.MALE, p.King.Stats.Select(s => (double)s.Value).ToArray());
+		p.King.Level = 5;
+		HoldBreeding();
+		b.ReaperButtonToggled();
+		Assert.True(Card(rival).ReaperActive);
+		Assert.False(Card(twin).ReaperActive);
+		Assert.False(Card(sister).ReaperActive);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
 	public void MutationsPanelSpendsMutationPointsAndResetsThem()
 	{
 		Ready();
