@@ -157,7 +157,7 @@ public class JobsPopulationTests
 		// Reopened from the pool, the roster builds its cards once faded in, so it has none yet.
 		b.OpenNodeDetailsPanel();
 		GameScene.Step(1f);
-		b.OpenNodeDetailsPanel();
+		b.CloseNodeDetailsPanel();
 		GameScene.Step(1f);
 		b.OpenNodeDetailsPanel();
 		Card(fast).SetAsCookieProduction();
